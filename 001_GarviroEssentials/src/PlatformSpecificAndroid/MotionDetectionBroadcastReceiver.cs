@@ -1,0 +1,120 @@
+using System;
+
+using Android.App;
+using Android.Content;
+using Garviro.Essentials.Events;
+using Garviro.Essentials.Manager;
+using Xamarin.Essentials;
+
+namespace Garviro.Essentials.PlatformSpecificAndroid
+{
+    [BroadcastReceiver(Enabled = true)]
+    [IntentFilter(new[] { "Plugin.MotionDetection.Android.action.START_NOMOTION" })]
+    internal class MotionDetectionBroadcastReceiver : BroadcastReceiver
+    {
+        private readonly Activity _activity = Platform.CurrentActivity;
+        private Intent _startServiceIntent;
+        private Intent _stopServiceIntent;
+
+        private string serviceTitle = "SafetLine";
+        private string serviceDescription = "Motion Features are running.";
+
+        public event EventHandler<MotionEventArgs> MotionEventDetected;
+
+        public override void OnReceive(Context context, Intent intent)
+        {
+            MainThread.BeginInvokeOnMainThread(() =>
+            {
+                MotionEventDetected?.Invoke(this, new MotionEventArgs((MotionType)intent.GetIntExtra("Plugin.MotionDetection.Android.intent.MOTIONTYPE", 0)));
+            });
+        }
+
+        public void StartNoMotion(TimeSpan interval, double sensitivity)
+        {
+            _startServiceIntent = new Intent(_activity.ApplicationContext, typeof(MotionDetectionService));
+
+            _startServiceIntent.SetAction("Plugin.MotionDetection.Android.action.START_NOMOTION");
+            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.INTERVAL", interval.Ticks);
+            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.SENSITIVITY", sensitivity);
+
+            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.TITLE", serviceTitle);
+            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.DESCRIPTION", serviceDescription);
+
+
+            _activity.StartService(_startServiceIntent);
+            _activity.RegisterReceiver(this, new IntentFilter("Plugin.MotionDetection.Android.action.START_NOMOTION"));
+        }
+
+        public void StartShake(double gravityTresholdShake)
+        {
+            _startServiceIntent = new Intent(_activity.ApplicationContext, typeof(MotionDetectionService));
+
+            _startServiceIntent.SetAction("Plugin.MotionDetection.Android.action.START_SHAKE");
+            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android3.intent.GRAVITY_TRESHOLD_SHAKEL", gravityTresholdShake);
+
+            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.TITLE", serviceTitle);
+            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.DESCRIPTION", serviceDescription);
+
+
+            _activity.StartService(_startServiceIntent);
+            _activity.RegisterReceiver(this, new IntentFilter("Plugin.MotionDetection.Android.action.START_NOMOTION"));
+        }
+
+        public void StartFallImpact(double gravityTresholdFall, double angleTreshold)
+        {
+            _startServiceIntent = new Intent(_activity.ApplicationContext, typeof(MotionDetectionService));
+
+            _startServiceIntent.SetAction("Plugin.MotionDetection.Android.action.START_FALL");
+            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.GRAVITY_TRESHOLD_FALL", gravityTresholdFall);
+            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.ANGLE_TRESHOLD_FALL", angleTreshold);
+
+            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.TITLE", serviceTitle);
+            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.DESCRIPTION", serviceDescription);
+
+
+            _activity.StartService(_startServiceIntent);
+            _activity.RegisterReceiver(this, new IntentFilter("Plugin.MotionDetection.Android.action.START_NOMOTION"));
+        }
+
+        public void StopNoMotion()
+        {
+            _stopServiceIntent = new Intent(_activity.ApplicationContext, typeof(MotionDetectionService));
+            _stopServiceIntent.SetAction("Plugin.MotionDetection.Android.action.STOP_NOMOTION");
+            _activity.StartService(_stopServiceIntent);
+            _activity.StartService(_stopServiceIntent);
+        }
+        public void StopShake()
+        {
+            _stopServiceIntent = new Intent(_activity.ApplicationContext, typeof(MotionDetectionService));
+            _stopServiceIntent.SetAction("Plugin.MotionDetection.Android.action.STOP_SHAKE");
+            _activity.StartService(_stopServiceIntent);
+            _activity.StartService(_stopServiceIntent);
+        }
+
+        public void StopFallImpact()
+        {
+            _stopServiceIntent = new Intent(_activity.ApplicationContext, typeof(MotionDetectionService));
+            _stopServiceIntent.SetAction("Plugin.MotionDetection.Android.action.STOP_FALL");
+            _activity.StartService(_stopServiceIntent);
+            _activity.StartService(_stopServiceIntent);
+        }
+
+        public void StopAllServices()
+        {
+            StopShake();
+            StopNoMotion();
+            StopFallImpact();
+        }
+
+        public MotionManager RetrieveManager()
+        {
+            return new MotionManager();
+        }
+
+        public void LocalizeAndroidService(string title, string decription)
+        {
+            serviceTitle = title;
+            serviceDescription = decription;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SafetyApp.Android.Services
+{
+    /// <summary>
+    /// Empty type with no members.
+    /// </summary>
+    internal class DetectLockSreenReceiver
+    {
+    }
+}

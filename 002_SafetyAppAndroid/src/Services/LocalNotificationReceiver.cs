@@ -1,0 +1,22 @@
+namespace SafetyApp.Android.Services
+{
+    using global::Android.App;
+    using global::Android.Content;
+    using Xamarin.Essentials;
+
+    [BroadcastReceiver]
+    public class LocalNotificationReceiver : BroadcastReceiver
+    {
+        public override void OnReceive(Context context, Intent intent)
+        {
+            // Needs a current activity; with none, this throws before the notification is shown.
+            var notificationManager = Platform.CurrentActivity
+                                        .ApplicationContext.GetSystemService("notification") as NotificationManager;
+
+            var notification = (Notification)intent.GetParcelableExtra("LocalNotification");
+            // A missing ID defaults to 0, so such notifications replace each other.
+            var notificationId = intent.GetIntExtra("LocalNotificationID", 0);
+            notificationManager.Notify(notificationId, notification);
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace SafetyApp.Core.MessagingCenterClasses
+{
+    /// <summary>
+    /// Carries no data. Its type alone identifies the message.
+    /// </summary>
+    public class UpdateInfoMessage
+    {
+        public UpdateInfoMessage()
+        {
+        }
+    }
+}

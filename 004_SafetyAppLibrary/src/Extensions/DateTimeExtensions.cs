@@ -1,0 +1,26 @@
+using System;
+
+namespace SafetyApp.Library.Extensions
+{
+    public static class DateTimeExtensions
+    {
+        private static readonly DateTime s_epochDateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        
+        /// <summary>
+        /// Convert DateTime? to long time stamp 
+        /// </summary>
+        public static long? ConvertDateTimeToUnixTimestamp(this DateTime? dateTime, bool isDatarequiredInMilliSeconds = false,
+            DateTimeKind dateTimeKind = DateTimeKind.Local)
+        {
+            if (dateTime != null)
+            {
+                // Seconds are rounded before scaling, so the milliseconds result is always a
+                // multiple of 1000. For example, 1.6 s becomes 2000.
+                return Convert.ToInt64((DateTime.SpecifyKind(dateTime.Value, dateTimeKind).ToUniversalTime() - s_epochDateTime).TotalSeconds) *
+                       (isDatarequiredInMilliSeconds ? 1000 : 1);
+            }
+
+            return null;
+        }
+    }
+}

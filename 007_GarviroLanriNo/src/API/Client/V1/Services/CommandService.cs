@@ -1,0 +1,175 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using System.Linq;
+using Garviro.LanriNo.WebApi.Library.Commands;
+using Garviro.LanriNo.WebApi.Library.Helpers;
+using Garviro.LanriNo.WebApi.Library.Media;
+using Garviro.LanriNo.WebApi.Library.Models;
+using Garviro.LanriNo.WebApi.Library.V1.Xml;
+using Newtonsoft.Json;
+using Garviro.LanriNo.API.Client.Models;
+using Garviro.LanriNo.API.Client.Services;
+using System.Text;
+using Garviro.LanriNo.WebApi.Client.Models;
+
+namespace Garviro.LanriNo.API.Client.V1.Services
+{
+    /// <summary>
+    /// Sends a batch of commands in one POST and turns the reply into a single UserInfo, which it
+    /// keeps and returns on every call.
+    /// </summary>
+    class CommandService : ICommandService
+    {
+        /// <summary>
+        /// Used as the HttpClient timeout, so a request taking longer than two minutes throws from
+        /// SendCommands instead of setting a status.
+        /// </summary>
+        public const int TimeoutMinutes = 2;
+
+        private readonly string _apiUrl;
+        private readonly HttpClient _httpClient;
+        private const string PostContentType = "application/x-www-form-urlencoded";
+
+        /// <summary>
+        /// One instance is reused across calls, so any field a later reply does not overwrite keeps
+        /// its earlier value.
+        /// </summary>
+        private UserInfo CurrentUserInfo { get; set; }
+
+        public CommandService(string endPoint)
+        {
+            CurrentUserInfo = new UserInfo();
+            _apiUrl = endPoint;
+            var httpClientHandler = new HttpClientHandler();
+            // Decompression is only requested when the handler reports support for it.
+            if (httpClientHandler.SupportsAutomaticDecompression)
+            {
+                httpClientHandler.AutomaticDecompression = DecompressionMethods.Deflate | DecompressionMethods.GZip;
+            }
+
+            _httpClient = new HttpClient(httpClientHandler)
+            { 
+                Timeout = TimeSpan.FromMinutes(TimeoutMinutes)
+            };
+        }
+
+        /// <summary>
+        /// Overwrites the fields of the passed object itself, so the caller's credentials hold the
+        /// encoded values afterwards.
+        /// </summary>
+        private void HtmlEncodecredentials(UserCredentials credentials)
+        {
+            credentials.CompanyId = WebUtility.HtmlEncode(credentials.CompanyId);
+            credentials.UserId = WebUtility.HtmlEncode(credentials.UserId);
+            credentials.Password = WebUtility.HtmlEncode(credentials.Password);
+        }
+
+        /// <summary>
+        /// A 401 reply maps to INVALID_LOGIN and any other non-success reply to UNKNOWN, with name
+        /// and next report cleared in both cases. Network errors and timeouts are not caught here
+        /// and reach the caller.
+        /// </summary>
+        public async Task<UserInfo> SendCommands(UserCredentials credentials, params CommandBase[] commands)
+        {
+            StringContent postStringContent = GetPostStringContent(credentials, commands);
+            var response = await _httpClient.PostAsync(_apiUrl, postStringContent);
+            if (response.IsSuccessStatusCode)
+            {
+                try
+                {
+                    string jsonResult = await response.Content.ReadAsStringAsync();
+                    // The body is HTML-decoded before it is parsed as XML.
+                    jsonResult = WebUtility.HtmlDecode(jsonResult);
+                    XmlParser parser = new XmlParser();
+                    XmlResponse xmlResponse = parser.ParseXmlResponse(jsonResult);
+                    ProcessResponseCommandResults(xmlResponse);
+                }
+                catch
+                {
+                    CurrentUserInfo.UserStatus = UserStatus.UNKNOWN;
+                    ClearCurrentUserNameandNextReport();
+                }
+            }
+            else if (response.StatusCode == HttpStatusCode.Unauthorized)
+            {
+                CurrentUserInfo.UserStatus = UserStatus.INVALID_LOGIN;
+                ClearCurrentUserNameandNextReport();
+            }
+            else
+            {
+                CurrentUserInfo.UserStatus = UserStatus.UNKNOWN;
+                ClearCurrentUserNameandNextReport();
+            }
+            return CurrentUserInfo;
+        }
+
+        /// <summary>
+        /// Only GetUserInfoCommand results update state. If none is present or its result is blank,
+        /// the previous values stay unchanged.
+        /// </summary>
+        private void ProcessResponseCommandResults(XmlResponse response)
+        {
+            foreach (var userInfoCommand in response.LanriNoCommandResults.Where(cmd => cmd is GetUserInfoCommand))
+            {
+                if(!String.IsNullOrWhiteSpace(userInfoCommand.CommandResult))
+                { 
+                    var userInfoDto = JsonConvert.DeserializeObject<UserInfoDto>(WebUtility.HtmlDecode(userInfoCommand.CommandResult));
+                    if(userInfoDto != null)
+                    {
+                        CurrentUserInfo.UniqueUserId = userInfoDto.UniqueUserId;
+                        CurrentUserInfo.UserInfoDto = userInfoDto;
+                        // A missing next-report value becomes zero, the same value used when state
+                        // is cleared.
+                        CurrentUserInfo.NextReport = userInfoDto.NextReportInSeconds.HasValue ? TimeSpan.FromSeconds(userInfoDto.NextReportInSeconds.Value) : TimeSpan.Zero;
+                        CurrentUserInfo.UserName = userInfoDto.GetFullName();
+                        // A null Status or an unlisted state gives UNKNOWN, while the name and
+                        // next report from this reply are still kept.
+                        switch(userInfoDto.Status?.State)
+                        {
+                            case WebApi.Library.Enums.UserState.OK :
+                                CurrentUserInfo.UserStatus = UserStatus.OK;
+                                break;
+                            case WebApi.Library.Enums.UserState.NOTMONITORED :
+                                CurrentUserInfo.UserStatus = UserStatus.NOT_MONITORED;
+                                break;
+                            case WebApi.Library.Enums.UserState.UNCONFIRMEDEMERGENCY:
+                                CurrentUserInfo.UserStatus = UserStatus.UNCONFIRMED_EMERGENCY;
+                                break;
+                            case WebApi.Library.Enums.UserState.PANICEMERGENCY:
+                                CurrentUserInfo.UserStatus = UserStatus.PANIC_EMERGENCY;
+                                break;
+                            default :
+                                CurrentUserInfo.UserStatus = UserStatus.UNKNOWN;
+                                break;
+                        }
+                    }
+                    else
+                    {
+                        CurrentUserInfo.UserStatus = UserStatus.UNKNOWN;
+                        ClearCurrentUserNameandNextReport();
+                    }
+                }
+            }
+        }
+
+        private StringContent GetPostStringContent(UserCredentials credentials, params CommandBase[] commands)
+        {
+            HtmlEncodecredentials(credentials);
+            string xmlRequestString = XmlGenerator.GenerateRequestXml(credentials, commands);
+            // Only bytes below 128 are passed to Base64, so the payload is ASCII. For example,
+            // "abc" becomes "YWJj".
+            string xmlRequestStringBase64 = Convert.ToBase64String(Encoding.ASCII.GetBytes(xmlRequestString).Where(val => val < 128).ToArray());
+            // Base64 output can contain '+', '/' and '=', which UrlEncode escapes so the form
+            // field decodes intact.
+            return new StringContent(@"data=" + WebUtility.UrlEncode(xmlRequestStringBase64)) { Headers = { ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse(PostContentType) } };
+        }
+
+        private void ClearCurrentUserNameandNextReport()
+        {
+            CurrentUserInfo.UserName = String.Empty;
+            CurrentUserInfo.NextReport = TimeSpan.Zero;
+        }
+    }
+}
