@@ -128,16 +128,16 @@ namespace Garviro.LanriNo.API.Client.V1.Services
                         // next report from this reply are still kept.
                         switch(userInfoDto.Status?.State)
                         {
-                            case WebApi.Library.Enums.UserState.OK :
+                            case WebApi.Library.Enums.UserState.Ok :
                                 CurrentUserInfo.UserStatus = UserStatus.OK;
                                 break;
-                            case WebApi.Library.Enums.UserState.NOTMONITORED :
+                            case WebApi.Library.Enums.UserState.NotSystemMonitored :
                                 CurrentUserInfo.UserStatus = UserStatus.NOT_MONITORED;
                                 break;
-                            case WebApi.Library.Enums.UserState.UNCONFIRMEDEMERGENCY:
+                            case WebApi.Library.Enums.UserState.UnconfirmedEmergency:
                                 CurrentUserInfo.UserStatus = UserStatus.UNCONFIRMED_EMERGENCY;
                                 break;
-                            case WebApi.Library.Enums.UserState.PANICEMERGENCY:
+                            case WebApi.Library.Enums.UserState.PanicEmergency:
                                 CurrentUserInfo.UserStatus = UserStatus.PANIC_EMERGENCY;
                                 break;
                             default :
