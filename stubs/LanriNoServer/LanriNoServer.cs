@@ -1,5 +1,6 @@
 // Stands in for the LanriNo servers: the LanriNo web API (POST /api/lanrino, form field data =
-// base64 of the request XML), read with 008's XmlParser and answered with its XmlGenerator.
+// base64 of the request XML), read with 008's XmlParser and answered with its XmlGenerator; the
+// subscribed-features API and the App Configuration endpoint are in FeatureEndpoints.cs.
 using System;
 using System.IO;
 using System.Linq;
@@ -15,7 +16,7 @@ using Microsoft.Extensions.Logging;
 
 namespace LanriNo.Server
 {
-    public static class LanriNoServer
+    public static partial class LanriNoServer
     {
         public const int DefaultPort = 5080;
 
@@ -24,7 +25,7 @@ namespace LanriNo.Server
             int port = args.Length > 0 ? int.Parse(args[0]) : DefaultPort;
             string dataFile = args.Length > 1 ? args[1] : Path.Combine(AppContext.BaseDirectory, ServerData.FileName);
             using var app = Start(port, dataFile);
-            Console.WriteLine($"LanriNo stand-in server: POST http://127.0.0.1:{port}/api/lanrino, users from {dataFile}");
+            Console.WriteLine($"LanriNo stand-in server: POST http://127.0.0.1:{port}/api/lanrino, GET /features/{{companyId}}, GET /kv; data from {dataFile}");
             app.WaitForShutdown();
         }
 
@@ -39,6 +40,7 @@ namespace LanriNo.Server
             builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
             var app = builder.Build();
             app.MapPost("/api/lanrino", (HttpRequest request) => PostCommandsAsync(request, data));
+            MapFeatureEndpoints(app, data);
             app.Start();
             return app;
         }

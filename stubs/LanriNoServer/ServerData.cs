@@ -1,5 +1,5 @@
-// Stands in for the LanriNo servers: their companies and users (from lanrino-data.json) and each
-// user's monitoring state, which the commands received change.
+// Stands in for the LanriNo servers: their companies, users, subscribed features and push flags
+// (from lanrino-data.json) and each user's monitoring state, which the commands received change.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,6 +21,11 @@ namespace LanriNo.Server
         public const string FileName = "lanrino-data.json";
 
         public List<CompanyData> Companies { get; set; } = new List<CompanyData>();
+        /// <summary>The credentials the subscribed-features API takes (Basic auth).</summary>
+        public string FeaturesUser { get; set; } = string.Empty;
+        public string FeaturesPassword { get; set; } = string.Empty;
+        /// <summary>The groups of the PushNotificationsPlatform flag.</summary>
+        public List<string> PushNotificationsPlatforms { get; set; } = new List<string>();
 
         public static ServerData Load(string path)
         {
@@ -46,6 +51,18 @@ namespace LanriNo.Server
         public string Login { get; set; } = string.Empty;
         public string Name { get; set; } = string.Empty;
         public List<UserData> Users { get; set; } = new List<UserData>();
+        public FeaturesData Features { get; set; } = new FeaturesData();
+        /// <summary>Whether the company is a group of the PushNotificationsCompany flag.</summary>
+        public bool PushNotifications { get; set; }
+    }
+
+    public class FeaturesData
+    {
+        public bool MobileApps { get; set; }
+        public bool FallDetection { get; set; }
+        public bool NoMotionDetection { get; set; }
+        public bool ShakeForEmergency { get; set; }
+        public bool PanicButton { get; set; }
     }
 
     public class UserData
