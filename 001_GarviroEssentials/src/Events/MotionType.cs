@@ -16,6 +16,10 @@ namespace Garviro.Essentials.Events
         /// </summary>
         NoMotion,
         ShakeToEmergency,
-        FallAndImpact
+        FallAndImpact,
+        // The names the app's callers use for the same motions.
+        ManDown = NoMotion,
+        ShakeForEmergency = ShakeToEmergency,
+        FallDetection = FallAndImpact
     }
 }

@@ -12,6 +12,7 @@ using Garviro.Essentials.Config;
 using Garviro.Essentials.Events;
 using Xamarin.Essentials;
 using static Xamarin.Essentials.Permissions;
+using Location = Android.Locations.Location;
 
 namespace Garviro.Essentials.Gps.PlatformSpecificAndroid
 {
