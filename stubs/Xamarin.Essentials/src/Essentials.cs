@@ -135,12 +135,14 @@ namespace Xamarin.Essentials
     }
 
     /// <summary>
-    /// Kept in preferences.json in the device's data folder, read on each call so another process
-    /// on the same folder sees the same values.
+    /// Kept in preferences.json in the device's data folder: read once per folder, written on
+    /// each change.
     /// </summary>
     public static class Preferences
     {
         private static readonly object s_lock = new object();
+        private static string s_loadedFrom;
+        private static Dictionary<string, string> s_values;
 
         private static string FilePath => Path.Combine(FileSystem.AppDataDirectory, "preferences.json");
 
@@ -169,9 +171,18 @@ namespace Xamarin.Essentials
             }
         }
 
-        private static Dictionary<string, string> Load() => File.Exists(FilePath)
-            ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath))
-            : new Dictionary<string, string>();
+        private static Dictionary<string, string> Load()
+        {
+            string path = FilePath;
+            if (s_loadedFrom != path)
+            {
+                s_values = File.Exists(path)
+                    ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path))
+                    : new Dictionary<string, string>();
+                s_loadedFrom = path;
+            }
+            return s_values;
+        }
     }
 
     public enum NetworkAccess
