@@ -1,8 +1,6 @@
 using SafetyApp.Core.DependencyServices;
 using SafetyApp.Core.MessagingCenterClasses;
 using Garviro.Essentials;
-using Garviro.LanriNo.WebApi.Client.Helpers;
-using Garviro.LanriNo.WebApi.Library.Enumerations;
 using Xamarin.Forms;
 
 namespace SafetyApp.Core

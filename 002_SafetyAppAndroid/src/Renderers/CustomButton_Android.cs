@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using Android.Content;
 using Android.Views;
 using SafetyApp.Android.Renderers;
-using SafetyApp.Core.CustomRenderers;
+using SafetyApp.Core.Renderers;
 using Xamarin.Forms.Platform.Android;
 
 namespace SafetyApp.Android.Renderers

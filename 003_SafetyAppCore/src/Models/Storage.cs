@@ -807,6 +807,14 @@ namespace SafetyApp.Core.Models
             }
         }
         /// <summary>
+        /// The next start opens the login page; the stored login fields are kept for it.
+        /// </summary>
+        public void Logout()
+        {
+            UserLoggedIn = false;
+        }
+
+        /// <summary>
         /// Writing through the properties raises the same notices as any other change. The panic
         /// button is reset through the subscription setter, so PanicButtonAccess is recomputed as
         /// well and ends up false.

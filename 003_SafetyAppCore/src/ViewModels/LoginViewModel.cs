@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight.Command;
 using SafetyApp.Core.Helpers;
 using SafetyApp.Core.Models;
-using SafetyApp.Core.Models.Data;
 using SafetyApp.Core.Services;
 using System;
 using System.Threading.Tasks;
@@ -202,7 +201,7 @@ namespace SafetyApp.Core.ViewModels
             else
             {
                 // Main page becomes the root so back navigation cannot return to the login screen.
-                _navigationService.SetRootPage(nameof(Views.MainPage));
+                _navigationService.SetRootPage(PageLocator.MainPage);
                 ViewMainPage.Execute(null);
             }
         }

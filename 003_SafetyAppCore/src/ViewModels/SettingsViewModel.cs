@@ -82,7 +82,7 @@ namespace SafetyApp.Core.ViewModels
                 // alert waits for a later visit.
                 if (locationIsEnabled && permissionIsGranted)
                 {
-                    SafetyApp.Library.Storage.LocationService = true;
+                    Storage.LocationService = true;
                 }
                 else if (!permissionIsGranted)
                 {
@@ -92,7 +92,7 @@ namespace SafetyApp.Core.ViewModels
                 }
                 else if(!locationIsEnabled)
                 {
-                    SafetyApp.Library.Storage.LocationService = false;
+                    Storage.LocationService = false;
 
                     await _navigationService.DisplayAlert(AppResources.Warning, AppResources.ErrorNoGPSService, "OK");
                 }
@@ -117,11 +117,11 @@ namespace SafetyApp.Core.ViewModels
 
                 if (locationIsEnabled && permissionIsGranted)
                 {
-                    SafetyApp.Library.Storage.LocationService = true;
+                    Storage.LocationService = true;
                 }
                 else
                 {
-                    SafetyApp.Library.Storage.LocationService = false;
+                    Storage.LocationService = false;
                 }
             }
             catch (Exception ex)

@@ -1,5 +1,4 @@
 using SafetyApp.Core;
-using SafetyApp.Core.ExtensionMethods;
 using SafetyApp.Core.MessagingCenterClasses;
 using SafetyApp.Core.Models;
 using SafetyApp.Core.Resources;

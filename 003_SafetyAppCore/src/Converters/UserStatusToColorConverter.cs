@@ -1,0 +1,34 @@
+using System;
+using System.Globalization;
+using Garviro.LanriNo.WebApi.Client.Models;
+using Xamarin.Forms;
+
+namespace SafetyApp.Core.Converters
+{
+    /// <summary>
+    /// Emergencies show red, a due check-in orange, monitoring green, anything else white.
+    /// </summary>
+    public class UserStatusToColorConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            switch ((UserStatus)value)
+            {
+                case UserStatus.Emergency:
+                case UserStatus.UnconfirmedEmergency:
+                    return Color.FromHex(AppConstants.Red);
+                case UserStatus.CheckInDueNow:
+                    return Color.FromHex(AppConstants.Orange);
+                case UserStatus.CheckinRequired:
+                    return Color.FromHex(AppConstants.Green);
+                default:
+                    return Color.FromHex(AppConstants.White);
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+}

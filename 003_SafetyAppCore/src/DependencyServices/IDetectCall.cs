@@ -1,0 +1,9 @@
+namespace SafetyApp.Core.DependencyServices
+{
+    public interface IDetectCall
+    {
+        void Init();
+
+        void ReleaseResources();
+    }
+}

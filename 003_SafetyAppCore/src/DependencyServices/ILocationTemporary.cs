@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace SafetyApp.Core.DependencyServices
+{
+    public interface ILocationTemporary
+    {
+        Task<bool> IsGSPEnabledInDeviceAsync();
+    }
+}

@@ -1,0 +1,9 @@
+namespace SafetyApp.Core.Enumerations
+{
+    public enum AlertResponse
+    {
+        NoResponse,
+        PositiveResponse,
+        NegativeResponse
+    }
+}

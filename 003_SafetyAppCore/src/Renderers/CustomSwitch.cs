@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace SafetyApp.Core.Renderers
+{
+    public class CustomSwitch : Switch
+    {
+    }
+
+    public class CustomStackLayout : StackLayout
+    {
+    }
+}

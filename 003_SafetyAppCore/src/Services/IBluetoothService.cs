@@ -1,0 +1,23 @@
+using System.Collections.ObjectModel;
+using System.Threading.Tasks;
+using Plugin.Abstractions.Model;
+
+namespace SafetyApp.Core.Services
+{
+    public interface IBluetoothService
+    {
+        Task ConnectBLDeviceAsync(BluetoothDeviceMetadata deviceMetadata);
+
+        Task DisconnectBLDeviceAsync(BluetoothDeviceMetadata deviceMetadata);
+
+        Task StartBackgroundThreadAsync();
+
+        Task StopBackgroundThread();
+
+        Task StartScanningAsync();
+
+        Task StopScanningAsync();
+
+        ObservableCollection<BluetoothDeviceMetadata> GetConnectedDevices();
+    }
+}
