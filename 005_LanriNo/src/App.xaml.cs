@@ -5,6 +5,7 @@ using GalaSoft.MvvmLight.Ioc;
 using SafetyApp.Core;
 using SafetyApp.Core.DependencyServices;
 using SafetyApp.Core.FeatureManagement.FeatureToggles;
+using FeatureToggles = SafetyApp.Core.FeatureManagement.FeatureToggles;
 using SafetyApp.Core.Helpers;
 using SafetyApp.Core.MessagingCenterClasses;
 using SafetyApp.Core.Models;

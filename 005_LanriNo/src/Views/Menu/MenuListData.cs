@@ -6,6 +6,7 @@ using SafetyApp.Core.ViewModels;
 using SafetyApp.Core.Views.Menu;
 using Xamarin.Forms;
 using Command = Xamarin.Forms.Command;
+using MenuItem = SafetyApp.Core.Views.Menu.MenuItem;
 
 namespace LanriNo.Views.Menu
 {
