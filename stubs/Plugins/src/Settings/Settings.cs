@@ -36,7 +36,7 @@ namespace Plugin.Settings
 
         /// <summary>
         /// Values are stored as invariant text (dates as round-trip UTC); AddOrUpdateValue returns
-        /// true when the stored value changed.
+        /// true on every write, as on Android.
         /// </summary>
         private sealed class SettingsImplementation : ISettings
         {
@@ -77,10 +77,6 @@ namespace Plugin.Settings
 
             private static bool Set(string key, string value)
             {
-                if (Preferences.Get(key, null) == value)
-                {
-                    return false;
-                }
                 Preferences.Set(key, value);
                 return true;
             }
