@@ -19,6 +19,7 @@ using System.Security.Cryptography.X509Certificates;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+using Application = Xamarin.Forms.Application;
 using Platform = Xamarin.Essentials.Platform;
 
 namespace LanriNo.Droid

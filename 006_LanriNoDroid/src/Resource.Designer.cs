@@ -4,6 +4,57 @@ namespace LanriNo.Droid
 {
 	public partial class Resource
 	{
+		public partial class Layout
+		{
+			// aapt resource value: 0x7f0b0000
+			public const int tabs = 2131427328;
+			
+			// aapt resource value: 0x7f0b0001
+			public const int toolbar = 2131427329;
+			
+			static Layout()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Layout()
+			{
+			}
+		}
+
+		public partial class Mipmap
+		{
+			// aapt resource value: 0x7f0d0000
+			public const int icon = 2131558400;
+			
+			// aapt resource value: 0x7f0d0001
+			public const int icon_foreground = 2131558401;
+			
+			static Mipmap()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Mipmap()
+			{
+			}
+		}
+
+		public partial class Raw
+		{
+			// aapt resource value: 0x7f0f0000
+			public const int Alert = 2131689472;
+			
+			static Raw()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Raw()
+			{
+			}
+		}
+
 		public partial class Xml
 		{
 			// aapt resource value: 0x7f110000

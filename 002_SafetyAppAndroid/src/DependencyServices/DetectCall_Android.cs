@@ -1,3 +1,5 @@
+[assembly: Xamarin.Forms.Dependency(typeof(SafetyApp.Android.DependencyServices.DetectCall_Android))]
+
 namespace SafetyApp.Android.DependencyServices
 {
     using SafetyApp.Core.DependencyServices;

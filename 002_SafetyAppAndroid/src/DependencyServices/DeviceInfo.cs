@@ -1,3 +1,5 @@
+[assembly: Xamarin.Forms.Dependency(typeof(SafetyApp.Android.DependencyServices.DeviceInfo))]
+
 namespace SafetyApp.Android.DependencyServices
 {
     using System;

@@ -1,3 +1,5 @@
+[assembly: Xamarin.Forms.Dependency(typeof(SafetyApp.Android.DependencyServices.UpdateInfoThread_Droid))]
+
 namespace SafetyApp.Android.DependencyServices
 {
     using global::Android.App;

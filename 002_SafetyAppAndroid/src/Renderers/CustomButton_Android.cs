@@ -6,6 +6,8 @@ using SafetyApp.Android.Renderers;
 using SafetyApp.Core.Renderers;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(CustomButton), typeof(CustomButton_Android))]
+
 namespace SafetyApp.Android.Renderers
 {
     public class CustomButton_Android : ButtonRenderer

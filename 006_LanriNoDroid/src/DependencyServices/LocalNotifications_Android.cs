@@ -15,6 +15,8 @@ using Xamarin.Essentials;
 using Notification = Android.App.Notification;
 using NotificationCompat = AndroidX.Core.App.NotificationCompat;
 
+[assembly: Xamarin.Forms.Dependency(typeof(LanriNo.Droid.DependencyServices.LocalNotifications_Android))]
+
 namespace LanriNo.Droid.DependencyServices
 {
     public class LocalNotifications_Android : ILocalNotifications

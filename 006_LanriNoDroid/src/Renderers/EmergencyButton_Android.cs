@@ -1,3 +1,5 @@
+[assembly: Xamarin.Forms.ExportRenderer(typeof(SafetyApp.Core.Renderers.EmergencyButton), typeof(LanriNo.Droid.Renderers.EmergencyButton_Android))]
+
 namespace LanriNo.Droid.Renderers
 {
     using Android.Content;
@@ -20,7 +22,7 @@ namespace LanriNo.Droid.Renderers
             {
                 var button = (EmergencyButton)this.Element;
 
-                this.Control.Touch += (object sender, View.TouchEventArgs e2) =>
+                this.Control.Touch += (object sender, Android.Views.View.TouchEventArgs e2) =>
                 {
                     if (e2.Event.Action == MotionEventActions.Down)
                     {

@@ -4,6 +4,8 @@ using Android.Views.InputMethods;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Editor), typeof(LanriNo.Droid.Renderers.MyEditor_Android))]
+
 namespace LanriNo.Droid.Renderers
 {
     public class MyEditor_Android : EditorRenderer

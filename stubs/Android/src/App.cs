@@ -70,7 +70,7 @@ namespace Android.App
         public override Resources Resources => _resources;
     }
 
-    public class Activity : Context
+    public partial class Activity : Context
     {
         public void RunOnUiThread(Action action)
         {
@@ -123,7 +123,7 @@ namespace Android.App
         Max = 5
     }
 
-    public class Notification : Java.Lang.Object
+    public partial class Notification : Java.Lang.Object
     {
         public string ChannelId { get; internal set; }
         public string Title { get; internal set; }
@@ -181,7 +181,7 @@ namespace Android.App
         }
     }
 
-    public class NotificationChannel : Java.Lang.Object
+    public partial class NotificationChannel : Java.Lang.Object
     {
         public NotificationChannel(string id, string name, NotificationImportance importance)
         {
@@ -192,7 +192,7 @@ namespace Android.App
 
         public string Id { get; }
         public string Name { get; }
-        public NotificationImportance Importance { get; }
+        public NotificationImportance Importance { get; set; }
         public string Description { get; set; }
     }
 
@@ -258,6 +258,10 @@ namespace Android.App
                     service = name switch
                     {
                         Context.NotificationService => new NotificationManager(),
+                        Context.AlarmService => new AlarmManager(),
+                        Context.ActivityService => new ActivityManager(),
+                        Context.LocationService => new Android.Locations.LocationManager(),
+                        Context.InputMethodService => new Android.Views.InputMethods.InputMethodManager(),
                         _ => null
                     };
                     s_systemServices[name] = service;

@@ -15,7 +15,7 @@ namespace Android.Content
         AutoCreate = 1
     }
 
-    public class Context : Java.Lang.Object
+    public partial class Context : Java.Lang.Object
     {
         public const string NotificationService = "notification";
         public const string AlarmService = "alarm";
@@ -49,7 +49,7 @@ namespace Android.Content
         public virtual void UnregisterReceiver(BroadcastReceiver receiver) => SystemServer.UnregisterReceiver(receiver);
     }
 
-    public class ComponentName : Java.Lang.Object
+    public partial class ComponentName : Java.Lang.Object
     {
         public ComponentName(Type type)
         {

@@ -151,9 +151,9 @@ namespace Android.Runtime
 
 namespace AndroidX.Core.App
 {
-    public static class NotificationCompat
+    public static partial class NotificationCompat
     {
-        public class Builder : Android.App.Notification.Builder
+        public partial class Builder : Android.App.Notification.Builder
         {
             public Builder(Android.Content.Context context) : base(context)
             {

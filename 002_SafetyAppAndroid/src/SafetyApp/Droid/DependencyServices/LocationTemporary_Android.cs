@@ -5,7 +5,9 @@ using Android.Locations;
 using SafetyApp.Core.DependencyServices;
 using Xamarin.Essentials;
 
-namespace SafetyApp.Droid.DependencyServices
+[assembly: Xamarin.Forms.Dependency(typeof(SafetyApp.Android.DependencyServices.LocationTemporary_Android))]
+
+namespace SafetyApp.Android.DependencyServices
 {
     public class LocationTemporary_Android : ILocationTemporary
     {
