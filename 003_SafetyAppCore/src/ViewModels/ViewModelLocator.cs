@@ -472,15 +472,13 @@ namespace SafetyApp.Core.ViewModels
         }
 
         /// <summary>
-        /// Builds the feature-flag service from the connection string in the embedded settings. It
-        /// reads _appSettingsFactory, so it must run after that field is set; when the factory was
-        /// registered before this locator existed, the field is null here.
+        /// Builds the feature-flag service from the connection string in the registered settings.
         /// </summary>
         private IAppConfigService CreateAzureConfigrationService()
         {
             // The connection string comes from the embedded file, so the settings factory has to
             // exist before any remote flags can be read.
-            var settings = _appSettingsFactory.CreateAppSettings();
+            var settings = AppSettingsFactory.CreateAppSettings();
 
             // Build connects to the configuration store and loads the flags once. Flag values are
             // then fixed for this configuration object until it is rebuilt.

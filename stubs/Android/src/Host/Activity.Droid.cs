@@ -309,7 +309,7 @@ namespace Android
                         Assembly.Load(name);
                     }
                 }
-                catch (BadImageFormatException)
+                catch (Exception ex) when (ex is BadImageFormatException || ex is FileNotFoundException || ex is FileLoadException)
                 {
                 }
             }

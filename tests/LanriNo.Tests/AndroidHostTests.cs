@@ -1,0 +1,85 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Garviro.LanriNo.API.Client.Models;
+using Garviro.LanriNo.API.Client.V1.Models;
+using Garviro.LanriNo.WebApi.Client.Models;
+using Garviro.LanriNo.WebApi.Library.Models;
+using LanriNo.Server;
+using Microsoft.Extensions.Hosting;
+using Xunit;
+
+namespace LanriNo.Tests
+{
+    /// <summary>
+    /// The app started as Android starts it, by the host program in its own process, against the
+    /// stand-in server on a free port, with a fresh device data folder for each test.
+    /// </summary>
+    public sealed class AndroidHostTests : IDisposable
+    {
+        private static readonly string[] s_login =
+        {
+            "type CompanyIdEntry 42", "type UserIdEntry jdoe", "type PasswordEntry secret", "answer OK", "toggle switchTerms", "tap Log in", "tap Skip"
+        };
+
+        private readonly int _port = LoopbackApi.FreePort();
+        private readonly string _data = Directory.CreateTempSubdirectory("lanrino-device").FullName;
+        private readonly IHost _server;
+
+        public AndroidHostTests()
+        {
+            _server = LanriNoServer.Start(_port, Path.Combine(AppContext.BaseDirectory, ServerData.FileName));
+        }
+
+        public void Dispose()
+        {
+            _server.Dispose();
+            Directory.Delete(_data, true);
+        }
+
+        private string RunHost(params string[] commands)
+        {
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            // The host's own build output, beside this project's: bin/<configuration>/net10.0.
+            string hostDll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "LanriNo.Tests"), Path.Combine("stubs", "AndroidHost")), "AndroidHost.dll");
+            foreach (string argument in new[] { hostDll, "--data", _data, "--port", _port.ToString() })
+            {
+                start.ArgumentList.Add(argument);
+            }
+            using var host = Process.Start(start);
+            Task<string> output = host.StandardOutput.ReadToEndAsync();
+            foreach (string command in commands)
+            {
+                host.StandardInput.WriteLine(command);
+            }
+            host.StandardInput.Close();
+            Assert.True(host.WaitForExit(120_000));
+            return output.Result;
+        }
+
+        private static string FirstScreen(string output) => output.Substring(output.IndexOf("== ", StringComparison.Ordinal)).Split("\n> ")[0];
+
+        [Fact]
+        public void FirstStartShowsLoginAndTheStartAfterLoginShowsMainWithTheUsersStatus()
+        {
+            Assert.StartsWith("== LoginPage", FirstScreen(RunHost(s_login)));
+
+            string main = FirstScreen(RunHost());
+
+            Assert.StartsWith("== MainPage", main);
+            Assert.Contains("lblUserName \"Doe, Jane [jdoe]\"", main);
+            Assert.Contains("lblStatus \"Not monitored\"", main);
+        }
+
+        [Fact]
+        public async Task YellowKeyHeldThreeSecondsChecksIn()
+        {
+            RunHost(s_login.Concat(new[] { "key yellow down", "wait 3", "key yellow up" }).ToArray());
+
+            var worker = new Worker($"http://127.0.0.1:{_port}/api/lanrino") { Credentials = new UserCredentials("42", "jdoe", "secret") };
+            Assert.Equal(UserStatus.OK, (await worker.GetUserInfo()).UserStatus);
+        }
+    }
+}
