@@ -9,7 +9,7 @@ using Garviro.Essentials.Models;
 namespace Garviro.Essentials.Manager
 {
     /// <summary>
-    /// Fall detection: a reading above the acceleration threshold opens a window in which ManDown
+    /// Fall detection: a reading below the acceleration threshold opens a window in which ManDown
     /// watches for stillness; stillness combined with a tilt from the pre-fall average raises
     /// FallAndImpact.
     /// </summary>
@@ -71,17 +71,12 @@ namespace Garviro.Essentials.Manager
 
             _acceleration = AngleHelper.VectorLength(coordinate.X, coordinate.Y, coordinate.Z);
 
-            // Above the threshold this stores the zero-timestamp coordinate, so the window check
-            // below fails on this reading. Below it the window stays open for every sample, since
-            // each coordinate's timestamp is the current time.
-            if (_acceleration > _accelerationTreshold)
-            {
-                _accelerationCoordinate = new Coordinate(0, 0, 0, TimeSpan.FromTicks(0));
-                _manDown.Reset();
-            }
-            else
+            // A free-fall reading (below the threshold) opens the window from its timestamp;
+            // later readings keep it open until it runs out.
+            if (_acceleration < _accelerationTreshold)
             {
                 _accelerationCoordinate = coordinate;
+                _manDown.Reset();
             }
 
             // With ManDownTimeThreshold 3000 ms this gives 3/1 + 2 = 5 seconds.

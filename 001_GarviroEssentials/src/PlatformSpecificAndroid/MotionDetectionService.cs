@@ -47,8 +47,7 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
         /// </summary>
         private void _motionManger_MotionEventDetected(object sender, MotionEventArgs e)
         {
-            //thread problem
-            Platform.CurrentActivity.RunOnUiThread(() =>
+            MainThread.BeginInvokeOnMainThread(() =>
         {
             // The action string is the same one OnStartCommand uses to start no-motion detection,
             // so this broadcast and that start command share a name.

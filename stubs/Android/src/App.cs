@@ -72,6 +72,27 @@ namespace Android.App
 
     public class Activity : Context
     {
+        public bool IsFinishing { get; private set; }
+
+        public bool IsDestroyed { get; private set; }
+
+        /// <summary>
+        /// Closes the activity: it is destroyed on the main thread.
+        /// </summary>
+        public void Finish()
+        {
+            IsFinishing = true;
+            Looper.MainLooper.Post(() =>
+            {
+                OnDestroy();
+                IsDestroyed = true;
+            });
+        }
+
+        protected virtual void OnDestroy()
+        {
+        }
+
         public void RunOnUiThread(Action action)
         {
             if (Looper.MyLooper() == Looper.MainLooper)
@@ -420,7 +441,17 @@ namespace Android.App
             Type marker = typeof(T) == typeof(Service) ? typeof(ServiceAttribute) : typeof(BroadcastReceiverAttribute);
             return AppDomain.CurrentDomain.GetAssemblies()
                 .Where(a => a.GetReferencedAssemblies().Any(n => n.Name == typeof(Context).Assembly.GetName().Name))
-                .SelectMany(a => a.GetTypes())
+                .SelectMany(a =>
+                {
+                    try
+                    {
+                        return a.GetTypes();
+                    }
+                    catch (ReflectionTypeLoadException ex)
+                    {
+                        return ex.Types.Where(t => t != null).ToArray();
+                    }
+                })
                 .Where(t => typeof(T).IsAssignableFrom(t) && !t.IsAbstract && t.IsDefined(marker, false));
         }
 

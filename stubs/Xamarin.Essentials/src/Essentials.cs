@@ -18,11 +18,16 @@ namespace Xamarin.Essentials
     {
         public static Context AppContext => Application.Context;
 
-        public static Activity CurrentActivity { get; private set; }
+        private static Activity s_activity;
+
+        /// <summary>
+        /// The activity given to Init, until it is destroyed.
+        /// </summary>
+        public static Activity CurrentActivity => s_activity?.IsDestroyed == true ? null : s_activity;
 
         public static void Init(Activity activity, Bundle bundle)
         {
-            CurrentActivity = activity;
+            s_activity = activity;
         }
     }
 

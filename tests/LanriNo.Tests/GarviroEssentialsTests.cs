@@ -1,0 +1,174 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Android;
+using Android.App;
+using Garviro.Essentials;
+using Garviro.Essentials.Config;
+using Garviro.Essentials.Enums;
+using Garviro.Essentials.Events;
+using Garviro.Essentials.Models;
+using Plugin.Abstractions.Model;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace LanriNo.Tests
+{
+    public class GarviroEssentialsTests
+    {
+        private const double G = 9.81;
+
+        public GarviroEssentialsTests()
+        {
+            DeviceFeed.DataDirectory = Path.Combine(Path.GetTempPath(), "lanrino-essentials-" + Guid.NewGuid().ToString("N"));
+            Platform.Init(new Activity(), null);
+        }
+
+        [Fact]
+        public async Task ManDownRaisesManDown()
+        {
+            Task<MotionType> detected = NextMotionAsync();
+            MotionDetection.StartManDown(TimeSpan.FromMilliseconds(300));
+            DeviceFeed.WaitForIdle();
+
+            Feed(10, 60, 0, 0, G);
+
+            Assert.Equal(MotionType.ManDown, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
+            MotionDetection.StopManDown();
+            DeviceFeed.WaitForIdle();
+        }
+
+        /// <summary>
+        /// The app is closed (its activity destroyed) once detection runs, as when the phone is in
+        /// a pocket.
+        /// </summary>
+        [Fact]
+        public async Task ShakeWithTheAppClosedRaisesShakeForEmergency()
+        {
+            Task<MotionType> detected = NextMotionAsync();
+            MotionDetection.StartShakeForEmergency();
+            DeviceFeed.WaitForIdle();
+            Platform.CurrentActivity.Finish();
+            DeviceFeed.WaitForIdle();
+
+            Feed(5, 400, 4 * G, 0, 0);
+
+            Assert.Equal(MotionType.ShakeForEmergency, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
+            MotionDetection.StopShakeForEmergency();
+            DeviceFeed.WaitForIdle();
+        }
+
+        [Fact]
+        public async Task FallThenLyingStillRaisesFallDetection()
+        {
+            Task<MotionType> detected = NextMotionAsync();
+            MotionDetection.StartFallDetection(0.05, 120);
+            DeviceFeed.WaitForIdle();
+
+            Feed(15, 50, 0, G, 0);
+            Feed(3, 50, 0, 0.2, 0);
+            Feed(1, 50, 0, -4 * G, 2 * G);
+            Feed(40, 100, 0, -G, 0.5);
+
+            Assert.Equal(MotionType.FallDetection, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
+            MotionDetection.StopFallDetection();
+            DeviceFeed.WaitForIdle();
+        }
+
+        [Fact]
+        public async Task FedFixReachesLocationReceived()
+        {
+            var received = new TaskCompletionSource<GpsLocationData>();
+            EventHandler<GpsLocationEventArgs> handler = (s, e) => received.TrySetResult(e.LocationData);
+            GpsDevice.LocationReceived += handler;
+            await GpsDevice.StartTrackingAsync(new GpsConfig { Id = "test", LocationRequestIntervalInMilliseconds = 1000, Priority = 100 });
+            DeviceFeed.WaitForIdle();
+
+            DeviceFeed.FeedLocation(47.3769, 8.5417);
+
+            GpsLocationData fix = await received.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            GpsDevice.LocationReceived -= handler;
+            GpsDevice.StopTracking();
+            Assert.Equal(47.3769, fix.Latitude, 4);
+            Assert.Equal(8.5417, fix.Longitude, 4);
+        }
+
+        [Fact]
+        public async Task PanicButtonClickAndLongPressRaiseCheckinAndEmergency()
+        {
+            BlePeripheral button = DeviceFeed.AddBlePeripheral("V.ALRT " + Guid.NewGuid().ToString("N"));
+            button.SetValue(VALRT.ButtonService, VALRT.ButtonCharacteristic, 0);
+            button.SetValue(VALRT.BatteryService, VALRT.BatteryLevelCharacteristic, 80);
+            await BluetoothDevices.StartBackgroundThreadAsync();
+            DeviceFeed.WaitForIdle();
+            var discovered = new TaskCompletionSource<BluetoothDeviceMetadata>();
+            BluetoothDevices.DeviceDiscovered += (s, e) =>
+            {
+                if (e.Device.Id == button.Id)
+                {
+                    discovered.TrySetResult(e.Device);
+                }
+            };
+            var actions = new List<ActionType>();
+            BluetoothDevices.ActionDiscovered += (s, e) =>
+            {
+                if (e.DeviceName == button.Name)
+                {
+                    actions.Add(e.ActionName);
+                }
+            };
+
+            Task scan = BluetoothDevices.StartScanningAsync();
+            BluetoothDeviceMetadata found = await discovered.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            await BluetoothDevices.StopScanningAsync();
+            await scan;
+            await BluetoothDevices.ConnectBLDeviceAsync(found);
+            button.SetValue(VALRT.ButtonService, VALRT.ButtonCharacteristic, VALRT.Click);
+            button.SetValue(VALRT.ButtonService, VALRT.ButtonCharacteristic, VALRT.LongPress);
+
+            Assert.Equal(80, found.BatteryLevel);
+            Assert.Equal(new[] { ActionType.Checkin, ActionType.Emergency }, actions);
+        }
+
+        [Fact]
+        public async Task PushMessageReachesPushNotificationReceived()
+        {
+            var received = new TaskCompletionSource<IDictionary<string, string>>();
+            EventHandler<PushNotificationEventArgs> handler = (s, e) => received.TrySetResult(e.PushNotificationContent);
+            PushNotifications.PushNotificationReceived += handler;
+
+            DeviceFeed.FeedPush(new Dictionary<string, string> { ["notificationtype"] = "ReportDue" });
+
+            IDictionary<string, string> content = await received.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            PushNotifications.PushNotificationReceived -= handler;
+            Assert.Equal("ReportDue", content["notificationtype"]);
+        }
+
+        private static Task<MotionType> NextMotionAsync()
+        {
+            var detected = new TaskCompletionSource<MotionType>();
+            EventHandler<MotionEventArgs> handler = null;
+            handler = (s, e) =>
+            {
+                MotionDetection.MotionEventDetected -= handler;
+                detected.TrySetResult(e.Motion);
+            };
+            MotionDetection.MotionEventDetected += handler;
+            return detected.Task;
+        }
+
+        /// <summary>
+        /// Feeds the same accelerometer reading (m/s²) count times, pausing between readings.
+        /// </summary>
+        private static void Feed(int count, int pauseMilliseconds, double x, double y, double z)
+        {
+            for (int i = 0; i < count; i++)
+            {
+                DeviceFeed.FeedAccelerometer(x, y, z);
+                Thread.Sleep(pauseMilliseconds);
+            }
+        }
+    }
+}
