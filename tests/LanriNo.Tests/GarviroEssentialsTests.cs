@@ -7,6 +7,7 @@ using Android;
 using Android.App;
 using Garviro.Essentials;
 using Garviro.Essentials.Config;
+using Garviro.Essentials.Constants;
 using Garviro.Essentials.Enums;
 using Garviro.Essentials.Events;
 using Garviro.Essentials.Models;
@@ -99,8 +100,8 @@ namespace LanriNo.Tests
         public async Task PanicButtonClickAndLongPressRaiseCheckinAndEmergency()
         {
             BlePeripheral button = DeviceFeed.AddBlePeripheral("V.ALRT " + Guid.NewGuid().ToString("N"));
-            button.SetValue(VALRT.ButtonService, VALRT.ButtonCharacteristic, 0);
-            button.SetValue(VALRT.BatteryService, VALRT.BatteryLevelCharacteristic, 80);
+            button.SetValue(VALRTConstants.ButtonService, VALRTConstants.ButtonCharacteristic, 0);
+            button.SetValue(VALRTConstants.BatteryService, VALRTConstants.BatteryLevelCharacteristic, 80);
             await BluetoothDevices.StartBackgroundThreadAsync();
             DeviceFeed.WaitForIdle();
             var discovered = new TaskCompletionSource<BluetoothDeviceMetadata>();
@@ -125,8 +126,8 @@ namespace LanriNo.Tests
             await BluetoothDevices.StopScanningAsync();
             await scan;
             await BluetoothDevices.ConnectBLDeviceAsync(found);
-            button.SetValue(VALRT.ButtonService, VALRT.ButtonCharacteristic, VALRT.Click);
-            button.SetValue(VALRT.ButtonService, VALRT.ButtonCharacteristic, VALRT.LongPress);
+            button.SetValue(VALRTConstants.ButtonService, VALRTConstants.ButtonCharacteristic, VALRTConstants.Click);
+            button.SetValue(VALRTConstants.ButtonService, VALRTConstants.ButtonCharacteristic, VALRTConstants.LongPress);
 
             Assert.Equal(80, found.BatteryLevel);
             Assert.Equal(new[] { ActionType.Checkin, ActionType.Emergency }, actions);

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Garviro.Essentials.Events;
+using static Garviro.Essentials.Constants.VALRTConstants;
 using Plugin.Abstractions.Model;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.EventArgs;
@@ -14,18 +15,6 @@ namespace Garviro.Essentials.Models
     /// </summary>
     public class VALRT : IBluetoothDevice
     {
-        public const string NamePrefix = "V.ALRT";
-        public const byte Click = 0x01;
-        public const byte LongPress = 0x02;
-        public const byte Acknowledge = 0x03;
-        public const byte AcknowledgeClearLED = 0x04;
-        public const byte AlertOn = 0x05;
-        public const byte AlertOff = 0x06;
-        public static readonly Guid ButtonService = new Guid("6c0e0001-2b4f-4a3e-9d5b-6c616e72694e");
-        public static readonly Guid ButtonCharacteristic = new Guid("6c0e0002-2b4f-4a3e-9d5b-6c616e72694e");
-        public static readonly Guid BatteryService = new Guid("0000180f-0000-1000-8000-00805f9b34fb");
-        public static readonly Guid BatteryLevelCharacteristic = new Guid("00002a19-0000-1000-8000-00805f9b34fb");
-
         private readonly IAdapter _adapter;
         private ICharacteristic _button;
 
