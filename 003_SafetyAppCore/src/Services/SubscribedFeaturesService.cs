@@ -3,6 +3,7 @@ using SafetyApp.Core.Models;
 using SafetyApp.Core.Helpers;
 using System;
 using System.Threading.Tasks;
+using Garviro.Essentials.Constants;
 using Garviro.Essentials.Models;
 using Xamarin.Essentials;
 using Xamarin.Forms;
