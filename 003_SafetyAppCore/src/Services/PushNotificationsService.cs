@@ -4,6 +4,7 @@ using SafetyApp.Core.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Garviro.Essentials;
 using Garviro.Essentials.Models;
 using Xamarin.Essentials;
 
@@ -43,6 +44,7 @@ namespace SafetyApp.Core.Services
         "data"
       };
       _pushNotificationsProcessor = pushNotificationsProcessor;
+      PushNotifications.PushNotificationReceived += async (sender, args) => await _pushNotificationsProcessor.ProcessNotificationAsync(args);
     }
 
     public async Task<IPushNotificationsTaskResult> RegisterPushNotificationsAsync(string uniqueUserId)
@@ -63,7 +65,7 @@ namespace SafetyApp.Core.Services
         {
           // The registered flag is set only after success, so a failed attempt is retried on the
           // next call.
-          throw result.Error;
+          return result;
         }
 
         _storage.PushNotificationsRegistered = true;

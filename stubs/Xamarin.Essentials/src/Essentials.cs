@@ -28,6 +28,9 @@ namespace Xamarin.Essentials
         public static void Init(Activity activity, Bundle bundle)
         {
             s_activity = activity;
+            // The device's Firebase hands the app its token, one per install (data folder), when
+            // the app starts.
+            DeviceFeed.FeedPushToken(Convert.ToHexString(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(DeviceFeed.DataDirectory))));
         }
     }
 
