@@ -5,15 +5,13 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading;
 using Android;
 using Android.Content;
 using Android.OS;
 using Android.Telephony;
 using GalaSoft.MvvmLight.Ioc;
-using Garviro.Essentials.Models;
+using Garviro.Essentials.Constants;
 using SafetyApp.Core.Renderers;
 using SafetyApp.Core.Services;
 using Xamarin.Forms;
@@ -55,8 +53,6 @@ namespace LanriNo.AndroidHost
                 }
             });
             Console.WriteLine($"device data: {DeviceFeed.DataDirectory}; launching {DeviceHost.Launch().FullName}");
-            // Firebase hands the app its device token when it starts.
-            DeviceFeed.FeedPushToken("fcm-" + Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(DeviceFeed.DataDirectory))));
             Settle();
             Console.Write(Screen.Print(s_alerts));
             string line;
@@ -200,17 +196,17 @@ namespace LanriNo.AndroidHost
             switch (action)
             {
                 case "add":
-                    button.Write(VALRT.ButtonService, VALRT.ButtonCharacteristic, new byte[] { 0 });
-                    button.Write(VALRT.BatteryService, VALRT.BatteryLevelCharacteristic, new byte[] { 100 });
+                    button.Write(VALRTConstants.ButtonService, VALRTConstants.ButtonCharacteristic, new byte[] { 0 });
+                    button.Write(VALRTConstants.BatteryService, VALRTConstants.BatteryLevelCharacteristic, new byte[] { 100 });
                     break;
                 case "click":
-                    button.SetValue(VALRT.ButtonService, VALRT.ButtonCharacteristic, VALRT.Click);
+                    button.SetValue(VALRTConstants.ButtonService, VALRTConstants.ButtonCharacteristic, VALRTConstants.Click);
                     break;
                 case "longpress":
-                    button.SetValue(VALRT.ButtonService, VALRT.ButtonCharacteristic, VALRT.LongPress);
+                    button.SetValue(VALRTConstants.ButtonService, VALRTConstants.ButtonCharacteristic, VALRTConstants.LongPress);
                     break;
                 case "battery":
-                    button.SetValue(VALRT.BatteryService, VALRT.BatteryLevelCharacteristic, level);
+                    button.SetValue(VALRTConstants.BatteryService, VALRTConstants.BatteryLevelCharacteristic, level);
                     break;
                 case "off":
                     button.Leave();

@@ -74,19 +74,15 @@ namespace Android.App
     {
         public bool IsFinishing { get; private set; }
 
-        public bool IsDestroyed { get; private set; }
+        public bool IsDestroyed { get; internal set; }
 
         /// <summary>
-        /// Closes the activity: it is destroyed on the main thread.
+        /// Closes the activity: it leaves the activity stack and is destroyed on the main thread.
         /// </summary>
         public void Finish()
         {
             IsFinishing = true;
-            Looper.MainLooper.Post(() =>
-            {
-                OnDestroy();
-                IsDestroyed = true;
-            });
+            DeviceHost.Finish(this);
         }
 
         protected virtual void OnDestroy()

@@ -30,8 +30,6 @@ namespace Android.App
     {
         internal bool Resumed { get; set; }
 
-        internal bool Finishing { get; private set; }
-
         public Intent Intent { get; internal set; }
 
         protected virtual void OnCreate(Bundle savedInstanceState)
@@ -50,10 +48,6 @@ namespace Android.App
         {
         }
 
-        protected virtual void OnDestroy()
-        {
-        }
-
         protected virtual void OnNewIntent(Intent intent)
         {
         }
@@ -66,12 +60,6 @@ namespace Android.App
 
         public virtual void OnBackPressed() => Finish();
 
-        public void Finish()
-        {
-            Finishing = true;
-            DeviceHost.Finish(this);
-        }
-
         internal void Create() => OnCreate(null);
 
         internal void Start() => OnStart();
@@ -80,7 +68,11 @@ namespace Android.App
 
         internal void Pause() => OnPause();
 
-        internal void Destroy() => OnDestroy();
+        internal void Destroy()
+        {
+            OnDestroy();
+            IsDestroyed = true;
+        }
 
         internal void NewIntent(Intent intent) => OnNewIntent(intent);
     }
@@ -341,12 +333,12 @@ namespace Android
                     s_stack.Add(activity);
                 }
                 activity.Create();
-                if (!activity.Finishing)
+                if (!activity.IsFinishing)
                 {
                     activity.Start();
                     ResumeTop();
                 }
-                if (top != null && !top.Finishing && top.GetType().GetCustomAttribute<Android.App.ActivityAttribute>()?.NoHistory == true)
+                if (top != null && !top.IsFinishing && top.GetType().GetCustomAttribute<Android.App.ActivityAttribute>()?.NoHistory == true)
                 {
                     top.Finish();
                 }
@@ -360,10 +352,11 @@ namespace Android
                 bool wasTop = activity == Top;
                 lock (s_stack)
                 {
-                    if (!s_stack.Remove(activity))
-                    {
-                        return;
-                    }
+                    s_stack.Remove(activity);
+                }
+                if (activity.IsDestroyed)
+                {
+                    return;
                 }
                 if (activity.Resumed)
                 {
