@@ -1,5 +1,5 @@
 // The phone's accelerometer for the host: single readings, or short recorded motions (a shake, a
-// fall, lying still) fed at the sensor's rate.
+// fall, lying still) fed at the sensor's pace.
 using System;
 using System.Threading;
 using Android;
@@ -8,10 +8,10 @@ namespace LanriNo.AndroidHost
 {
     internal static class Motion
     {
-        private const double Gravity = 9.81;
+        private const double G = 9.81;
 
         /// <summary>
-        /// X Y Z [N] (m/s², N readings 20 ms apart), or shake|fall|still [SECONDS].
+        /// X Y Z [N] (m/s², N readings 50 ms apart), or shake|fall|still [SECONDS].
         /// </summary>
         public static void Feed(string[] args)
         {
@@ -19,33 +19,34 @@ namespace LanriNo.AndroidHost
             switch (args[0])
             {
                 case "shake":
-                    // A hard shake: about 3 g back and forth along x, four swings a second.
-                    Repeat(Math.Max(seconds, 2), t => (3 * Gravity * Math.Sin(t * 8 * Math.PI), 0, Gravity));
+                    // Hard swings of 4 g along x, five a second.
+                    for (int i = 0; i < Math.Max(seconds, 2) * 5; i++)
+                    {
+                        Repeat(1, 200, i % 2 == 0 ? 4 * G : -4 * G, 0, 0);
+                    }
                     break;
                 case "fall":
-                    // Free fall for 0.4 s, an impact of about 6 g, then lying flat and still.
-                    Repeat(0.4, t => (0, 0, 0.3));
-                    Repeat(0.1, t => (2 * Gravity, 1 * Gravity, 6 * Gravity));
-                    Repeat(Math.Max(seconds, 2), t => (0, 0, Gravity));
+                    // Upright, a short free fall, an impact of about 4 g, then lying flat and still.
+                    Repeat(15, 50, 0, G, 0);
+                    Repeat(3, 50, 0, 0.2, 0);
+                    Repeat(1, 50, 0, -4 * G, 2 * G);
+                    Repeat((int)(Math.Max(seconds, 4) * 10), 100, 0, -G, 0.5);
                     break;
                 case "still":
-                    Repeat(Math.Max(seconds, 1), t => (0, 0, Gravity));
+                    Repeat((int)(Math.Max(seconds, 1) * 10), 100, 0, 0, G);
                     break;
                 default:
-                    double x = double.Parse(args[0]), y = double.Parse(args[1]), z = double.Parse(args[2]);
-                    int count = args.Length > 3 ? int.Parse(args[3]) : 1;
-                    Repeat(count * 0.02, t => (x, y, z));
+                    Repeat(args.Length > 3 ? int.Parse(args[3]) : 1, 50, double.Parse(args[0]), double.Parse(args[1]), double.Parse(args[2]));
                     break;
             }
         }
 
-        private static void Repeat(double seconds, Func<double, (double X, double Y, double Z)> reading)
+        private static void Repeat(int count, int pauseMilliseconds, double x, double y, double z)
         {
-            for (double t = 0; t < seconds - 1e-9; t += 0.02)
+            for (int i = 0; i < count; i++)
             {
-                (double x, double y, double z) = reading(t);
                 DeviceFeed.FeedAccelerometer(x, y, z);
-                Thread.Sleep(20);
+                Thread.Sleep(pauseMilliseconds);
             }
         }
     }

@@ -112,7 +112,7 @@ namespace LanriNo.AndroidHost
                     break;
                 case "press":
                 case "release":
-                    OnMain(() => Screen.Press(Screen.Find<Button>(rest), word[0] == "press"));
+                    OnMain(() => Screen.Press(rest, word[0] == "press"));
                     break;
                 case "select":
                     OnMain(() => Screen.Select(Screen.Find<ListView>(word[1]), string.Join(' ', word.Skip(2))));

@@ -68,7 +68,7 @@ namespace LanriNo.AndroidHost
             Dictionary<Element, string> names = Names(page);
             foreach (Element view in Views(page))
             {
-                string line = Line(view, NameOf(view, names) ?? (view.Parent is Layout ? NameOf(view.Parent, names) : null));
+                string line = Line(view, NameOf(view, names) ?? (view is InputView && view.Parent is Layout ? NameOf(view.Parent, names) : null));
                 if (line != null)
                 {
                     text.AppendLine("  " + line);
@@ -91,9 +91,12 @@ namespace LanriNo.AndroidHost
                 ListView list => $"list {id}{string.Concat(Rows(list).Select(r => $"\n    - {r}"))}",
                 ActivityIndicator busy => busy.IsRunning ? $"busy {id}".TrimEnd() : null,
                 ProgressBar bar => $"progress {id}{bar.Progress:P0}",
+                Image image when image.GestureRecognizers.Count > 0 => $"image {id}{ImageName(image)} (tap)",
                 _ => null
             };
         }
+
+        private static string ImageName(Image image) => (image.Source as FileImageSource)?.File;
 
         private static string TextOf(Label label) => label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
 
@@ -190,7 +193,7 @@ namespace LanriNo.AndroidHost
                     ((IButtonController)button).SendClicked();
                     return;
                 }
-                if (view is Xamarin.Forms.View tappable && (named || (view is Label l && TextOf(l) == target)) && tappable.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
+                if (view is Xamarin.Forms.View tappable && (named || (view is Label l && TextOf(l) == target) || (view is Image i && ImageName(i) == target)) && tappable.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer tap)
                 {
                     tap.SendTapped(tappable);
                     return;
@@ -210,10 +213,23 @@ namespace LanriNo.AndroidHost
             ((IMenuItemController)item).Activate();
         }
 
+        private static Button s_pressed;
+
         /// <summary>
-        /// A finger down or up on a button; the emergency button gets it as its renderer passes it on.
+        /// A finger down on the named button, or up from it (or from the button it went down on,
+        /// when that one has left the screen).
         /// </summary>
-        public static void Press(Button button, bool down)
+        public static void Press(string name, bool down)
+        {
+            Button button = down || s_pressed == null ? Find<Button>(name) : s_pressed;
+            s_pressed = down ? button : null;
+            Press(button, down);
+        }
+
+        /// <summary>
+        /// The emergency button gets the touch as its renderer passes it on.
+        /// </summary>
+        private static void Press(Button button, bool down)
         {
             if (button is EmergencyButton emergency)
             {
