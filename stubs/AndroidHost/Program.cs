@@ -54,7 +54,7 @@ namespace LanriNo.AndroidHost
             });
             Console.WriteLine($"device data: {DeviceFeed.DataDirectory}; launching {DeviceHost.Launch().FullName}");
             Settle();
-            Console.Write(Screen.Print(s_alerts));
+            PrintScreen();
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -76,7 +76,7 @@ namespace LanriNo.AndroidHost
                     Console.WriteLine($"! {ex.GetBaseException().Message}");
                 }
                 Settle();
-                Console.Write(Screen.Print(s_alerts));
+                PrintScreen();
             }
             DeviceHost.Quit();
             Settle();
@@ -214,6 +214,13 @@ namespace LanriNo.AndroidHost
             }
         }
 
+        private static void PrintScreen()
+        {
+            string screen = null;
+            OnMain(() => screen = Screen.Describe());
+            Console.Write(screen + Screen.Alerts(s_alerts));
+        }
+
         private static void OnMain(Action action)
         {
             Exception error = null;
@@ -246,7 +253,15 @@ namespace LanriNo.AndroidHost
             var quiet = Stopwatch.StartNew();
             while (clock.Elapsed < TimeSpan.FromSeconds(20) && quiet.ElapsedMilliseconds < 300)
             {
-                DeviceFeed.WaitForIdle(20000);
+                try
+                {
+                    DeviceFeed.WaitForIdle(20000);
+                }
+                catch (TimeoutException)
+                {
+                    Console.WriteLine("! the main thread is busy");
+                    return;
+                }
                 if (Volatile.Read(ref s_requests) > 0)
                 {
                     quiet.Restart();

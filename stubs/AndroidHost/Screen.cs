@@ -30,13 +30,12 @@ namespace LanriNo.AndroidHost
             return page;
         }
 
-        public static string Print(IEnumerable<AlertArguments> alerts)
+        /// <summary>
+        /// The open alerts; the screen itself is read on the main thread.
+        /// </summary>
+        public static string Alerts(IEnumerable<AlertArguments> alerts)
         {
             var text = new StringBuilder();
-            string result = null;
-            DeviceFeed.RunOnMainThread(() => result = Describe());
-            DeviceFeed.WaitForIdle();
-            text.Append(result);
             lock (alerts)
             {
                 foreach (AlertArguments alert in alerts)
@@ -47,7 +46,7 @@ namespace LanriNo.AndroidHost
             return text.ToString();
         }
 
-        private static string Describe()
+        public static string Describe()
         {
             var text = new StringBuilder();
             Page page = Top();
@@ -55,7 +54,10 @@ namespace LanriNo.AndroidHost
             {
                 return "== (no app on screen) ==\n";
             }
-            text.AppendLine($"== {page.GetType().Name} \"{page.Title}\"{(DeviceHost.Foreground ? "" : " (in the background)")} ==");
+            string name = page.Parent is MultiPage<ContentPage> slides
+                ? $"{slides.GetType().Name} {slides.Children.IndexOf((ContentPage)page) + 1}/{slides.Children.Count}"
+                : page.GetType().Name;
+            text.AppendLine($"== {name} \"{page.Title}\"{(DeviceHost.Foreground ? "" : " (in the background)")} ==");
             List<ToolbarItem> items = page.ToolbarItems.ToList();
             if (items.Any(i => i.Order != ToolbarItemOrder.Secondary))
             {
@@ -203,6 +205,13 @@ namespace LanriNo.AndroidHost
                     span.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(label);
                     return;
                 }
+            }
+            Button rowButton = Views(page).OfType<ListView>().SelectMany(l => ((ITemplatedItemsView<Cell>)l).TemplatedItems).OfType<ViewCell>()
+                .SelectMany(c => Views(c.View)).OfType<Button>().FirstOrDefault(b => b.Text == target && b.IsEnabled);
+            if (rowButton != null)
+            {
+                ((IButtonController)rowButton).SendClicked();
+                return;
             }
             Menu(target);
         }
