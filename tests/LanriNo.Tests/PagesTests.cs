@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Garviro.LanriNo.API.Client.Models;
+using Garviro.LanriNo.API.Client.V1.Models;
+using Garviro.LanriNo.WebApi.Library.Models;
+using LanriNo.Server;
+using LanriNo.Views;
+using SafetyApp.Core.Abstractions;
+using SafetyApp.Core.DependencyServices;
+using SafetyApp.Core.MessagingCenterClasses;
+using SafetyApp.Core.Models;
+using SafetyApp.Core.Renderers;
+using SafetyApp.Core.Resources;
+using Xamarin.Forms;
+using Xunit;
+
+namespace LanriNo.Tests
+{
+    /// <summary>
+    /// The pages as App shows them: Forms.Init's platform on the main looper, then App, with the
+    /// three Android dependency services App's start resolves (the Android app registers its own).
+    /// </summary>
+    [Collection(nameof(Storage))]
+    public class PagesTests
+    {
+        private sealed class UpdateInfoThread : IUpdateInfoThread
+        {
+            public void Start() { }
+            public void Stop() { }
+        }
+
+        private sealed class LocalNotifications : ILocalNotifications
+        {
+            public bool PermissionGranted() => true;
+            public void Push(string title, string description, NotificationType notificationType, TimeSpan interval) { }
+            public void RemoveLocalNotifications() { }
+        }
+
+        private sealed class Localize : ILocalize
+        {
+            public CultureInfo GetCurrentCultureInfo() => CultureInfo.InvariantCulture;
+            public void SetLocale(CultureInfo ci) { }
+        }
+
+        private static IDisposable s_server;
+
+        private static readonly Lazy<App> s_app = new Lazy<App>(() =>
+        {
+            // App's start loads the feature flags from the stand-in server at the embedded
+            // settings' address; one already listening there serves as well.
+            try { s_server = LanriNoServer.Start(5080, Path.Combine(AppContext.BaseDirectory, ServerData.FileName)); }
+            catch (IOException) { }
+            Forms.Init(null, null);
+            DependencyService.Register<IUpdateInfoThread, UpdateInfoThread>();
+            DependencyService.Register<ILocalNotifications, LocalNotifications>();
+            DependencyService.Register<ILocalize, Localize>();
+            Storage.Instance.FirstVisit = true;
+            return OnMainAsync(() => new App()).Result;
+        });
+
+        private static Task<T> OnMainAsync<T>(Func<T> func)
+        {
+            var done = new TaskCompletionSource<T>();
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                try { done.SetResult(func()); }
+                catch (Exception ex) { done.SetException(ex); }
+            });
+            return done.Task;
+        }
+
+        private static async Task UntilAsync(Func<bool> condition)
+        {
+            for (var i = 0; i < 100 && !await OnMainAsync(condition); i++)
+                await Task.Delay(100);
+            Assert.True(await OnMainAsync(condition));
+        }
+
+        private static IEnumerable<Element> Descendants(Element element) =>
+            ((IElementController)element).LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
+
+        private static Page ShowRoot(string pageKey) => OnMainAsync(() =>
+        {
+            App.Locator.Navigation.SetRootPage(pageKey);
+            var page = ((NavigationPage)s_app.Value.MainPage).CurrentPage;
+            page.SendAppearing();
+            return page;
+        }).Result;
+
+        [Fact]
+        public async Task LoginButtonIsEnabledOnlyWithAllFieldsAndTheTerms()
+        {
+            var app = s_app.Value;
+            var page = await OnMainAsync(() => ((NavigationPage)app.MainPage).CurrentPage);
+            Assert.IsType<LoginPage>(page);
+            var entries = Descendants(page).OfType<Entry>().ToList();
+            var terms = Descendants(page).OfType<CustomSwitch>().Single();
+            var login = Descendants(page).OfType<CustomButton>().Single();
+
+            await OnMainAsync(() =>
+            {
+                entries[0].Text = "42";
+                entries[1].Text = "jdoe";
+                entries[2].Text = "secret";
+                return terms.IsToggled = true;
+            });
+            Assert.Equal("jdoe", Storage.Instance.UserID);
+            Assert.True(await OnMainAsync(() => login.IsEnabled));
+
+            Assert.False(await OnMainAsync(() => { entries[2].Text = ""; return login.IsEnabled; }));
+            Assert.True(await OnMainAsync(() => { entries[2].Text = "secret"; return login.IsEnabled; }));
+            Assert.False(await OnMainAsync(() => { terms.IsToggled = false; return login.IsEnabled; }));
+        }
+
+        [Fact]
+        public async Task MainPageShowsTheStatusAndNextCheckinFromTheServer()
+        {
+            _ = s_app.Value;
+            var url = App.Locator.AppSettingsFactory.CreateAppSettings().LanriNoAPIUrl;
+            await new Worker(url) { Credentials = new UserCredentials("42", "jdoe", "secret") }.Checkin();
+            Storage.Instance.CompanyID = "42";
+            Storage.Instance.UserID = "jdoe";
+            Storage.Instance.Password = "secret";
+            Storage.Instance.Worker = new Worker(url);
+            var page = (MainPage)ShowRoot("MainPage");
+            Label Label(string name) => page.FindByName<Label>(name);
+
+            MessagingCenter.Send(new UpdateInfoMessage(), "UpdateInfoMessage");
+
+            await UntilAsync(() => Label("lblStatus").Text == AppResources.StatusCheckinRequired);
+            await UntilAsync(() => Label("lblNextCheckinTimeLeft").Text?.StartsWith("59m") == true);
+            Assert.Contains(DateTime.Now.AddMinutes(60).ToString("HH:mm"), Label("lblNextCheckinDateTime").Text);
+            Assert.Contains("jdoe", Label("lblUserName").Text);
+        }
+
+        [Fact]
+        public async Task MotionPageCountsDownAndOkReturnsToMain()
+        {
+            _ = s_app.Value;
+            var page = (MotionDetectionPage)ShowRoot("MotionDetectionPage");
+            var countdown = page.FindByName<Label>("lblCountdown");
+
+            await UntilAsync(() => int.Parse(countdown.Text) < 20);
+
+            await OnMainAsync(() => { ((IButtonController)page.FindByName<Button>("buttonOK")).SendClicked(); return 0; });
+
+            await UntilAsync(() => ((NavigationPage)s_app.Value.MainPage).CurrentPage is MainPage);
+        }
+    }
+}
