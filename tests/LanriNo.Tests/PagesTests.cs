@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Garviro.LanriNo.API.Client.Models;
 using Garviro.LanriNo.API.Client.V1.Models;
 using Garviro.LanriNo.WebApi.Library.Models;
+using GalaSoft.MvvmLight.Ioc;
 using LanriNo.Server;
 using LanriNo.Views;
 using SafetyApp.Core.Abstractions;
@@ -21,11 +22,12 @@ using Xunit;
 namespace LanriNo.Tests
 {
     /// <summary>
-    /// The pages as App shows them: Forms.Init's platform on the main looper, then App, with the
-    /// three Android dependency services App's start resolves (the Android app registers its own).
+    /// Starts App as MainActivity does: Forms.Init's platform on the main looper, the three Android
+    /// dependency services App's start resolves (the Android app registers its own), then App,
+    /// against the stand-in server at the embedded settings' address (one already listening there
+    /// serves as well). SimpleIoc is process-wide, so it is emptied before and after.
     /// </summary>
-    [Collection(nameof(Storage))]
-    public class PagesTests
+    public sealed class AppStart : IDisposable
     {
         private sealed class UpdateInfoThread : IUpdateInfoThread
         {
@@ -46,23 +48,38 @@ namespace LanriNo.Tests
             public void SetLocale(CultureInfo ci) { }
         }
 
-        private static IDisposable s_server;
+        private readonly IDisposable _server;
 
-        private static readonly Lazy<App> s_app = new Lazy<App>(() =>
+        public AppStart()
         {
-            // App's start loads the feature flags from the stand-in server at the embedded
-            // settings' address; one already listening there serves as well.
-            try { s_server = LanriNoServer.Start(5080, Path.Combine(AppContext.BaseDirectory, ServerData.FileName)); }
+            try { _server = LanriNoServer.Start(LanriNoServer.DefaultPort, Path.Combine(AppContext.BaseDirectory, ServerData.FileName)); }
             catch (IOException) { }
             Forms.Init(null, null);
             DependencyService.Register<IUpdateInfoThread, UpdateInfoThread>();
             DependencyService.Register<ILocalNotifications, LocalNotifications>();
             DependencyService.Register<ILocalize, Localize>();
+            SimpleIoc.Default.Reset();
             Storage.Instance.FirstVisit = true;
-            return OnMainAsync(() => new App()).Result;
-        });
+            App = PagesTests.OnMainAsync(() => new App()).Result;
+        }
 
-        private static Task<T> OnMainAsync<T>(Func<T> func)
+        public App App { get; }
+
+        public void Dispose()
+        {
+            SimpleIoc.Default.Reset();
+            _server?.Dispose();
+        }
+    }
+
+    [Collection(nameof(Storage))]
+    public class PagesTests : IClassFixture<AppStart>
+    {
+        private readonly App _app;
+
+        public PagesTests(AppStart start) => _app = start.App;
+
+        internal static Task<T> OnMainAsync<T>(Func<T> func)
         {
             var done = new TaskCompletionSource<T>();
             Device.BeginInvokeOnMainThread(() =>
@@ -83,10 +100,10 @@ namespace LanriNo.Tests
         private static IEnumerable<Element> Descendants(Element element) =>
             ((IElementController)element).LogicalChildren.SelectMany(child => new[] { child }.Concat(Descendants(child)));
 
-        private static Page ShowRoot(string pageKey) => OnMainAsync(() =>
+        private Page ShowRoot(string pageKey) => OnMainAsync(() =>
         {
             App.Locator.Navigation.SetRootPage(pageKey);
-            var page = ((NavigationPage)s_app.Value.MainPage).CurrentPage;
+            var page = ((NavigationPage)_app.MainPage).CurrentPage;
             page.SendAppearing();
             return page;
         }).Result;
@@ -94,8 +111,7 @@ namespace LanriNo.Tests
         [Fact]
         public async Task LoginButtonIsEnabledOnlyWithAllFieldsAndTheTerms()
         {
-            var app = s_app.Value;
-            var page = await OnMainAsync(() => ((NavigationPage)app.MainPage).CurrentPage);
+            var page = await OnMainAsync(() => ((NavigationPage)_app.MainPage).CurrentPage);
             Assert.IsType<LoginPage>(page);
             var entries = Descendants(page).OfType<Entry>().ToList();
             var terms = Descendants(page).OfType<CustomSwitch>().Single();
@@ -119,7 +135,6 @@ namespace LanriNo.Tests
         [Fact]
         public async Task MainPageShowsTheStatusAndNextCheckinFromTheServer()
         {
-            _ = s_app.Value;
             var url = App.Locator.AppSettingsFactory.CreateAppSettings().LanriNoAPIUrl;
             await new Worker(url) { Credentials = new UserCredentials("42", "jdoe", "secret") }.Checkin();
             Storage.Instance.CompanyID = "42";
@@ -140,7 +155,6 @@ namespace LanriNo.Tests
         [Fact]
         public async Task MotionPageCountsDownAndOkReturnsToMain()
         {
-            _ = s_app.Value;
             var page = (MotionDetectionPage)ShowRoot("MotionDetectionPage");
             var countdown = page.FindByName<Label>("lblCountdown");
 
@@ -148,7 +162,7 @@ namespace LanriNo.Tests
 
             await OnMainAsync(() => { ((IButtonController)page.FindByName<Button>("buttonOK")).SendClicked(); return 0; });
 
-            await UntilAsync(() => ((NavigationPage)s_app.Value.MainPage).CurrentPage is MainPage);
+            await UntilAsync(() => ((NavigationPage)_app.MainPage).CurrentPage is MainPage);
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stands in for Xamarin.Forms.Platform.Android's Forms.Init: it installs Xamarin.Forms' platform
 // services for this device: RuntimePlatform "Android", the main looper as the UI thread, timers
-// posted to it, and the loaded assemblies for DependencyService.
+// posted to it, and the loaded assemblies for DependencyService. Also for Xamarin.Forms.Maps.Android's
+// FormsMaps.Init, which has no map renderer to set up here (Map is a plain view).
 using System;
 using System.IO;
 using System.Reflection;
@@ -88,6 +89,16 @@ namespace Xamarin.Forms
             public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
 
             public void QuitApplication() => DeviceFeed.Report("app", "quit");
+        }
+    }
+}
+
+namespace Xamarin
+{
+    public static class FormsMaps
+    {
+        public static void Init(Context activity, Bundle bundle)
+        {
         }
     }
 }
