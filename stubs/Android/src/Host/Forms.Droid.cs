@@ -52,6 +52,9 @@ namespace Xamarin.Forms
             Device.PlatformServices = new Platform.Android.AndroidPlatformServices();
             Device.Info = new Platform.Android.AndroidDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
+            // XAML's resource loader registers itself for DependencyService from its assembly,
+            // which the scan finds only once it is loaded.
+            AppDomain.CurrentDomain.Load(typeof(Xaml.Extensions).Assembly.GetName());
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             IsInitialized = true;
         }
