@@ -245,7 +245,8 @@ namespace LanriNo.AndroidHost
         }
 
         /// <summary>
-        /// Waits until the main thread is idle and no web request has been open for 300 ms.
+        /// Waits until the main thread is idle, no web request or queued work is open and the
+        /// screen shows no busy indicator, for 300 ms.
         /// </summary>
         private static void Settle()
         {
@@ -262,7 +263,16 @@ namespace LanriNo.AndroidHost
                     Console.WriteLine("! the main thread is busy");
                     return;
                 }
-                if (Volatile.Read(ref s_requests) > 0)
+                bool busy = false;
+                // A busy page with an open alert waits for the user, not for the app.
+                OnMain(() =>
+                {
+                    lock (s_alerts)
+                    {
+                        busy = Screen.Busy() && s_alerts.Count == 0;
+                    }
+                });
+                if (busy || Volatile.Read(ref s_requests) > 0 || ThreadPool.PendingWorkItemCount > 0)
                 {
                     quiet.Restart();
                 }

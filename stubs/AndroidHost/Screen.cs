@@ -31,6 +31,15 @@ namespace LanriNo.AndroidHost
         }
 
         /// <summary>
+        /// The page shows that it is waiting: a running activity indicator, or IsBusy.
+        /// </summary>
+        public static bool Busy()
+        {
+            Page page = Top();
+            return page != null && (page.IsBusy || Views(page).OfType<ActivityIndicator>().Any(a => a.IsRunning));
+        }
+
+        /// <summary>
         /// The open alerts; the screen itself is read on the main thread.
         /// </summary>
         public static string Alerts(IEnumerable<AlertArguments> alerts)
