@@ -163,6 +163,9 @@ namespace LanriNo.AndroidHost
                     DeviceHost.Open();
                     break;
                 case "quit":
+                    DeviceHost.Quit();
+                    break;
+                case "exit":
                     return false;
                 default:
                     Console.WriteLine("! unknown command");

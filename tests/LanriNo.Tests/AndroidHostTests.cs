@@ -26,21 +26,18 @@ namespace LanriNo.Tests
 
         private readonly int _port = LoopbackApi.FreePort();
         private readonly string _data = Directory.CreateTempSubdirectory("lanrino-device").FullName;
-        private readonly IHost _server;
-
-        public AndroidHostTests()
-        {
-            _server = LanriNoServer.Start(_port, Path.Combine(AppContext.BaseDirectory, ServerData.FileName));
-        }
+        private string _users = Path.Combine(AppContext.BaseDirectory, ServerData.FileName);
+        private IHost _server;
 
         public void Dispose()
         {
-            _server.Dispose();
+            _server?.Dispose();
             Directory.Delete(_data, true);
         }
 
         private string RunHost(params string[] commands)
         {
+            _server ??= LanriNoServer.Start(_port, _users);
             var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
             // The host's own build output, beside this project's: bin/<configuration>/net10.0.
             string hostDll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "LanriNo.Tests"), Path.Combine("stubs", "AndroidHost")), "AndroidHost.dll");
@@ -71,6 +68,18 @@ namespace LanriNo.Tests
             Assert.StartsWith("== MainPage", main);
             Assert.Contains("lblUserName \"Doe, Jane [jdoe]\"", main);
             Assert.Contains("lblStatus \"Not monitored\"", main);
+        }
+
+        [Fact]
+        public void CheckinReminderFiresWithTheAppClosed()
+        {
+            // Without push notifications the app schedules the check-in reminders itself.
+            _users = Path.Combine(_data, "users.json");
+            File.WriteAllText(_users, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, ServerData.FileName)).Replace("\"PushNotifications\": true", "\"PushNotifications\": false"));
+
+            string output = RunHost(s_login.Concat(new[] { "tap buttonCheckinReport", "tap Send without message", "answer Yes", "quit", "fire" }).ToArray());
+
+            Assert.Contains("[device] notification: ", output.Substring(output.IndexOf("> fire", StringComparison.Ordinal)));
         }
 
         [Fact]

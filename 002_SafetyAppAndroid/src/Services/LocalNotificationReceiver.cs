@@ -9,8 +9,8 @@ namespace SafetyApp.Android.Services
     {
         public override void OnReceive(Context context, Intent intent)
         {
-            // Needs a current activity; with none, this throws before the notification is shown.
-            var notificationManager = Platform.CurrentActivity
+            // The context handed in is there also when no activity is (the app closed).
+            var notificationManager = context
                                         .ApplicationContext.GetSystemService("notification") as NotificationManager;
 
             var notification = (Notification)intent.GetParcelableExtra("LocalNotification");
