@@ -102,6 +102,7 @@ namespace LanriNo.AndroidHost
                 ListView list => $"list {id}{string.Concat(Rows(list).Select(r => $"\n    - {r}"))}",
                 ActivityIndicator busy => busy.IsRunning ? $"busy {id}".TrimEnd() : null,
                 ProgressBar bar => $"progress {id}{bar.Progress:P0}",
+                Xamarin.Forms.Maps.Map map => $"map {id}centred on {map.VisibleRegion?.Center.Latitude:F5}, {map.VisibleRegion?.Center.Longitude:F5}",
                 Image image when image.GestureRecognizers.Count > 0 => $"image {id}{ImageName(image)} (tap)",
                 _ => null
             };
