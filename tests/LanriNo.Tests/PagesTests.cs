@@ -12,7 +12,6 @@ using LanriNo.Server;
 using LanriNo.Views;
 using SafetyApp.Core.Abstractions;
 using SafetyApp.Core.DependencyServices;
-using SafetyApp.Core.MessagingCenterClasses;
 using SafetyApp.Core.Models;
 using SafetyApp.Core.Renderers;
 using SafetyApp.Core.Resources;
@@ -111,8 +110,7 @@ namespace LanriNo.Tests
         [Fact]
         public async Task LoginButtonIsEnabledOnlyWithAllFieldsAndTheTerms()
         {
-            var page = await OnMainAsync(() => ((NavigationPage)_app.MainPage).CurrentPage);
-            Assert.IsType<LoginPage>(page);
+            var page = (LoginPage)ShowRoot("LoginPage");
             var entries = Descendants(page).OfType<Entry>().ToList();
             var terms = Descendants(page).OfType<CustomSwitch>().Single();
             var login = Descendants(page).OfType<CustomButton>().Single();
@@ -133,23 +131,32 @@ namespace LanriNo.Tests
         }
 
         [Fact]
-        public async Task MainPageShowsTheStatusAndNextCheckinFromTheServer()
+        public async Task MainPageAfterLoginShowsTheStatusAndNextCheckinFromTheServer()
         {
             var url = App.Locator.AppSettingsFactory.CreateAppSettings().LanriNoAPIUrl;
-            await new Worker(url) { Credentials = new UserCredentials("42", "jdoe", "secret") }.Checkin();
-            Storage.Instance.CompanyID = "42";
-            Storage.Instance.UserID = "jdoe";
-            Storage.Instance.Password = "secret";
-            Storage.Instance.Worker = new Worker(url);
+            var before = DateTime.Now;
+            await new Worker(url) { Credentials = new UserCredentials("42", "asmith", "s&fe<1>") }.Checkin();
+            Storage.Instance.FirstVisit = false;
+            var login = (LoginPage)ShowRoot("LoginPage");
+            var entries = Descendants(login).OfType<Entry>().ToList();
+            await OnMainAsync(() =>
+            {
+                entries[0].Text = "42";
+                entries[1].Text = "asmith";
+                entries[2].Text = "s&fe<1>";
+                Descendants(login).OfType<CustomSwitch>().Single().IsToggled = true;
+                ((IButtonController)Descendants(login).OfType<CustomButton>().Single()).SendClicked();
+                return 0;
+            });
+            await UntilAsync(() => ((NavigationPage)_app.MainPage).CurrentPage is MainPage);
             var page = (MainPage)ShowRoot("MainPage");
             Label Label(string name) => page.FindByName<Label>(name);
 
-            MessagingCenter.Send(new UpdateInfoMessage(), "UpdateInfoMessage");
-
             await UntilAsync(() => Label("lblStatus").Text == AppResources.StatusCheckinRequired);
-            await UntilAsync(() => Label("lblNextCheckinTimeLeft").Text?.StartsWith("59m") == true);
-            Assert.Contains(DateTime.Now.AddMinutes(60).ToString("HH:mm"), Label("lblNextCheckinDateTime").Text);
-            Assert.Contains("jdoe", Label("lblUserName").Text);
+            await UntilAsync(() => Label("lblNextCheckinTimeLeft").Text?.StartsWith("29m") == true);
+            var due = new[] { before, DateTime.Now }.Select(t => t.AddMinutes(30).ToString("HH:mm"));
+            Assert.Contains(due, time => Label("lblNextCheckinDateTime").Text.EndsWith(time));
+            Assert.Contains("asmith", Label("lblUserName").Text);
         }
 
         [Fact]
