@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Garviro.LanriNo.API.Client.Models;
 using Garviro.LanriNo.API.Client.V1.Models;
 using Garviro.LanriNo.WebApi.Library.Models;
 using GalaSoft.MvvmLight.Ioc;
