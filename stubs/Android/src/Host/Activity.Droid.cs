@@ -30,8 +30,6 @@ namespace Android.App
     {
         internal bool Resumed { get; set; }
 
-        public Intent Intent { get; internal set; }
-
         protected virtual void OnCreate(Bundle savedInstanceState)
         {
         }
@@ -210,8 +208,6 @@ namespace Android.App
         /// </summary>
         public class RunningAppProcessInfo : Java.Lang.Object
         {
-            public string ProcessName => Application.Context.PackageName;
-
             public ComponentName ImportanceReasonComponent => null;
         }
     }
@@ -326,7 +322,6 @@ namespace Android
                     return;
                 }
                 var activity = (Android.App.Activity)Activator.CreateInstance(type);
-                activity.Intent = intent;
                 PauseTop();
                 lock (s_stack)
                 {

@@ -42,13 +42,8 @@ namespace Xamarin.Forms
     {
         public static event EventHandler<ViewInitializedEventArgs> ViewInitialized;
 
-        public static bool IsInitialized { get; private set; }
-
-        public static Context Context { get; private set; }
-
         public static void Init(Context activity, Bundle bundle)
         {
-            Context = activity;
             Device.PlatformServices = new Platform.Android.AndroidPlatformServices();
             Device.Info = new Platform.Android.AndroidDeviceInfo();
             Device.SetIdiom(TargetIdiom.Phone);
@@ -56,7 +51,6 @@ namespace Xamarin.Forms
             // which the scan finds only once it is loaded.
             AppDomain.CurrentDomain.Load(typeof(Xaml.Extensions).Assembly.GetName());
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
-            IsInitialized = true;
         }
     }
 }
@@ -65,9 +59,12 @@ namespace Xamarin
 {
     public static class FormsMaps
     {
-        public static bool IsInitialized { get; private set; }
-
-        public static void Init(Activity activity, Bundle bundle) => IsInitialized = true;
+        /// <summary>
+        /// There is no map renderer to set up: the map is a plain view.
+        /// </summary>
+        public static void Init(Activity activity, Bundle bundle)
+        {
+        }
     }
 }
 
