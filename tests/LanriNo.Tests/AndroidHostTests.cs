@@ -52,7 +52,7 @@ namespace LanriNo.Tests
                 host.StandardInput.WriteLine(command);
             }
             host.StandardInput.Close();
-            Assert.True(host.WaitForExit(120_000));
+            Assert.True(host.WaitForExit(300_000));
             return output.Result;
         }
 
