@@ -50,13 +50,12 @@ namespace LanriNo.Tests
 
         public AppStart()
         {
-            try { _server = LanriNoServer.Start(LanriNoServer.DefaultPort, Path.Combine(AppContext.BaseDirectory, ServerData.FileName)); }
-            catch (IOException) { }
             Forms.Init(null, null);
             DependencyService.Register<IUpdateInfoThread, UpdateInfoThread>();
             DependencyService.Register<ILocalNotifications, LocalNotifications>();
             DependencyService.Register<ILocalize, Localize>();
             SimpleIoc.Default.Reset();
+            _server = TestServer.StartForApp();
             Storage.Instance.FirstVisit = true;
             App = PagesTests.OnMainAsync(() => new App()).Result;
         }

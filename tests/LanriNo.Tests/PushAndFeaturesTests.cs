@@ -36,8 +36,7 @@ namespace LanriNo.Tests
 
     /// <summary>
     /// Login, subscribed features and push notifications as ViewModelLocator joins them, against
-    /// the stand-in server on 127.0.0.1:5080, the address in the app's embedded settings (a
-    /// server already listening there is used as it is).
+    /// the stand-in server.
     /// </summary>
     [Collection(nameof(Storage))]
     public class PushAndFeaturesTests
@@ -90,13 +89,7 @@ namespace LanriNo.Tests
 
         private static ViewModelLocator StartApp()
         {
-            try
-            {
-                LanriNoServer.Start(LanriNoServer.DefaultPort, Path.Combine(AppContext.BaseDirectory, ServerData.FileName));
-            }
-            catch (IOException)
-            {
-            }
+            TestServer.StartForApp();
             SimpleIoc.Default.Register<INavigationService>(() => s_navigation);
             var locator = new ViewModelLocator();
             // ILocalNotifications is an Android DependencyService not in this build.
