@@ -37,7 +37,6 @@ namespace Android.App
         }
 
         public string[] Actions { get; }
-        public string[] Categories { get; set; }
         public int Priority { get; set; }
     }
 
@@ -88,18 +87,6 @@ namespace Android.App
         protected virtual void OnDestroy()
         {
         }
-
-        public void RunOnUiThread(Action action)
-        {
-            if (Looper.MyLooper() == Looper.MainLooper)
-            {
-                action();
-            }
-            else
-            {
-                Looper.MainLooper.Post(action);
-            }
-        }
     }
 
     public abstract class Service : Context
@@ -142,12 +129,8 @@ namespace Android.App
 
     public partial class Notification : Java.Lang.Object
     {
-        public string ChannelId { get; internal set; }
         public string Title { get; internal set; }
         public string Text { get; internal set; }
-        public bool Ongoing { get; internal set; }
-        public bool AutoCancel { get; internal set; }
-        public int SmallIcon { get; internal set; }
 
         public override string ToString() => $"{Title}: {Text}";
 
@@ -161,7 +144,6 @@ namespace Android.App
 
             public Builder(Context context, string channelId)
             {
-                _notification.ChannelId = channelId;
             }
 
             public Builder SetContentTitle(string title)
@@ -176,23 +158,11 @@ namespace Android.App
                 return this;
             }
 
-            public Builder SetOngoing(bool ongoing)
-            {
-                _notification.Ongoing = ongoing;
-                return this;
-            }
+            public Builder SetOngoing(bool ongoing) => this;
 
-            public Builder SetAutoCancel(bool autoCancel)
-            {
-                _notification.AutoCancel = autoCancel;
-                return this;
-            }
+            public Builder SetAutoCancel(bool autoCancel) => this;
 
-            public Builder SetSmallIcon(int icon)
-            {
-                _notification.SmallIcon = icon;
-                return this;
-            }
+            public Builder SetSmallIcon(int icon) => this;
 
             public Notification Build() => _notification;
         }

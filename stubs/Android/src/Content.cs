@@ -20,7 +20,6 @@ namespace Android.Content
         public const string NotificationService = "notification";
         public const string AlarmService = "alarm";
         public const string LocationService = "location";
-        public const string VibratorService = "vibrator";
 
         public virtual string PackageName => Application.Context.PackageName;
 
@@ -57,8 +56,6 @@ namespace Android.Content
         }
 
         public Type Type { get; }
-
-        public string ClassName => Type?.FullName;
     }
 
     public class Intent : Java.Lang.Object
@@ -99,10 +96,6 @@ namespace Android.Content
 
         public Intent PutExtra(string name, double value) => Put(name, value);
 
-        public Intent PutExtra(string name, bool value) => Put(name, value);
-
-        public bool HasExtra(string name) => _extras.ContainsKey(name);
-
         public string GetStringExtra(string name) => _extras.TryGetValue(name, out object v) ? v as string : null;
 
         public int GetIntExtra(string name, int defaultValue) => _extras.TryGetValue(name, out object v) && v is int i ? i : defaultValue;
@@ -110,8 +103,6 @@ namespace Android.Content
         public long GetLongExtra(string name, long defaultValue) => _extras.TryGetValue(name, out object v) && v is long l ? l : defaultValue;
 
         public double GetDoubleExtra(string name, double defaultValue) => _extras.TryGetValue(name, out object v) && v is double d ? d : defaultValue;
-
-        public bool GetBooleanExtra(string name, bool defaultValue) => _extras.TryGetValue(name, out object v) && v is bool b ? b : defaultValue;
 
         private Intent Put(string name, object value)
         {
@@ -124,16 +115,10 @@ namespace Android.Content
     {
         private readonly List<string> _actions = new List<string>();
 
-        public IntentFilter()
-        {
-        }
-
         public IntentFilter(string action)
         {
             _actions.Add(action);
         }
-
-        public void AddAction(string action) => _actions.Add(action);
 
         public bool HasAction(string action) => _actions.Contains(action);
     }

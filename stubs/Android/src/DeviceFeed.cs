@@ -42,8 +42,6 @@ namespace Android
 
         public static Android.Locations.Location LastLocation { get; private set; }
 
-        public static event Action<string, string> Reported;
-
         public static event Action<Android.Locations.Location> LocationFed;
 
         /// <summary>
@@ -113,7 +111,6 @@ namespace Android
                 s_reports.Add(line);
             }
             Console.WriteLine($"[device] {line}");
-            Reported?.Invoke(kind, text);
         }
 
         public static void FeedLocation(double latitude, double longitude, float accuracy = 5, double altitude = 0)

@@ -20,8 +20,6 @@ namespace Android.Gms.Tasks
             Result = result;
         }
 
-        public bool IsComplete => true;
-
         public bool IsSuccessful => true;
 
         public Java.Lang.Object Result { get; }
@@ -47,31 +45,18 @@ namespace Android.Gms.Location
         public static FusedLocationProviderClient GetFusedLocationProviderClient(Context context) => new FusedLocationProviderClient();
     }
 
+    /// <summary>
+    /// Every fed fix is delivered, so the request's pace and distance change nothing here.
+    /// </summary>
     public class LocationRequest : Java.Lang.Object
     {
-        public long Interval { get; private set; }
-        public int Priority { get; private set; }
-        public float SmallestDisplacement { get; private set; }
-
         public static LocationRequest Create() => new LocationRequest();
 
-        public LocationRequest SetInterval(long millis)
-        {
-            Interval = millis;
-            return this;
-        }
+        public LocationRequest SetInterval(long millis) => this;
 
-        public LocationRequest SetPriority(int priority)
-        {
-            Priority = priority;
-            return this;
-        }
+        public LocationRequest SetPriority(int priority) => this;
 
-        public LocationRequest SetSmallestDisplacement(float meters)
-        {
-            SmallestDisplacement = meters;
-            return this;
-        }
+        public LocationRequest SetSmallestDisplacement(float meters) => this;
     }
 
     public class LocationResult : Java.Lang.Object

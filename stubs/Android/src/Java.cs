@@ -33,8 +33,6 @@ namespace Java.IO
             _path = System.IO.Path.Combine(parent, child);
         }
 
-        public string AbsolutePath => System.IO.Path.GetFullPath(_path);
-
         public bool Exists() => System.IO.File.Exists(_path) || System.IO.Directory.Exists(_path);
 
         public bool Delete()

@@ -50,12 +50,6 @@ namespace Xamarin.Essentials
             }
         }
 
-        public static Task InvokeOnMainThreadAsync(Action action) => InvokeOnMainThreadAsync(() =>
-        {
-            action();
-            return Task.CompletedTask;
-        });
-
         public static Task InvokeOnMainThreadAsync(Func<Task> function) => InvokeOnMainThreadAsync(async () =>
         {
             await function();
@@ -118,8 +112,6 @@ namespace Xamarin.Essentials
                 Task.FromResult(DeviceFeed.DeniedPermissions.Contains(GetType().Name) ? PermissionStatus.Denied : PermissionStatus.Granted);
 
             public virtual Task<PermissionStatus> RequestAsync() => CheckStatusAsync();
-
-            public virtual bool ShouldShowRationale() => DeviceFeed.DeniedPermissions.Contains(GetType().Name);
         }
 
         public class LocationAlways : BasePermission
@@ -138,8 +130,6 @@ namespace Xamarin.Essentials
     public static class FileSystem
     {
         public static string AppDataDirectory => Directory.CreateDirectory(DeviceFeed.DataDirectory).FullName;
-
-        public static string CacheDirectory => Directory.CreateDirectory(Path.Combine(DeviceFeed.DataDirectory, "cache")).FullName;
     }
 
     /// <summary>
@@ -240,9 +230,6 @@ namespace Xamarin.Essentials
         }
 
         public static DevicePlatform Android { get; } = new DevicePlatform("Android");
-        public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
-        public static DevicePlatform UWP { get; } = new DevicePlatform("UWP");
-        public static DevicePlatform Unknown { get; } = new DevicePlatform("Unknown");
 
         public bool Equals(DevicePlatform other) => _name == other._name;
 
@@ -342,10 +329,6 @@ namespace Xamarin.Essentials
 
     public class Location
     {
-        public Location()
-        {
-        }
-
         public Location(double latitude, double longitude)
         {
             Latitude = latitude;
@@ -394,8 +377,6 @@ namespace Xamarin.Essentials
         }
 
         public GeolocationAccuracy DesiredAccuracy { get; set; }
-
-        public TimeSpan Timeout { get; set; }
     }
 
     public static class Geolocation
@@ -449,20 +430,16 @@ namespace Xamarin.Essentials
 
     public static class Accelerometer
     {
-        public static bool IsMonitoring { get; private set; }
-
         public static void Start(SensorSpeed sensorSpeed)
         {
             if (!DeviceFeed.HasAccelerometer)
             {
                 throw new FeatureNotSupportedException("This device has no accelerometer.");
             }
-            IsMonitoring = true;
         }
 
         public static void Stop()
         {
-            IsMonitoring = false;
         }
     }
 }

@@ -228,27 +228,17 @@ namespace Android.App
         Lights = 4
     }
 
-    public partial class Notification
-    {
-        public PendingIntent ContentIntent { get; internal set; }
-        public PendingIntent DeleteIntent { get; internal set; }
-        public Android.Graphics.Bitmap LargeIcon { get; internal set; }
-        public int Priority { get; internal set; }
-        public int Visibility { get; internal set; }
-        public long[] Vibrate { get; internal set; }
-        public Android.Net.Uri Sound { get; internal set; }
-        public int Defaults { get; internal set; }
-    }
-
     public partial class NotificationChannel
     {
         public NotificationVisibility LockscreenVisibility { get; set; }
-        public long[] VibrationPattern { get; private set; }
-        public Android.Net.Uri Sound { get; private set; }
 
-        public void SetVibrationPattern(long[] pattern) => VibrationPattern = pattern;
+        public void SetVibrationPattern(long[] pattern)
+        {
+        }
 
-        public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes audioAttributes) => Sound = sound;
+        public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes audioAttributes)
+        {
+        }
     }
 }
 

@@ -120,15 +120,15 @@ namespace Android.Views
 
         public IBinder WindowToken { get; } = new Binder();
 
-        public Android.Graphics.Color BackgroundColor { get; private set; }
-
         public event EventHandler<TouchEventArgs> Touch;
 
         public event EventHandler<ViewDetachedFromWindowEventArgs> ViewDetachedFromWindow;
 
         public virtual bool OnFilterTouchEventForSecurity(MotionEvent e) => true;
 
-        public void SetBackgroundColor(Android.Graphics.Color color) => BackgroundColor = color;
+        public void SetBackgroundColor(Android.Graphics.Color color)
+        {
+        }
 
         public class TouchEventArgs : EventArgs
         {
@@ -170,9 +170,9 @@ namespace Android.Widget
         {
         }
 
-        public Android.Graphics.Color TextColor { get; private set; }
-
-        public void SetTextColor(Android.Graphics.Color color) => TextColor = color;
+        public void SetTextColor(Android.Graphics.Color color)
+        {
+        }
     }
 
     public class Button : TextView
@@ -314,27 +314,13 @@ namespace Android.Media
 
     public class AudioAttributes : Java.Lang.Object
     {
-        public AudioContentType ContentType { get; private set; }
-
-        public AudioUsageKind Usage { get; private set; }
-
         public class Builder : Java.Lang.Object
         {
-            private readonly AudioAttributes _attributes = new AudioAttributes();
+            public Builder SetContentType(AudioContentType contentType) => this;
 
-            public Builder SetContentType(AudioContentType contentType)
-            {
-                _attributes.ContentType = contentType;
-                return this;
-            }
+            public Builder SetUsage(AudioUsageKind usage) => this;
 
-            public Builder SetUsage(AudioUsageKind usage)
-            {
-                _attributes.Usage = usage;
-                return this;
-            }
-
-            public AudioAttributes Build() => _attributes;
+            public AudioAttributes Build() => new AudioAttributes();
         }
     }
 }
@@ -374,27 +360,27 @@ namespace AndroidX.Core.App
 
             public new Builder SetContentText(string text) => Set(() => base.SetContentText(text));
 
-            public new Builder SetSmallIcon(int icon) => Set(() => base.SetSmallIcon(icon));
+            public new Builder SetSmallIcon(int icon) => this;
 
-            public new Builder SetAutoCancel(bool autoCancel) => Set(() => base.SetAutoCancel(autoCancel));
+            public new Builder SetAutoCancel(bool autoCancel) => this;
 
-            public new Builder SetOngoing(bool ongoing) => Set(() => base.SetOngoing(ongoing));
+            public new Builder SetOngoing(bool ongoing) => this;
 
-            public Builder SetLargeIcon(Android.Graphics.Bitmap icon) => Set(() => Build().LargeIcon = icon);
+            public Builder SetLargeIcon(Android.Graphics.Bitmap icon) => this;
 
-            public Builder SetPriority(int priority) => Set(() => Build().Priority = priority);
+            public Builder SetPriority(int priority) => this;
 
-            public Builder SetContentIntent(PendingIntent intent) => Set(() => Build().ContentIntent = intent);
+            public Builder SetContentIntent(PendingIntent intent) => this;
 
-            public Builder SetDeleteIntent(PendingIntent intent) => Set(() => Build().DeleteIntent = intent);
+            public Builder SetDeleteIntent(PendingIntent intent) => this;
 
-            public Builder SetVisibility(int visibility) => Set(() => Build().Visibility = visibility);
+            public Builder SetVisibility(int visibility) => this;
 
-            public Builder SetVibrate(long[] pattern) => Set(() => Build().Vibrate = pattern);
+            public Builder SetVibrate(long[] pattern) => this;
 
-            public Builder SetSound(Android.Net.Uri sound) => Set(() => Build().Sound = sound);
+            public Builder SetSound(Android.Net.Uri sound) => this;
 
-            public Builder SetDefaults(int defaults) => Set(() => Build().Defaults = defaults);
+            public Builder SetDefaults(int defaults) => this;
 
             private Builder Set(Action change)
             {

@@ -106,13 +106,11 @@ namespace Plugin.BLE.Abstractions.EventArgs
 
     public class BluetoothStateChangedArgs : System.EventArgs
     {
-        public BluetoothStateChangedArgs(BluetoothState oldState, BluetoothState newState)
+        public BluetoothStateChangedArgs(BluetoothState newState)
         {
-            OldState = oldState;
             NewState = newState;
         }
 
-        public BluetoothState OldState { get; }
         public BluetoothState NewState { get; }
     }
 
@@ -133,12 +131,7 @@ namespace Plugin.BLE.Abstractions.Exceptions
     {
         public DeviceConnectionException(Guid deviceId, string deviceName, string message) : base(message)
         {
-            DeviceId = deviceId;
-            DeviceName = deviceName;
         }
-
-        public Guid DeviceId { get; }
-        public string DeviceName { get; }
     }
 
     public class CharacteristicReadException : Exception

@@ -22,8 +22,7 @@ namespace Plugin.BLE
     {
         public BluetoothLE()
         {
-            DeviceFeed.BluetoothChanged += on => StateChanged?.Invoke(this,
-                new BluetoothStateChangedArgs(on ? BluetoothState.Off : BluetoothState.On, State));
+            DeviceFeed.BluetoothChanged += on => StateChanged?.Invoke(this, new BluetoothStateChangedArgs(State));
         }
 
         public BluetoothState State => DeviceFeed.BluetoothOn ? BluetoothState.On : BluetoothState.Off;
