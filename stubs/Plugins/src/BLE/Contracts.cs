@@ -49,7 +49,6 @@ namespace Plugin.BLE.Abstractions.Contracts
     {
         bool IsScanning { get; }
         ScanMode ScanMode { get; set; }
-        int ScanTimeout { get; set; }
         IReadOnlyList<IDevice> ConnectedDevices { get; }
 
         event EventHandler<DeviceEventArgs> DeviceDiscovered;

@@ -38,6 +38,7 @@ namespace Plugin.BLE
 
     internal sealed class Adapter : IAdapter
     {
+        private const int ScanTimeout = 10000;
         private readonly Dictionary<Guid, Device> _devices = new Dictionary<Guid, Device>();
         private CancellationTokenSource _scan;
         private Func<IDevice, bool> _filter;
@@ -56,8 +57,6 @@ namespace Plugin.BLE
         public bool IsScanning { get; private set; }
 
         public ScanMode ScanMode { get; set; }
-
-        public int ScanTimeout { get; set; } = 10000;
 
         public IReadOnlyList<IDevice> ConnectedDevices => DevicesFor(DeviceFeed.BlePeripherals.Where(p => p.Connected)).ToList();
 

@@ -22,9 +22,6 @@ namespace Plugin.Settings.Abstractions
         bool AddOrUpdateValue(string key, long value, string fileName = null);
         bool AddOrUpdateValue(string key, double value, string fileName = null);
         bool AddOrUpdateValue(string key, DateTime value, string fileName = null);
-
-        void Remove(string key, string fileName = null);
-        bool Contains(string key, string fileName = null);
     }
 }
 
@@ -64,10 +61,6 @@ namespace Plugin.Settings
             public bool AddOrUpdateValue(string key, double value, string fileName = null) => Set(key, value.ToString("R", CultureInfo.InvariantCulture));
 
             public bool AddOrUpdateValue(string key, DateTime value, string fileName = null) => Set(key, value.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture));
-
-            public void Remove(string key, string fileName = null) => Preferences.Set(key, null);
-
-            public bool Contains(string key, string fileName = null) => Preferences.Get(key, null) != null;
 
             private static T Get<T>(string key, T defaultValue, Func<string, T> parse)
             {
