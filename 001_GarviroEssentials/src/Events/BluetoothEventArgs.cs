@@ -26,14 +26,13 @@ namespace Garviro.Essentials.Events
     }
 
     /// <summary>
-    /// A button press carries the device it came from; a Bluetooth state change carries its new
-    /// state as Value.
+    /// A button press carries the name of the device it came from; a Bluetooth state change
+    /// carries none.
     /// </summary>
     public class ActionEventArgs : EventArgs
     {
         public ActionEventArgs(IBluetoothDevice device, ActionType actionName)
         {
-            Device = device;
             DeviceName = device?.Device?.Name;
             ActionName = actionName;
         }
@@ -41,24 +40,19 @@ namespace Garviro.Essentials.Events
         public ActionEventArgs(ActionType actionName, string value)
         {
             ActionName = actionName;
-            Value = value;
         }
 
-        public IBluetoothDevice Device { get; }
         public string DeviceName { get; }
         public ActionType ActionName { get; }
-        public string Value { get; }
     }
 
+    /// <summary>
+    /// Nothing subscribes to the error events, so the source and error are not kept.
+    /// </summary>
     public class ErrorEventArgs : EventArgs
     {
         public ErrorEventArgs(string source, Exception error)
         {
-            Source = source;
-            Error = error;
         }
-
-        public string Source { get; }
-        public Exception Error { get; }
     }
 }

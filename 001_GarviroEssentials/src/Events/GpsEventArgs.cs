@@ -39,15 +39,10 @@ namespace Garviro.Essentials.Events
     {
         public GpsDistanceInfo(Location from, Location to)
         {
-            From = from;
-            To = to;
             DistanceInKilometers = Location.CalculateDistance(from, to);
         }
 
-        public Location From { get; }
-        public Location To { get; }
         public double DistanceInKilometers { get; }
-        public double DistanceInMeters => DistanceInKilometers * 1000;
     }
 
     /// <summary>
@@ -68,11 +63,9 @@ namespace Garviro.Essentials.Events
     {
         public GpsConfigChangingEventArgs(GpsConfig oldConfig, GpsConfig newConfig)
         {
-            OldConfig = oldConfig;
             NewConfig = newConfig;
         }
 
-        public GpsConfig OldConfig { get; }
         public GpsConfig NewConfig { get; set; }
         public bool CancelChange { get; set; }
     }
@@ -82,10 +75,8 @@ namespace Garviro.Essentials.Events
         public GpsConfigChangedEventArgs(GpsConfig newConfig, GpsConfig oldConfig)
         {
             NewConfig = newConfig;
-            OldConfig = oldConfig;
         }
 
         public GpsConfig NewConfig { get; }
-        public GpsConfig OldConfig { get; }
     }
 }

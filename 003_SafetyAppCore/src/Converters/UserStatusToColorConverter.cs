@@ -6,7 +6,7 @@ using Xamarin.Forms;
 namespace SafetyApp.Core.Converters
 {
     /// <summary>
-    /// Emergencies show red, a due check-in orange, monitoring green, anything else white.
+    /// Emergencies show red, monitoring green, anything else white.
     /// </summary>
     public class UserStatusToColorConverter : IValueConverter
     {
@@ -17,8 +17,6 @@ namespace SafetyApp.Core.Converters
                 case UserStatus.Emergency:
                 case UserStatus.UnconfirmedEmergency:
                     return Color.FromHex(AppConstants.Red);
-                case UserStatus.CheckInDueNow:
-                    return Color.FromHex(AppConstants.Orange);
                 case UserStatus.CheckinRequired:
                     return Color.FromHex(AppConstants.Green);
                 default:

@@ -25,19 +25,8 @@ namespace SafetyApp.Core.Converters
                     return AppResources.StatusUnconfirmedEmergency;
                 case UserStatus.Invalid:
                     return AppResources.StatusInvalidLogin;
-                case UserStatus.ConnectionError:
                 case UserStatus.Default:
                     return AppResources.StatusNoConnection;
-                case UserStatus.CheckInDueNow:
-                    return AppResources.StatusCheckInDueNow;
-                case UserStatus.InBreak:
-                    return AppResources.StatusInBreak;
-                case UserStatus.InLunch:
-                    return AppResources.StatusInLunch;
-                case UserStatus.InOTCounted:
-                    return AppResources.StatusInOvertime;
-                case UserStatus.UserOffShift:
-                    return AppResources.StatusOffShift;
                 default:
                     return AppResources.StatusUnknown;
             }
