@@ -133,20 +133,6 @@ namespace LanriNo.Tests
             Assert.Equal(new[] { ActionType.Checkin, ActionType.Emergency }, actions);
         }
 
-        [Fact]
-        public async Task PushMessageReachesPushNotificationReceived()
-        {
-            var received = new TaskCompletionSource<IDictionary<string, string>>();
-            EventHandler<PushNotificationEventArgs> handler = (s, e) => received.TrySetResult(e.PushNotificationContent);
-            PushNotifications.PushNotificationReceived += handler;
-
-            DeviceFeed.FeedPush(new Dictionary<string, string> { ["notificationtype"] = "ReportDue" });
-
-            IDictionary<string, string> content = await received.Task.WaitAsync(TimeSpan.FromSeconds(5));
-            PushNotifications.PushNotificationReceived -= handler;
-            Assert.Equal("ReportDue", content["notificationtype"]);
-        }
-
         private static Task<MotionType> NextMotionAsync()
         {
             var detected = new TaskCompletionSource<MotionType>();

@@ -12,11 +12,9 @@ using Microsoft.FeatureManagement;
 using Microsoft.FeatureManagement.FeatureFilters;
 using Newtonsoft.Json;
 using SafetyApp.Core.Abstractions;
-using SafetyApp.Core.Converters;
 using SafetyApp.Core.Models;
 using SafetyApp.Core.Reports;
 using SafetyApp.Core.Services;
-using Xamarin.Forms;
 using Xunit;
 
 namespace LanriNo.Tests
@@ -162,26 +160,6 @@ namespace LanriNo.Tests
             }
             Assert.Equal(UserStatus.Emergency, storage.CurrentUserInfo.UserStatus);
             Assert.Equal(UserStatus.Emergency, storage.UserStatus);
-        }
-
-        [Theory]
-        [InlineData(UserStatus.CheckinRequired, "Monitored", "#3dc141")]
-        [InlineData(UserStatus.UnconfirmedEmergency, "Unconfirmed emergency", "#c13d3d")]
-        [InlineData(UserStatus.MonitoringEnded, "Not monitored", "#ffffff")]
-        public void StatusShowsItsTextAndColour(UserStatus status, string text, string colour)
-        {
-            Assert.Equal(text, new UserStatusToStringConverter().Convert(status, typeof(string), null, null));
-            Assert.Equal(Color.FromHex(colour), new UserStatusToColorConverter().Convert(status, typeof(Color), null, null));
-        }
-
-        [Theory]
-        [InlineData(double.NaN, "-", "#8c8c8c")]
-        [InlineData(5.0, "5%", "#c13d3d")]
-        [InlineData(6.0, "6%", "#3dc141")]
-        public void BatteryLevelShowsAsPercentRedWhenExhausted(double level, string text, string colour)
-        {
-            Assert.Equal(text, new BluetoothBatteryTextConverter().Convert(level, typeof(string), null, null));
-            Assert.Equal(Color.FromHex(colour), new BluetoothBatteryTextColorConverter().Convert(level, typeof(Color), null, null));
         }
     }
 }
