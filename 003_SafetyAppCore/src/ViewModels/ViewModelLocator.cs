@@ -56,8 +56,6 @@ namespace SafetyApp.Core.ViewModels
                 SimpleIoc.Default.Register(() => _appSettingsFactory);
             }
 
-            // Has to stay after the settings factory block; moving it earlier would run
-            // CreateAzureConfigrationService before _appSettingsFactory is set.
             if (!SimpleIoc.Default.IsRegistered<IAppConfigService>())
             {
                 _azureAppConfigService = CreateAzureConfigrationService();
@@ -443,8 +441,7 @@ namespace SafetyApp.Core.ViewModels
                 if (!SimpleIoc.Default.IsRegistered<IAppConfigService>())
                 {
                     // Resolving through this path still calls CreateAzureConfigrationService,
-                    // which needs _appSettingsFactory to be set by the constructor of this same
-                    // instance.
+                    // which reads the registered settings factory.
                     SimpleIoc.Default.Register(() => CreateAzureConfigrationService());
                 }
 
