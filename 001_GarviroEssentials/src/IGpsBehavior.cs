@@ -14,11 +14,4 @@ namespace Garviro.Essentials
 
         Task<GpsConfig> OnBreadcrumbAsync(GpsLocationData locationData);
     }
-
-    public enum AudioQuality
-    {
-        Low,
-        Medium,
-        High
-    }
 }

@@ -51,7 +51,6 @@ namespace LanriNo.Tests
         {
             public readonly ConcurrentQueue<string> Alerts = new ConcurrentQueue<string>();
 
-            public string LastPage { get; set; }
             public void Initialize(Xamarin.Forms.NavigationPage navigation) { }
             public void SetRootPage(string pageKey) { }
             public Task PushAsync(string pageKey) => Task.CompletedTask;
@@ -59,7 +58,6 @@ namespace LanriNo.Tests
             public Task PopToRootAsync() => Task.CompletedTask;
             public Task PushModalAsync(string pageKey) => Task.CompletedTask;
             public Task PopModalAsync() => Task.CompletedTask;
-            public Xamarin.Forms.Page ResolvePage(string pageKey) => null;
 
             public Task DisplayAlert(string title, string message, string cancel)
             {

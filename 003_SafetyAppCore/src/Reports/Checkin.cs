@@ -10,10 +10,7 @@ namespace SafetyApp.Core.Reports
 
         public Checkin(UserStatus userStatus)
         {
-            UserStatus = userStatus;
         }
-
-        public UserStatus UserStatus { get; }
 
         public async Task NoMessage()
         {

@@ -15,10 +15,7 @@ namespace SafetyApp.Core.Reports
         public CustomCheckin(string time, UserStatus userStatus)
         {
             _time = time;
-            UserStatus = userStatus;
         }
-
-        public UserStatus UserStatus { get; }
 
         public async Task NoMessage()
         {

@@ -10,10 +10,7 @@ namespace SafetyApp.Core.Reports
 
         public Emergency(UserStatus userStatus)
         {
-            UserStatus = userStatus;
         }
-
-        public UserStatus UserStatus { get; }
 
         public async Task NoMessage()
         {

@@ -11,7 +11,5 @@ namespace SafetyApp.Core.Services
         Task<bool> FeatureFlagIsEnabledAsync(string key, TimeSpan limitRequestsInterval = default);
 
         Task<bool> FeatureFlagIsEnabledAsync(string key, string companyId, string platform, TimeSpan limitRequestsInterval = default);
-
-        string GetConfigurationValue(string key);
     }
 }

@@ -12,8 +12,6 @@ namespace SafetyApp.Core.Services
 
         Task StartBackgroundThreadAsync();
 
-        Task StopBackgroundThread();
-
         Task StartScanningAsync();
 
         Task StopScanningAsync();

@@ -8,8 +8,6 @@ namespace SafetyApp.Core.Services
     /// </summary>
     public interface INavigationService
     {
-        string LastPage { get; set; }
-
         void Initialize(Xamarin.Forms.NavigationPage navigation);
 
         void SetRootPage(string pageKey);
@@ -23,8 +21,6 @@ namespace SafetyApp.Core.Services
         Task PushModalAsync(string pageKey);
 
         Task PopModalAsync();
-
-        Xamarin.Forms.Page ResolvePage(string pageKey);
 
         Task DisplayAlert(string title, string message, string cancel);
 

@@ -1,0 +1,9 @@
+namespace Garviro.Essentials
+{
+    public enum AudioQuality
+    {
+        Low,
+        Medium,
+        High
+    }
+}
