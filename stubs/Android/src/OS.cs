@@ -32,7 +32,6 @@ namespace Android.OS
     {
         public static string Product { get; set; } = "lanrino_host";
         public static string Model { get; set; } = "Host Device";
-        public static string Manufacturer { get; set; } = "Host";
 
         public static class VERSION
         {

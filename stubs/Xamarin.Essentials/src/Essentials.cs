@@ -260,8 +260,6 @@ namespace Xamarin.Essentials
 
         public static string Model => Build.Model;
 
-        public static string Manufacturer => Build.Manufacturer;
-
         public static Version Version => Version.TryParse(Build.VERSION.Release, out Version v) ? v : new Version(int.Parse(Build.VERSION.Release), 0);
 
         public static DeviceIdiom Idiom { get; set; } = DeviceIdiom.Phone;
@@ -269,21 +267,20 @@ namespace Xamarin.Essentials
 
     public readonly struct DisplayInfo
     {
-        public DisplayInfo(double width, double height, double density)
+        public DisplayInfo(double height)
         {
-            Width = width;
             Height = height;
-            Density = density;
         }
 
-        public double Width { get; }
         public double Height { get; }
-        public double Density { get; }
     }
 
+    /// <summary>
+    /// The same screen, in pixels, as Xamarin.Forms is told of (AndroidDeviceInfo).
+    /// </summary>
     public static class DeviceDisplay
     {
-        public static DisplayInfo MainDisplayInfo { get; set; } = new DisplayInfo(1080, 2340, 2.75);
+        public static DisplayInfo MainDisplayInfo { get; } = new DisplayInfo(2340);
     }
 
     public static class AppInfo
