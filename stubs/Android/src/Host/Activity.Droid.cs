@@ -312,7 +312,7 @@ namespace Android
                     return;
                 }
                 var activity = (Android.App.Activity)Activator.CreateInstance(type);
-                PauseTop();
+                Pause(Top);
                 lock (s_stack)
                 {
                     s_stack.Add(activity);
@@ -343,11 +343,7 @@ namespace Android
                 {
                     return;
                 }
-                if (activity.Resumed)
-                {
-                    activity.Resumed = false;
-                    activity.Pause();
-                }
+                Pause(activity);
                 activity.Destroy();
                 if (wasTop)
                 {
@@ -362,7 +358,7 @@ namespace Android
         public static void Home() => Looper.MainLooper.Post(() =>
         {
             s_foreground = false;
-            PauseTop();
+            Pause(Top);
         });
 
         /// <summary>
@@ -398,22 +394,17 @@ namespace Android
                 {
                     s_stack.Remove(top);
                 }
-                if (top.Resumed)
-                {
-                    top.Resumed = false;
-                    top.Pause();
-                }
+                Pause(top);
                 top.Destroy();
             }
         });
 
-        private static void PauseTop()
+        private static void Pause(Android.App.Activity activity)
         {
-            Android.App.Activity top = Top;
-            if (top != null && top.Resumed)
+            if (activity != null && activity.Resumed)
             {
-                top.Resumed = false;
-                top.Pause();
+                activity.Resumed = false;
+                activity.Pause();
             }
         }
 
