@@ -228,27 +228,17 @@ namespace Android.App
         Lights = 4
     }
 
-    public partial class Notification
-    {
-        public PendingIntent ContentIntent { get; internal set; }
-        public PendingIntent DeleteIntent { get; internal set; }
-        public Android.Graphics.Bitmap LargeIcon { get; internal set; }
-        public int Priority { get; internal set; }
-        public int Visibility { get; internal set; }
-        public long[] Vibrate { get; internal set; }
-        public Android.Net.Uri Sound { get; internal set; }
-        public int Defaults { get; internal set; }
-    }
-
     public partial class NotificationChannel
     {
         public NotificationVisibility LockscreenVisibility { get; set; }
-        public long[] VibrationPattern { get; private set; }
-        public Android.Net.Uri Sound { get; private set; }
 
-        public void SetVibrationPattern(long[] pattern) => VibrationPattern = pattern;
+        public void SetVibrationPattern(long[] pattern)
+        {
+        }
 
-        public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes audioAttributes) => Sound = sound;
+        public void SetSound(Android.Net.Uri sound, Android.Media.AudioAttributes audioAttributes)
+        {
+        }
     }
 }
 
@@ -322,7 +312,7 @@ namespace Android
                     return;
                 }
                 var activity = (Android.App.Activity)Activator.CreateInstance(type);
-                PauseTop();
+                Pause(Top);
                 lock (s_stack)
                 {
                     s_stack.Add(activity);
@@ -353,11 +343,7 @@ namespace Android
                 {
                     return;
                 }
-                if (activity.Resumed)
-                {
-                    activity.Resumed = false;
-                    activity.Pause();
-                }
+                Pause(activity);
                 activity.Destroy();
                 if (wasTop)
                 {
@@ -372,7 +358,7 @@ namespace Android
         public static void Home() => Looper.MainLooper.Post(() =>
         {
             s_foreground = false;
-            PauseTop();
+            Pause(Top);
         });
 
         /// <summary>
@@ -408,22 +394,17 @@ namespace Android
                 {
                     s_stack.Remove(top);
                 }
-                if (top.Resumed)
-                {
-                    top.Resumed = false;
-                    top.Pause();
-                }
+                Pause(top);
                 top.Destroy();
             }
         });
 
-        private static void PauseTop()
+        private static void Pause(Android.App.Activity activity)
         {
-            Android.App.Activity top = Top;
-            if (top != null && top.Resumed)
+            if (activity != null && activity.Resumed)
             {
-                top.Resumed = false;
-                top.Pause();
+                activity.Resumed = false;
+                activity.Pause();
             }
         }
 
