@@ -27,11 +27,68 @@ namespace LanriNo.Tests
 
         public void Dispose() => _server.Dispose();
 
-        private Worker NewWorker() =>
-            new Worker($"http://127.0.0.1:{_port}/api/lanrino") { Credentials = new UserCredentials("42", "jdoe", "secret") };
+        private Worker NewWorker(string user = "jdoe", string password = "secret") =>
+            new Worker($"http://127.0.0.1:{_port}/api/lanrino") { Credentials = new UserCredentials("42", user, password) };
 
         private static void AssertNextReport(double minutes, UserInfo info) =>
             Assert.InRange(info.NextReport.TotalMinutes, minutes - 0.1, minutes);
+
+        [Fact]
+        public async Task GetUserInfoAfterLoginGivesTheNewUserNotMonitored()
+        {
+            // This user's password holds & < >, which the client HTML-encodes.
+            var info = await NewWorker("asmith", "s&fe<1>").GetUserInfo();
+
+            Assert.Equal(UserStatus.NOT_MONITORED, info.UserStatus);
+            Assert.Equal("Smith, Alex [asmith]", info.UserName);
+            Assert.Equal(TimeSpan.Zero, info.NextReport);
+            Assert.Equal(30, info.UserInfoDto.ReportInterval);
+            Assert.Equal(TimeSpan.FromHours(2), info.UserInfoDto.MaximumReportInterval);
+            Assert.Equal("Acme Field & Safety", info.UserInfoDto.Company.Name);
+        }
+
+        [Fact]
+        public async Task WrongPasswordGivesInvalidLogin()
+        {
+            var info = await NewWorker(password: "wrong").GetUserInfo();
+
+            Assert.Equal(UserStatus.Invalid, info.UserStatus);
+            Assert.Equal(TimeSpan.Zero, info.NextReport);
+        }
+
+        [Fact]
+        public async Task CheckinCustomCheckinAndEndMonitoringSetTheNextReport()
+        {
+            var worker = NewWorker();
+
+            var info = await worker.Checkin();
+            Assert.Equal(UserStatus.OK, info.UserStatus);
+            AssertNextReport(60, info);
+
+            info = await worker.CustomCheckin("back at 5", "90");
+            Assert.Equal(UserStatus.OK, info.UserStatus);
+            AssertNextReport(90, info);
+
+            // Above the user's 8 h maximum: refused, the next report stays.
+            AssertNextReport(90, await worker.CustomCheckin("600"));
+
+            info = await worker.EndMonitoring();
+            Assert.Equal(UserStatus.NOT_MONITORED, info.UserStatus);
+            Assert.Equal(TimeSpan.Zero, info.NextReport);
+        }
+
+        [Fact]
+        public async Task EmergencyKeepsTheNextReport()
+        {
+            var worker = NewWorker();
+            await worker.Checkin();
+
+            var info = await worker.Emergency("help");
+
+            Assert.Equal(UserStatus.PANIC_EMERGENCY, info.UserStatus);
+            AssertNextReport(60, info);
+            Assert.True(worker.IsInEmergency);
+        }
 
         [Fact]
         public async Task SendGpsAndReportDataKeepTheStatus()
