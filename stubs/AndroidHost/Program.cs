@@ -141,6 +141,9 @@ namespace LanriNo.AndroidHost
                     phoneState.PutExtra(TelephonyManager.ExtraState, word[1] == "ringing" ? TelephonyManager.ExtraStateRinging : word[1] == "offhook" ? TelephonyManager.ExtraStateOffhook : TelephonyManager.ExtraStateIdle);
                     Android.App.Application.Context.SendBroadcast(phoneState);
                     break;
+                case "network":
+                    DeviceFeed.Online = word[1] == "on";
+                    break;
                 case "push":
                     DeviceFeed.FeedPush(word.Skip(1).Select(p => p.Split('=', 2)).ToDictionary(p => p[0], p => p.Length > 1 ? p[1] : string.Empty));
                     break;

@@ -11,6 +11,7 @@ using Garviro.LanriNo.WebApi.Library.V1.Xml;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 
@@ -38,6 +39,7 @@ namespace LanriNo.Server
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
             builder.WebHost.UseUrls($"http://127.0.0.1:{port}");
+            builder.Services.AddSingleton(data);
             var app = builder.Build();
             app.MapPost("/api/lanrino", (HttpRequest request) => PostCommandsAsync(request, data));
             MapFeatureEndpoints(app, data);

@@ -6,8 +6,11 @@ using System.Threading.Tasks;
 using Garviro.LanriNo.API.Client.Models;
 using Garviro.LanriNo.API.Client.V1.Models;
 using Garviro.LanriNo.WebApi.Client.Models;
+using Garviro.LanriNo.WebApi.Library.Commands;
+using Garviro.LanriNo.WebApi.Library.Enums;
 using Garviro.LanriNo.WebApi.Library.Models;
 using LanriNo.Server;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Xunit;
 
@@ -58,6 +61,17 @@ namespace LanriNo.Tests
 
         private static string FirstScreen(string output) => output.Substring(output.IndexOf("== ", StringComparison.Ordinal)).Split("\n> ")[0];
 
+        private static string LastScreen(string output) => output.Split("\n> ").Last();
+
+        /// <summary>
+        /// jdoe as the in-process server holds him: status, last position, reports received.
+        /// </summary>
+        private UserData Jdoe()
+        {
+            _server ??= LanriNoServer.Start(_port, _users);
+            return _server.Services.GetRequiredService<ServerData>().FindUser("42", "jdoe", "secret");
+        }
+
         [Fact]
         public void FirstStartShowsLoginAndTheStartAfterLoginShowsMainWithTheUsersStatus()
         {
@@ -89,6 +103,57 @@ namespace LanriNo.Tests
 
             var worker = new Worker($"http://127.0.0.1:{_port}/api/lanrino") { Credentials = new UserCredentials("42", "jdoe", "secret") };
             Assert.Equal(UserStatus.OK, (await worker.GetUserInfo()).UserStatus);
+        }
+
+        [Fact]
+        public async Task UpdateInfoAlarmShowsAStatusChangedElsewhere()
+        {
+            var user = Jdoe();
+            Task<string> run = Task.Run(() => RunHost(s_login.Concat(new[] { "tap buttonCheckinReport", "tap Send without message", "answer Yes", "wait 10", "fire" }).ToArray()));
+            while (user.Status.State != UserState.Ok && !run.IsCompleted)
+            {
+                await Task.Delay(100);
+            }
+            await new Worker($"http://127.0.0.1:{_port}/api/lanrino") { Credentials = new UserCredentials("42", "jdoe", "secret") }.EndMonitoring();
+
+            string output = await run;
+
+            Assert.Contains("lblStatus \"Monitored\"", output.Split("\n> ")[^2]);
+            Assert.Contains("lblStatus \"Not monitored\"", LastScreen(output));
+        }
+
+        [Fact]
+        public void CheckinWithTextAndEndMonitoringWithVoiceReachTheServer()
+        {
+            string output = RunHost(s_login.Concat(new[]
+            {
+                "tap buttonCheckinReport", "tap Send text instead", "type textEditor All fine", "tap Send", "tap buttonEndReport", "wait 2", "tap Finish"
+            }).ToArray());
+
+            var user = Jdoe();
+            Assert.Contains("lblStatus \"Not monitored\"", LastScreen(output));
+            Assert.NotNull(user.Status.LastReportUTC);
+            Assert.Equal(UserState.NotSystemMonitored, user.Status.State);
+            Assert.Equal("All fine", Assert.IsType<ReportDataCommand>(user.Received[0]).Data);
+            Assert.True(Assert.IsType<EndCommand>(user.Received[1]).AudioAvailable());
+        }
+
+        [Fact]
+        public void CustomCheckinThenHeldEmergencyButtonSendsTheEmergencyWithThePosition()
+        {
+            string output = RunHost(s_login.Concat(new[]
+            {
+                "menu Custom check-in", "pick hourPicker 1h", "pick minutePicker 30m", "tap Set", "tap Send without message", "answer Yes",
+                "gps 59.91 10.75", "press emergencyButton", "wait 6", "release emergencyButton", "call ringing"
+            }).ToArray());
+
+            var user = Jdoe();
+            Assert.Contains("lblNextCheckinTimeLeft \"1h 29m", output);
+            Assert.Contains("== VoiceMessagePage", output.Split("\n> ")[^2]);
+            Assert.Contains("lblStatus \"Emergency\"", LastScreen(output));
+            Assert.Equal(UserState.PanicEmergency, user.Status.State);
+            Assert.Equal(TimeSpan.FromMinutes(90), user.Status.NextReportUTC - user.Status.LastReportUTC);
+            Assert.Equal(59.91, user.LastLocation.Latitude);
         }
     }
 }

@@ -27,13 +27,15 @@ namespace Android.Media
     }
 
     /// <summary>
-    /// Records what the device's microphone hears (DeviceFeed.MicrophoneInput) into the output
-    /// file between Start and Stop.
+    /// Records what the device's microphone hears (DeviceFeed.MicrophoneInput, else silence: one
+    /// byte a sample for the time recorded) into the output file between Start and Stop.
     /// </summary>
     public class MediaRecorder : Java.Lang.Object
     {
         private string _path;
         private bool _recording;
+        private int _samplingRate = 8000;
+        private DateTime _started;
 
         public void SetAudioSource(AudioSource source)
         {
@@ -47,9 +49,7 @@ namespace Android.Media
         {
         }
 
-        public void SetAudioSamplingRate(int samplingRate)
-        {
-        }
+        public void SetAudioSamplingRate(int samplingRate) => _samplingRate = samplingRate;
 
         public void SetOutputFile(string path) => _path = path;
 
@@ -64,6 +64,7 @@ namespace Android.Media
         public void Start()
         {
             File.WriteAllBytes(_path, Array.Empty<byte>());
+            _started = DateTime.UtcNow;
             _recording = true;
             DeviceFeed.Report("microphone", "recording");
         }
@@ -74,7 +75,7 @@ namespace Android.Media
             {
                 throw new InvalidOperationException("Stop called before Start.");
             }
-            File.WriteAllBytes(_path, DeviceFeed.MicrophoneInput ?? Array.Empty<byte>());
+            File.WriteAllBytes(_path, DeviceFeed.MicrophoneInput ?? new byte[(int)((DateTime.UtcNow - _started).TotalSeconds * _samplingRate)]);
             _recording = false;
             DeviceFeed.Report("microphone", "stopped");
         }
