@@ -89,6 +89,10 @@ namespace LanriNo.Server
         [JsonIgnore]
         public GeoPositionDto LastLocation { get; private set; }
 
+        /// <summary>Reports, audio and video received, in order.</summary>
+        [JsonIgnore]
+        public List<CommandBase> Received { get; } = new List<CommandBase>();
+
         /// <summary>
         /// Applies one command at time now and gives its command result.
         /// </summary>
@@ -146,6 +150,11 @@ namespace LanriNo.Server
                     return JsonConvert.SerializeObject(ToUserInfoDto(now), s_jsonSettings);
                 default:
                     return CommandBase.RESULT_ERROR_CMD_FAIL;
+            }
+
+            if (command is ReportDataCommand || command.AudioAvailable() || command.VideoAvailable())
+            {
+                Received.Add(command);
             }
             return CommandBase.RESULT_SUCCESS;
         }
