@@ -114,6 +114,9 @@ namespace LanriNo.AndroidHost
                 case "release":
                     OnMain(() => Screen.Press(rest, word[0] == "press"));
                     break;
+                case "swipe":
+                    OnMain(() => Screen.Swipe(rest == "left"));
+                    break;
                 case "select":
                     OnMain(() => Screen.Select(Screen.Find<ListView>(word[1]), string.Join(' ', word.Skip(2))));
                     break;

@@ -271,6 +271,19 @@ namespace LanriNo.AndroidHost
             }
         }
 
+        /// <summary>
+        /// A swipe across slides: left brings the next one, right the one before.
+        /// </summary>
+        public static void Swipe(bool left)
+        {
+            var slides = Top().Parent as MultiPage<ContentPage> ?? throw new InvalidOperationException("Nothing to swipe on the screen.");
+            int index = slides.Children.IndexOf(slides.CurrentPage) + (left ? 1 : -1);
+            if (index >= 0 && index < slides.Children.Count)
+            {
+                slides.CurrentPage = slides.Children[index];
+            }
+        }
+
         public static void Select(ListView list, string text)
         {
             ITemplatedItemsList<Cell> cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;

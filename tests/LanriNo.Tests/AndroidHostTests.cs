@@ -9,6 +9,7 @@ using Garviro.LanriNo.WebApi.Client.Models;
 using Garviro.LanriNo.WebApi.Library.Models;
 using LanriNo.Server;
 using Microsoft.Extensions.Hosting;
+using SafetyApp.Core.Resources;
 using Xunit;
 
 namespace LanriNo.Tests
@@ -58,6 +59,17 @@ namespace LanriNo.Tests
 
         private static string FirstScreen(string output) => output.Substring(output.IndexOf("== ", StringComparison.Ordinal)).Split("\n> ")[0];
 
+        /// <summary>
+        /// What a command printed (its first run, or a later one): the device's lines and the screen it left.
+        /// </summary>
+        private static string After(string output, string command, int run = 0) => output.Split("\n> ").Where(s => s.StartsWith(command + "\n", StringComparison.Ordinal)).ElementAt(run);
+
+        private void UseUsers(string from, string to)
+        {
+            _users = Path.Combine(_data, "users.json");
+            File.WriteAllText(_users, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, ServerData.FileName)).Replace(from, to));
+        }
+
         [Fact]
         public void FirstStartShowsLoginAndTheStartAfterLoginShowsMainWithTheUsersStatus()
         {
@@ -74,8 +86,7 @@ namespace LanriNo.Tests
         public void CheckinReminderFiresWithTheAppClosed()
         {
             // Without push notifications the app schedules the check-in reminders itself.
-            _users = Path.Combine(_data, "users.json");
-            File.WriteAllText(_users, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, ServerData.FileName)).Replace("\"PushNotifications\": true", "\"PushNotifications\": false"));
+            UseUsers("\"PushNotifications\": true", "\"PushNotifications\": false");
 
             string output = RunHost(s_login.Concat(new[] { "tap buttonCheckinReport", "tap Send without message", "answer Yes", "quit", "fire" }).ToArray());
 
@@ -89,6 +100,52 @@ namespace LanriNo.Tests
 
             var worker = new Worker($"http://127.0.0.1:{_port}/api/lanrino") { Credentials = new UserCredentials("42", "jdoe", "secret") };
             Assert.Equal(UserStatus.OK, (await worker.GetUserInfo()).UserStatus);
+        }
+
+        [Fact]
+        public void LoginWithItsSlidesRegistersForPushThenAboutAndLogoutLeadBackToLogin()
+        {
+            string output = RunHost("answer OK", "tap terms of use", "type CompanyIdEntry 42", "type UserIdEntry jdoe", "type PasswordEntry wrong", "toggle switchTerms", "tap Log in", "answer OK",
+                "type PasswordEntry secret", "tap Log in", "swipe left", "swipe right", "swipe left", "swipe left", "swipe left", "tap Finish", "back",
+                "key sos down", "wait 3", "key sos up", "push notificationtype=UserStatusChanged userstatus=4", "menu About", "tap Support", "home", "open", "menu Log out");
+
+            Assert.Contains("[device] browser: https://vendor.example/terms-use/", After(output, "tap terms of use"));
+            Assert.Contains(AppResources.ErrorCredentials, After(output, "tap Log in"));
+            Assert.Contains("[device] push: registered with ", After(output, "tap Log in", 1));
+            Assert.StartsWith("swipe left\n== WelcomePage 4/4", After(output, "swipe left", 3));
+            Assert.Contains("== MainPage", After(output, "back"));
+            Assert.Contains($"[device] notification: #1 {AppResources.Alert}: {AppResources.AlertUnconfirmedEmergency}", output.Substring(output.IndexOf("> push ", StringComparison.Ordinal)));
+            Assert.Contains("label \"Version ", After(output, "menu About"));
+            Assert.Contains("[device] browser: https://helpdesk.example/", After(output, "tap Support"));
+            // Going to the background pops the stack to the root.
+            Assert.Contains("== MainPage", After(output, "open"));
+            Assert.Contains("[device] push: unregistered", After(output, "menu Log out"));
+            Assert.Contains("== LoginPage", After(output, "menu Log out"));
+            Assert.StartsWith("== LoginPage", FirstScreen(RunHost()));
+        }
+
+        [Fact]
+        public void RestrictedCompanyGetsNoPushAndStaysOnLoginWithAnAlert()
+        {
+            string output = RunHost("answer OK", "type CompanyIdEntry 7", "type UserIdEntry bking", "type PasswordEntry lone-worker", "toggle switchTerms", "tap Log in");
+
+            Assert.StartsWith("tap Log in\n== LoginPage", After(output, "tap Log in"));
+            Assert.Contains(AppResources.RestrictMobileAppMessage, After(output, "tap Log in"));
+            Assert.DoesNotContain("[device] push:", output);
+        }
+
+        [Fact]
+        public void FeaturesShapeMenuAndSettingsAndAMotionWithTheAppClosedOpensTheMotionScreen()
+        {
+            UseUsers("\"FallDetection\": true, \"NoMotionDetection\": true, \"ShakeForEmergency\": true, \"PanicButton\": true", "\"FallDetection\": false, \"NoMotionDetection\": true, \"ShakeForEmergency\": true, \"PanicButton\": false");
+
+            string output = RunHost(s_login.Concat(new[] { "tap buttonCheckinReport", "tap Send without message", "answer Yes", "menu Settings", "answer OK", "toggle ShakeForEmergencySwitch", "back", "quit", "accel shake", "open" }).ToArray());
+
+            Assert.DoesNotContain("[Bluetooth devices]", After(output, "answer Yes"));
+            Assert.Contains("switch ShakeForEmergencySwitch", After(output, "menu Settings"));
+            Assert.DoesNotContain("FallImpactDetectionSwitch", After(output, "menu Settings"));
+            Assert.Contains("[device] notification: ", After(output, "accel shake"));
+            Assert.Contains("== MotionDetectionPage", After(output, "open"));
         }
     }
 }

@@ -1,7 +1,8 @@
 // Stands in for Xamarin.Firebase.Messaging (FirebaseMessagingService, RemoteMessage) and for
 // Xamarin.Azure.NotificationHubs.Android (WindowsAzure.Messaging.NotificationHub). A push the host
 // feeds (DeviceFeed.FeedPush) reaches the app's messaging service the way Firebase delivers it;
-// hub registrations are kept in memory so they can be listed, since no hub is reachable here.
+// hub registrations are kept in memory so they can be listed, since no hub is reachable here, and
+// each one made or removed is reported as the device's.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -106,14 +107,20 @@ namespace WindowsAzure.Messaging
             {
                 s_registrations.Add(registration);
             }
+            Android.DeviceFeed.Report("push", $"registered with {_hubName} for {string.Join(", ", tags)}");
             return registration;
         }
 
         public void UnregisterAll(string pnsHandle)
         {
+            int removed;
             lock (s_registrations)
             {
-                s_registrations.RemoveAll(r => r.HubName == _hubName && r.PNSHandle == pnsHandle);
+                removed = s_registrations.RemoveAll(r => r.HubName == _hubName && r.PNSHandle == pnsHandle);
+            }
+            if (removed > 0)
+            {
+                Android.DeviceFeed.Report("push", $"unregistered from {_hubName}");
             }
         }
     }
