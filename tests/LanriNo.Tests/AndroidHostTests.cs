@@ -58,6 +58,10 @@ namespace LanriNo.Tests
 
         private static string FirstScreen(string output) => output.Substring(output.IndexOf("== ", StringComparison.Ordinal)).Split("\n> ")[0];
 
+        private static string After(string output, string command) => output.Substring(output.IndexOf("> " + command, StringComparison.Ordinal)).Split("\n> ")[0];
+
+        private Task<UserInfo> ServerUserInfoAsync() => new Worker($"http://127.0.0.1:{_port}/api/lanrino") { Credentials = new UserCredentials("42", "jdoe", "secret") }.GetUserInfo();
+
         [Fact]
         public void FirstStartShowsLoginAndTheStartAfterLoginShowsMainWithTheUsersStatus()
         {
@@ -80,6 +84,69 @@ namespace LanriNo.Tests
             string output = RunHost(s_login.Concat(new[] { "tap buttonCheckinReport", "tap Send without message", "answer Yes", "quit", "fire" }).ToArray());
 
             Assert.Contains("[device] notification: ", output.Substring(output.IndexOf("> fire", StringComparison.Ordinal)));
+        }
+
+        [Fact]
+        public void SettingsPersistAcrossARestart()
+        {
+            // The motion switches are enabled while the user is monitored.
+            RunHost(s_login.Concat(new[] { "tap buttonCheckinReport", "tap Send without message", "answer Yes", "menu Settings", "answer OK", "toggle GPSBreadcrumbs", "pick picker Only in an emergency", "toggle ShakeForEmergencySwitch", "toggle FallImpactDetectionSwitch", "toggle AlertSoundLocalNotificationsSwitch", "back" }).ToArray());
+
+            string settings = After(RunHost("menu Settings"), "menu Settings");
+
+            Assert.Contains("switch GPSBreadcrumbs off", settings);
+            Assert.Contains("picker picker \"Only in an emergency\"", settings);
+            Assert.Contains("switch NoMotionDetectionSwitch off", settings);
+            Assert.Contains("switch ShakeForEmergencySwitch on", settings);
+            Assert.Contains("switch FallImpactDetectionSwitch on", settings);
+            Assert.Contains("switch AlertSoundLocalNotificationsSwitch on", settings);
+        }
+
+        [Fact]
+        public async Task CheckinSendsThePositionAndStartsBreadcrumbs()
+        {
+            string output = RunHost(s_login.Concat(new[] { "gps 59.91 10.75", "tap buttonCheckinReport", "tap Send without message", "answer Yes" }).ToArray());
+
+            Assert.Contains("[device] foreground: LocationUpdatesService", After(output, "answer Yes"));
+            var position = (await ServerUserInfoAsync()).UserInfoDto.LastLocation;
+            Assert.Equal(59.91, position.Latitude, 5);
+            Assert.Equal(10.75, position.Longitude, 5);
+        }
+
+        [Fact]
+        public async Task ShakeInTheBackgroundNotifiesAndTheMotionCountdownSendsTheEmergency()
+        {
+            string output = RunHost(s_login.Concat(new[] { "tap buttonCheckinReport", "tap Send without message", "answer Yes", "menu Settings", "answer OK", "toggle ShakeForEmergencySwitch", "back", "home", "accel shake", "open", "wait 21" }).ToArray());
+
+            Assert.Contains("Alert: Shake for emergency detected.", After(output, "accel shake"));
+            Assert.Contains("MotionDetectionPage", After(output, "open"));
+            Assert.Contains("label lblCountdown \"1", After(output, "open"));
+            Assert.Equal(UserStatus.PANIC_EMERGENCY, (await ServerUserInfoAsync()).UserStatus);
+        }
+
+        [Fact]
+        public async Task PanicButtonConnectsWithItsBatteryAndItsClickChecksInAndLongPressRaisesEmergency()
+        {
+            string output = RunHost(s_login.Concat(new[] { "ble add V.ALRT-1", "ble battery V.ALRT-1 3", "menu Bluetooth devices", "tap add.png", "select BLDevicesListView V.ALRT-1", "ble click V.ALRT-1", "ble longpress V.ALRT-1", "tap Delete" }).ToArray());
+
+            string connected = After(output, "select BLDevicesListView");
+            Assert.Contains("V.ALRT-1: Battery low", connected);
+            Assert.Contains("- V.ALRT-1 | Single click | Check in | Long press | Emergency | Battery | 3% | Status | Connected | [Delete]", connected);
+            Assert.Contains("V.ALRT-1: Check-in sent", After(output, "ble click"));
+            Assert.Contains("V.ALRT-1: Emergency sent", After(output, "ble longpress"));
+            Assert.DoesNotContain("- V.ALRT-1", After(output, "tap Delete"));
+            Assert.Equal(UserStatus.PANIC_EMERGENCY, (await ServerUserInfoAsync()).UserStatus);
+        }
+
+        [Fact]
+        public async Task HardwareKeysActOnlyWhenHeldOverTwoSeconds()
+        {
+            string output = RunHost(s_login.Concat(new[] { "key yellow down", "wait 3", "key yellow up", "key green down", "wait 1", "key green up", "key green down", "wait 3", "key green up", "key sos down", "wait 3", "key sos up" }).ToArray());
+
+            string[] greenUps = output.Split("> key green up").Skip(1).Select(s => s.Split("\n> ")[0]).ToArray();
+            Assert.Contains("lblStatus \"Monitored\"", greenUps[0]);
+            Assert.Contains("lblStatus \"Not monitored\"", greenUps[1]);
+            Assert.Equal(UserStatus.PANIC_EMERGENCY, (await ServerUserInfoAsync()).UserStatus);
         }
 
         [Fact]

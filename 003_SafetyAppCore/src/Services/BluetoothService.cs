@@ -100,6 +100,7 @@ namespace SafetyApp.Core.Services
                 var savedDevice = _addedDevices.Where(x => x.Name.Equals(e.Device.Name)).First();
                 UpdateBluetoothDeviceStatus(savedDevice, true);
                 DependencyService.Get<ILocalNotifications>(DependencyFetchTarget.GlobalInstance).Push(e.Device.Name, AppResources.Connected);
+                PushBatteryExhaustedNotification(savedDevice);
                 // Guarded so repeated connect events do not add duplicates, which would keep the
                 // icon flag set after one disconnect.
                 if (!_connectedDevices.Contains(savedDevice))

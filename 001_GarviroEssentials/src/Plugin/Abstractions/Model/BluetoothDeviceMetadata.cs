@@ -15,6 +15,7 @@ namespace Plugin.Abstractions.Model
         /// before notifying.
         /// </summary>
         private bool _connectionStatus;
+        private double _batteryLevel = double.NaN;
 
         /// <summary>
         /// Device name.
@@ -27,7 +28,15 @@ namespace Plugin.Abstractions.Model
         /// report battery information the value will be NaN.
         /// </summary>
         [JsonProperty]
-        public double BatteryLevel { get; set; } = double.NaN;
+        public double BatteryLevel
+        {
+            get => _batteryLevel;
+            set
+            {
+                _batteryLevel = value;
+                NotifyPropertyChanged(nameof(BatteryLevel));
+            }
+        }
 
         /// <summary>
         /// Device unique identifier.
