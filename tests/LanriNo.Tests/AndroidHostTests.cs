@@ -116,9 +116,9 @@ namespace LanriNo.Tests
         [Fact]
         public async Task ShakeInTheBackgroundNotifiesAndTheMotionCountdownSendsTheEmergency()
         {
-            string output = RunHost(s_login.Concat(new[] { "tap buttonCheckinReport", "tap Send without message", "answer Yes", "menu Settings", "answer OK", "toggle ShakeForEmergencySwitch", "back", "home", "accel shake", "open", "wait 21" }).ToArray());
+            string output = RunHost(s_login.Concat(new[] { "tap buttonCheckinReport", "tap Send without message", "answer Yes", "menu Settings", "answer OK", "toggle ShakeForEmergencySwitch", "toggle AlertSoundLocalNotificationsSwitch", "back", "home", "accel shake", "open", "wait 21" }).ToArray());
 
-            Assert.Contains("Alert: Shake for emergency detected.", After(output, "accel shake"));
+            Assert.Matches(@"Alert: Shake for emergency detected\..* \[Alerts\]", After(output, "accel shake"));
             Assert.Contains("MotionDetectionPage", After(output, "open"));
             Assert.Contains("label lblCountdown \"1", After(output, "open"));
             Assert.Equal(UserStatus.PANIC_EMERGENCY, (await ServerUserInfoAsync()).UserStatus);

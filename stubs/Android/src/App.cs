@@ -240,7 +240,8 @@ namespace Android.App
             {
                 _shown[id] = notification;
             }
-            DeviceFeed.Report("notification", $"#{id} {notification}");
+            // The channel tells how it alerts (the alert channel sounds an alarm).
+            DeviceFeed.Report("notification", $"#{id} {notification} [{GetNotificationChannel(notification.ChannelId ?? string.Empty)?.Name}]");
         }
 
         public void Cancel(int id)
