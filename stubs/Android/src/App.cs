@@ -131,6 +131,7 @@ namespace Android.App
     {
         public string Title { get; internal set; }
         public string Text { get; internal set; }
+        public string ChannelId { get; internal set; }
 
         public override string ToString() => $"{Title}: {Text}";
 
@@ -144,6 +145,7 @@ namespace Android.App
 
             public Builder(Context context, string channelId)
             {
+                _notification.ChannelId = channelId;
             }
 
             public Builder SetContentTitle(string title)
@@ -210,7 +212,8 @@ namespace Android.App
             {
                 _shown[id] = notification;
             }
-            DeviceFeed.Report("notification", $"#{id} {notification}");
+            // The channel tells how it alerts (the alert channel sounds an alarm).
+            DeviceFeed.Report("notification", $"#{id} {notification} [{GetNotificationChannel(notification.ChannelId ?? string.Empty)?.Name}]");
         }
 
         public void Cancel(int id)
