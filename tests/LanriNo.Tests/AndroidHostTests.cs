@@ -111,11 +111,13 @@ namespace LanriNo.Tests
         public async Task UpdateInfoAlarmShowsAStatusChangedElsewhere()
         {
             var user = Jdoe();
-            Task<string> run = Task.Run(() => RunHost(s_login.Concat(new[] { "tap buttonCheckinReport", "tap Send without message", "answer Yes", "wait 10", "fire" }).ToArray()));
+            Task<string> run = Task.Run(() => RunHost(s_login.Concat(new[] { "tap buttonCheckinReport", "tap Send without message", "answer Yes", "wait 15", "fire" }).ToArray()));
             while (user.Status.State != UserState.Ok && !run.IsCompleted)
             {
                 await Task.Delay(100);
             }
+            // Main reads the status once more when it shows again after the check-in.
+            await Task.Delay(5000);
             await new Worker($"http://127.0.0.1:{_port}/api/lanrino") { Credentials = new UserCredentials("42", "jdoe", "secret") }.EndMonitoring();
 
             string output = await run;
