@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Garviro.LanriNo.API.Client.V1.Models;
 using Garviro.LanriNo.WebApi.Library.Models;
 using GalaSoft.MvvmLight.Ioc;
-using LanriNo.Server;
 using LanriNo.Views;
 using SafetyApp.Core.Abstractions;
 using SafetyApp.Core.DependencyServices;

@@ -10,7 +10,6 @@ using Android.App;
 using GalaSoft.MvvmLight.Ioc;
 using Garviro.LanriNo.API.Client.V1.Models;
 using Garviro.LanriNo.WebApi.Client.Models;
-using LanriNo.Server;
 using SafetyApp.Core.Abstractions;
 using SafetyApp.Core.DependencyServices;
 using SafetyApp.Core.Enumerations;
