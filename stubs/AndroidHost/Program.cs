@@ -98,17 +98,17 @@ namespace LanriNo.AndroidHost
                     OnMain(() => Screen.Tap(rest));
                     break;
                 case "type":
-                    OnMain(() => Screen.Find<InputView>(word[1]).Text = string.Join(' ', word.Skip(2)));
+                    OnMain(() => Screen.FindEnabled<InputView>(word[1]).Text = string.Join(' ', word.Skip(2)));
                     break;
                 case "pick":
                     OnMain(() =>
                     {
-                        var picker = Screen.Find<Picker>(word[1]);
+                        var picker = Screen.FindEnabled<Picker>(word[1]);
                         picker.SelectedIndex = picker.Items.IndexOf(string.Join(' ', word.Skip(2)));
                     });
                     break;
                 case "toggle":
-                    OnMain(() => Screen.Find<Switch>(rest).IsToggled ^= true);
+                    OnMain(() => Screen.FindEnabled<Switch>(rest).IsToggled ^= true);
                     break;
                 case "press":
                 case "release":

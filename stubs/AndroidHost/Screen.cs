@@ -186,6 +186,15 @@ namespace LanriNo.AndroidHost
         }
 
         /// <summary>
+        /// The named view, which a finger changes only while it is enabled.
+        /// </summary>
+        public static T FindEnabled<T>(string name) where T : VisualElement
+        {
+            T view = Find<T>(name);
+            return view.IsEnabled ? view : throw new InvalidOperationException($"{name} is disabled.");
+        }
+
+        /// <summary>
         /// A tap on a button, a view with a tap gesture, a span of a label, or a toolbar item,
         /// found by name or by its text.
         /// </summary>

@@ -210,7 +210,7 @@ namespace LanriNo.Tests
         public void SettingsPersistAcrossARestart()
         {
             // The motion switches are enabled while the user is monitored.
-            RunHost(s_login.Concat(new[] { "tap buttonCheckinReport", "tap Send without message", "answer Yes", "menu Settings", "answer OK", "toggle GPSBreadcrumbs", "pick picker Only in an emergency", "toggle ShakeForEmergencySwitch", "toggle FallImpactDetectionSwitch", "toggle AlertSoundLocalNotificationsSwitch", "back" }).ToArray());
+            RunHost(s_login.Concat(new[] { "tap buttonCheckinReport", "tap Send without message", "answer Yes", "menu Settings", "answer OK", "pick picker Only in an emergency", "toggle GPSBreadcrumbs", "toggle ShakeForEmergencySwitch", "toggle FallImpactDetectionSwitch", "toggle AlertSoundLocalNotificationsSwitch", "back" }).ToArray());
 
             string settings = After(RunHost("menu Settings"), "menu Settings");
 
@@ -247,8 +247,9 @@ namespace LanriNo.Tests
         [Fact]
         public void PanicButtonConnectsWithItsBatteryAndItsClickChecksInAndLongPressRaisesEmergency()
         {
-            string output = RunHost(s_login.Concat(new[] { "ble add V.ALRT-1", "ble battery V.ALRT-1 3", "menu Bluetooth devices", "tap add.png", "select BLDevicesListView V.ALRT-1", "ble click V.ALRT-1", "ble longpress V.ALRT-1", "tap Delete" }).ToArray());
+            string output = RunHost(s_login.Concat(new[] { "ble add V.ALRT-1", "ble add V.ALRT-2", "ble battery V.ALRT-1 3", "menu Bluetooth devices", "tap add.png", "select BLDevicesListView V.ALRT-1", "ble click V.ALRT-1", "ble longpress V.ALRT-1", "tap Delete" }).ToArray());
 
+            Assert.Contains("    - V.ALRT-1\n    - V.ALRT-2", After(output, "tap add.png"));
             string connected = After(output, "select BLDevicesListView");
             Assert.Contains("V.ALRT-1: Battery low", connected);
             Assert.Contains("- V.ALRT-1 | Single click | Check in | Long press | Emergency | Battery | 3% | Status | Connected | [Delete]", connected);

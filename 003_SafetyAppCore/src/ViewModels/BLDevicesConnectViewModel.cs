@@ -100,7 +100,7 @@ namespace SafetyApp.Core.ViewModels
                 {
                     // Devices are de-duplicated by name only, so two devices sharing a name show
                     // once.
-                    if (!DevicesToConnect.Where(x => x.Device.Name.Equals(e.Device.Name)).Any())
+                    if (!DevicesToConnect.Where(x => x.Name.Equals(e.Device.Name)).Any())
                     {
                         DevicesToConnect.Add(e.Device);
                     }
