@@ -1,11 +1,14 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading.Tasks;
 using Garviro.LanriNo.API.Client.Models;
 using Garviro.LanriNo.API.Client.V1.Models;
 using Garviro.LanriNo.WebApi.Client.Models;
+using Garviro.LanriNo.WebApi.Library.Commands;
 using Garviro.LanriNo.WebApi.Library.Models;
 using LanriNo.Server;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Xunit;
 
@@ -36,8 +39,10 @@ namespace LanriNo.Tests
         [Fact]
         public async Task GetUserInfoAfterLoginGivesTheNewUserNotMonitored()
         {
-            // This user's password holds & < >, which the client HTML-encodes.
-            var info = await NewWorker("asmith", "s&fe<1>").GetUserInfo();
+            // This user's password holds & < >, which the client HTML-encodes, on every request.
+            var worker = NewWorker("asmith", "s&fe<1>");
+            await worker.GetUserInfo();
+            var info = await worker.GetUserInfo();
 
             Assert.Equal(UserStatus.NOT_MONITORED, info.UserStatus);
             Assert.Equal("Smith, Alex [asmith]", info.UserName);
@@ -101,9 +106,18 @@ namespace LanriNo.Tests
             Assert.Equal(10.75, info.UserInfoDto.LastLocation.Longitude);
             Assert.Equal(12, info.UserInfoDto.LastLocation.Accuracy);
 
-            info = await worker.ReportData("all fine <here> & now");
+            // A phone that writes numbers as Norwegian does: a decimal comma and the minus sign U+2212.
+            var norwegian = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            norwegian.NumberFormat.NumberDecimalSeparator = ",";
+            norwegian.NumberFormat.NegativeSign = "\u2212";
+            CultureInfo.CurrentCulture = norwegian;
+            Assert.Equal(-21.94, (await worker.SendGPS(64.15, -21.94)).UserInfoDto.LastLocation.Longitude);
+
+            info = await worker.ReportData("all fine <here> & now in Łódź");
             Assert.Equal(UserStatus.OK, info.UserStatus);
             AssertNextReport(60, info);
+            var received = _server.Services.GetRequiredService<ServerData>().FindUser("42", "jdoe", "secret").Received;
+            Assert.Equal("all fine <here> & now in Łódź", Assert.IsType<ReportDataCommand>(Assert.Single(received)).Data);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Threading.Tasks;
 using Garviro.LanriNo.API.Client.Models;
 using Garviro.LanriNo.API.Client.Services;
@@ -21,8 +22,8 @@ namespace Garviro.LanriNo.API.Client.V1.Models
         public UserInfo CurrentUserInfo { get; private set; }
         
         /// <summary>
-        /// Write-only from outside. The same object is passed to every request and may be altered
-        /// by the service.
+        /// Write-only from outside. The same object is passed to every request; the service does
+        /// not alter it.
         /// </summary>
         public UserCredentials Credentials { private get; set; }
 
@@ -187,9 +188,8 @@ namespace Garviro.LanriNo.API.Client.V1.Models
 
         public async Task<UserInfo> SendGPS(double latitude, double longitude)
         {
-            // ToString uses the current culture, so the decimal separator follows the thread's
-            // culture settings.
-            var command = new GPSCommand() { Latitude = latitude.ToString(), Longitude = longitude.ToString() };
+            // Invariant, so the decimal separator is a point whatever the device's culture.
+            var command = new GPSCommand() { Latitude = latitude.ToString(CultureInfo.InvariantCulture), Longitude = longitude.ToString(CultureInfo.InvariantCulture) };
             CommandBase[] commands = { command, new GetUserInfoCommand() };
             CurrentUserInfo = await _commandService.SendCommands(Credentials, commands);
             return CurrentUserInfo;
@@ -199,8 +199,8 @@ namespace Garviro.LanriNo.API.Client.V1.Models
         {
             var command = new GPSCommand()
             {
-                Latitude = locationData.Latitude.ToString(),
-                Longitude = locationData.Longitude.ToString(),
+                Latitude = locationData.Latitude.ToString(CultureInfo.InvariantCulture),
+                Longitude = locationData.Longitude.ToString(CultureInfo.InvariantCulture),
                 GPSDetails = LocationHelper.SerializeEventLocationToJson(locationData)
             };
             CommandBase[] commands = { command, new GetUserInfoCommand() };

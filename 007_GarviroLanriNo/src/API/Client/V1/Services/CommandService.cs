@@ -56,14 +56,14 @@ namespace Garviro.LanriNo.API.Client.V1.Services
         }
 
         /// <summary>
-        /// Overwrites the fields of the passed object itself, so the caller's credentials hold the
-        /// encoded values afterwards.
+        /// Gives an encoded copy, so the caller's credentials keep their values for the next
+        /// request.
         /// </summary>
-        private void HtmlEncodecredentials(UserCredentials credentials)
+        private UserCredentials HtmlEncodecredentials(UserCredentials credentials)
         {
-            credentials.CompanyId = WebUtility.HtmlEncode(credentials.CompanyId);
-            credentials.UserId = WebUtility.HtmlEncode(credentials.UserId);
-            credentials.Password = WebUtility.HtmlEncode(credentials.Password);
+            return new UserCredentials(WebUtility.HtmlEncode(credentials.CompanyId),
+                WebUtility.HtmlEncode(credentials.UserId),
+                WebUtility.HtmlEncode(credentials.Password));
         }
 
         /// <summary>
@@ -156,11 +156,11 @@ namespace Garviro.LanriNo.API.Client.V1.Services
 
         private StringContent GetPostStringContent(UserCredentials credentials, params CommandBase[] commands)
         {
-            HtmlEncodecredentials(credentials);
-            string xmlRequestString = XmlGenerator.GenerateRequestXml(credentials, commands);
-            // Only bytes below 128 are passed to Base64, so the payload is ASCII. For example,
-            // "abc" becomes "YWJj".
-            string xmlRequestStringBase64 = Convert.ToBase64String(Encoding.ASCII.GetBytes(xmlRequestString).Where(val => val < 128).ToArray());
+            string xmlRequestString = XmlGenerator.GenerateRequestXml(HtmlEncodecredentials(credentials), commands);
+            // The payload is ASCII: every other character goes as an XML character reference,
+            // which the server's parser reads back whatever encoding it reads the bytes in. For
+            // example, "abc" becomes "YWJj".
+            string xmlRequestStringBase64 = Convert.ToBase64String(Encoding.ASCII.GetBytes(string.Concat(xmlRequestString.EnumerateRunes().Select(r => r.IsAscii ? r.ToString() : $"&#{r.Value};"))));
             // Base64 output can contain '+', '/' and '=', which UrlEncode escapes so the form
             // field decodes intact.
             return new StringContent(@"data=" + WebUtility.UrlEncode(xmlRequestStringBase64)) { Headers = { ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse(PostContentType) } };
