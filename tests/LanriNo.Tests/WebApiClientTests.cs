@@ -88,10 +88,12 @@ namespace LanriNo.Tests
         [Fact]
         public async Task UnreadableReplyGivesUnknown()
         {
-            using var api = new LoopbackApi(_ => (200, "<lanrino_response><bogus/></lanrino_response>"));
+            const string reply = "<lanrino_response><bogus/></lanrino_response>";
+            using var api = new LoopbackApi(_ => (200, reply));
             var worker = new Worker(api.Url);
 
             Assert.Equal(UserStatus.UNKNOWN, (await worker.GetUserInfo()).UserStatus);
+            Assert.NotEmpty(new XmlParser().ParseXmlResponse(reply).ErrorMsg);
         }
     }
 }

@@ -50,12 +50,12 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 		/// <returns></returns>
 		public XmlResponse ParseXmlResponse(string response)
 		{
-			// ASCII encoding turns every character above 127 into '?', so accented text is altered
-			// before validation and parsing.
-			byte[] xmlBuffer = new ASCIIEncoding().GetBytes(response);
+			// UTF-8, as the reply's XML declaration says, so accented text stays as it is.
+			byte[] xmlBuffer = Encoding.UTF8.GetBytes(response);
+			XmlResponse failed = new XmlResponse();
 
-			// Any failure, including the invalid-schema exception thrown just below, is swallowed,
-			// and the caller gets an empty XmlResponse with no error message.
+			// Any failure, including the invalid-schema exception thrown just below, gives an
+			// empty XmlResponse that carries the failure in its error message.
 			try
 			{
 				if (ValidateXml(xmlBuffer))
@@ -63,11 +63,12 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 				else
 					throw new Exception("ERROR: Xml Response is not valid.");
 			}
-			catch (Exception)
+			catch (Exception exception)
 			{
+				failed.ErrorMsg = exception.Message;
 			}
 
-			return new XmlResponse();
+			return failed;
 		}
 
 		/// <summary>
