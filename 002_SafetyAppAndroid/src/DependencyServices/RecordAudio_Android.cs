@@ -13,9 +13,9 @@ namespace SafetyApp.Android.DependencyServices
     public class RecordAudio_Android : IRecordAudio
     {
         /// <summary>
-        /// Sampling rate in Hz.
+        /// Sampling rate in Hz, one the AAC encoder takes.
         /// </summary>
-        const int AUDIO_SAMPLING_RATE = 1000;
+        const int AUDIO_SAMPLING_RATE = 16000;
         /// <summary>
         /// Each recording overwrites the same file in the personal folder.
         /// </summary>
@@ -53,6 +53,9 @@ namespace SafetyApp.Android.DependencyServices
             }
             catch (Exception)
             {
+                // A recorder that failed to prepare or start is let go, so Stop has nothing to stop.
+                _recorder?.Release();
+                _recorder = null;
                 return Task.FromResult(false);
             }
             finally
@@ -67,15 +70,24 @@ namespace SafetyApp.Android.DependencyServices
             try
             {
                 // Calling Stop before Start throws here because _signal is null; the catch returns
-                // an empty string.
+                // an empty string. Released again at once, so a second Stop does not wait for good.
                 await _signal.WaitAsync();
+                _signal.Release();
                 var base64Audio = string.Empty;
                 if (_recorder != null)
                 {
-                    // Stop fails if recording never really started, and the catch returns empty.
-                    _recorder.Stop();
-                    _recorder.Reset();
-                    _recorder.Release();
+                    try
+                    {
+                        // Stop fails if no audio was recorded yet, and the catch returns empty; the
+                        // recorder is released either way.
+                        _recorder.Stop();
+                    }
+                    finally
+                    {
+                        _recorder.Reset();
+                        _recorder.Release();
+                        _recorder = null;
+                    }
                     using (var reader = File.OpenText(_filePath))
                     {
                         using (var memstream = new MemoryStream())

@@ -57,7 +57,7 @@ namespace SafetyApp.Android.Services
                 // Only the first running process is checked; an empty list throws and falls
                 // through to return true.
                 ActivityManager.RunningAppProcessInfo runningAppProcessInfo = System.Linq.Enumerable.First(services);
-                if (runningAppProcessInfo.ImportanceReasonComponent.PackageName.Equals(mContext.PackageName))
+                if (runningAppProcessInfo.Importance == Importance.Foreground && runningAppProcessInfo.ProcessName.Equals(mContext.PackageName))
                     return true;
                 else
                     return false;

@@ -204,12 +204,23 @@ namespace Android.App
         public IList<RunningAppProcessInfo> RunningAppProcesses => new List<RunningAppProcessInfo> { new RunningAppProcessInfo() };
 
         /// <summary>
-        /// The app's one process; like most current devices, it names no reason component.
+        /// The app's one process, in the foreground while the app is; like most current devices,
+        /// it names no reason component.
         /// </summary>
         public class RunningAppProcessInfo : Java.Lang.Object
         {
             public ComponentName ImportanceReasonComponent => null;
+
+            public string ProcessName => DeviceFeed.PackageName;
+
+            public Importance Importance => DeviceHost.Foreground ? Importance.Foreground : Importance.Cached;
         }
+    }
+
+    public enum Importance
+    {
+        Foreground = 100,
+        Cached = 400
     }
 
     public enum NotificationVisibility
