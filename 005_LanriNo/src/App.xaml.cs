@@ -73,6 +73,8 @@ namespace LanriNo
             Locator.MotionDetectionService.ResetAllServices(_storage.NoMotionDetection, _storage.ShakeForEmergency,
                 _storage.FallImpactDetection);
 
+            // The handler is static, so an App made again replaces it rather than adding another.
+            TaskScheduler.UnobservedTaskException -= TaskScheduler_UnobservedTaskException;
             TaskScheduler.UnobservedTaskException += TaskScheduler_UnobservedTaskException;
         }
 
@@ -144,9 +146,9 @@ namespace LanriNo
 
                 _storage.CurrentUserInfo = await _storage.Worker.GetUserInfo(); 
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // ignored
+                AnalyticsHelper.LogException(ex, nameof(OnResume));
             }
             finally
             {
@@ -154,15 +156,17 @@ namespace LanriNo
             }
         }
 
-        private void TaskScheduler_UnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
+        private static void TaskScheduler_UnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
         {
-            // Marks the exception as observed so the runtime does not escalate it.
+            // Marks the exception as observed so the runtime does not escalate it; each one is
+            // logged.
             e.SetObserved();
 
             if (e.Exception == null) return;
 
             foreach (var exception in e.Exception.InnerExceptions)
             {
+                AnalyticsHelper.LogException(exception, nameof(TaskScheduler_UnobservedTaskException));
             }
         }
 
