@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using Garviro.LanriNo.API.Client.V1.Models;
@@ -15,6 +16,7 @@ using SafetyApp.Core.Abstractions;
 using SafetyApp.Core.Models;
 using SafetyApp.Core.Reports;
 using SafetyApp.Core.Services;
+using SafetyApp.Library.Helpers;
 using Xunit;
 
 namespace LanriNo.Tests
@@ -98,6 +100,20 @@ namespace LanriNo.Tests
             };
 
             Assert.Equal(expected, await ConfigService(featureManager).FeatureFlagIsEnabledAsync(key, company, platform, TimeSpan.FromMinutes(15)));
+        }
+
+        [Fact]
+        public async Task CountdownFinishesAfterItsWholeStartTime()
+        {
+            var timer = new CountdownTimer { StartTime = TimeSpan.FromSeconds(2) };
+            var finished = new TaskCompletionSource();
+            timer.TimerFinishedEvent += (s, e) => finished.TrySetResult();
+            var watch = Stopwatch.StartNew();
+
+            timer.Start();
+            await finished.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+            Assert.InRange(watch.Elapsed, TimeSpan.FromSeconds(1.9), TimeSpan.FromSeconds(10));
         }
 
         [Fact]

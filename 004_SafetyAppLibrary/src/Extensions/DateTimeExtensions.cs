@@ -14,10 +14,10 @@ namespace SafetyApp.Library.Extensions
         {
             if (dateTime != null)
             {
-                // Seconds are rounded before scaling, so the milliseconds result is always a
-                // multiple of 1000. For example, 1.6 s becomes 2000.
-                return Convert.ToInt64((DateTime.SpecifyKind(dateTime.Value, dateTimeKind).ToUniversalTime() - s_epochDateTime).TotalSeconds) *
-                       (isDatarequiredInMilliSeconds ? 1000 : 1);
+                // Scaled before rounding, so the milliseconds result keeps them. For example, 1.6 s
+                // becomes 1600.
+                return Convert.ToInt64((DateTime.SpecifyKind(dateTime.Value, dateTimeKind).ToUniversalTime() - s_epochDateTime).TotalSeconds *
+                       (isDatarequiredInMilliSeconds ? 1000 : 1));
             }
 
             return null;

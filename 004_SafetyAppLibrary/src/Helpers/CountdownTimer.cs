@@ -93,9 +93,8 @@ namespace SafetyApp.Library.Helpers
                 TimeLeft = StartTime;
             }
 
-            // A due time of 0 makes the first tick fire at once. With StartTime 3 s, TimeLeft is 2
-            // s right after Start, and the same happens on resume.
-            _timer.Change(0, 1000);
+            // The first tick comes a second after Start, so a StartTime of 3 s finishes 3 s later.
+            _timer.Change(1000, 1000);
 
             TimerIsRunning = true;
         }
