@@ -130,7 +130,7 @@ namespace LanriNo.Server
                     {
                         Latitude = latitude,
                         Longitude = longitude,
-                        Timestamp = now,
+                        Timestamp = details?.Date ?? now,
                         DeviceName = details?.Device.Model ?? string.Empty,
                         Accuracy = details?.HorizontalAccuracy,
                         Altitude = details?.Altitude,

@@ -2,6 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading;
 using System.Threading.Tasks;
 using Garviro.LanriNo.API.Client.Models;
 using Garviro.LanriNo.API.Client.V1.Models;
@@ -39,10 +42,16 @@ namespace LanriNo.Tests
             Directory.Delete(_data, true);
         }
 
+        /// <summary>
+        /// Runs the host with the commands; "server down" and "server up" are done here, once the
+        /// host has run the commands before them.
+        /// </summary>
         private string RunHost(params string[] commands)
         {
             _server ??= LanriNoServer.Start(_port, _users);
             var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+            // The phone's clock is not on UTC.
+            start.Environment["TZ"] = "Europe/Oslo";
             // The host's own build output, beside this project's: bin/<configuration>/net10.0.
             string hostDll = Path.Combine(AppContext.BaseDirectory.Replace(Path.Combine("tests", "LanriNo.Tests"), Path.Combine("stubs", "AndroidHost")), "AndroidHost.dll");
             foreach (string argument in new[] { hostDll, "--data", _data, "--port", _port.ToString() })
@@ -50,14 +59,36 @@ namespace LanriNo.Tests
                 start.ArgumentList.Add(argument);
             }
             using var host = Process.Start(start);
-            Task<string> output = host.StandardOutput.ReadToEndAsync();
+            var output = new StringBuilder();
+            using var caughtUp = new SemaphoreSlim(0);
+            host.OutputDataReceived += (s, e) =>
+            {
+                lock (output)
+                {
+                    output.Append(e.Data).Append('\n');
+                }
+                if (e.Data == "> wait 0")
+                {
+                    caughtUp.Release();
+                }
+            };
+            host.BeginOutputReadLine();
             foreach (string command in commands)
             {
+                if (command.StartsWith("server ", StringComparison.Ordinal))
+                {
+                    host.StandardInput.WriteLine("wait 0");
+                    Assert.True(caughtUp.Wait(120_000));
+                    _server?.Dispose();
+                    _server = command == "server up" ? LanriNoServer.Start(_port, _users) : null;
+                    continue;
+                }
                 host.StandardInput.WriteLine(command);
             }
             host.StandardInput.Close();
             Assert.True(host.WaitForExit(300_000));
-            return output.Result;
+            host.WaitForExit();
+            return output.ToString();
         }
 
         private static string FirstScreen(string output) => output.Substring(output.IndexOf("== ", StringComparison.Ordinal)).Split("\n> ")[0];
@@ -88,6 +119,8 @@ namespace LanriNo.Tests
         public void FirstStartShowsLoginAndTheStartAfterLoginShowsMainWithTheUsersStatus()
         {
             Assert.StartsWith("== LoginPage", FirstScreen(RunHost(s_login)));
+            // The password is kept in the device's secure storage, not among its preferences.
+            Assert.DoesNotContain("\"secret\"", File.ReadAllText(Path.Combine(_data, "preferences.json")));
 
             string main = FirstScreen(RunHost());
 
@@ -131,11 +164,14 @@ namespace LanriNo.Tests
         {
             string output = RunHost(s_login.Concat(new[]
             {
-                "tap buttonCheckinReport", "tap Send text instead", "type textEditor All fine", "tap Send", "tap buttonEndReport", "wait 2", "tap Finish"
+                "tap buttonCheckinReport", "tap Send text instead", "type textEditor All fine", "tap Send", "tap buttonEndReport", "wait 2", "tap Finish",
+                "menu Settings", "answer OK", "call ringing"
             }).ToArray());
 
             var user = Jdoe();
-            Assert.Contains("lblStatus \"Not monitored\"", LastScreen(output));
+            Assert.Contains("lblStatus \"Not monitored\"", After(output, "tap Finish"));
+            // A call sends the user to Main from the voice page alone.
+            Assert.Contains("== SettingsPage", LastScreen(output));
             Assert.NotNull(user.Status.LastReportUTC);
             Assert.Equal(UserState.NotSystemMonitored, user.Status.State);
             Assert.Equal("All fine", Assert.IsType<ReportDataCommand>(user.Received[0]).Data);
@@ -147,7 +183,7 @@ namespace LanriNo.Tests
         {
             string output = RunHost(s_login.Concat(new[]
             {
-                "menu Custom check-in", "pick hourPicker 1h", "pick minutePicker 30m", "tap Set", "tap Send without message", "answer Yes",
+                "menu Custom check-in", "pick hourPicker 1h", "pick minutePicker 30m", "tap Set", "tap Send without message", "answer Yes", "wait 2",
                 "gps 59.91 10.75", "press emergencyButton", "wait 6", "release emergencyButton", "call ringing"
             }).ToArray());
 
@@ -231,6 +267,7 @@ namespace LanriNo.Tests
             var position = Jdoe().LastLocation;
             Assert.Equal(59.91, position.Latitude, 5);
             Assert.Equal(10.75, position.Longitude, 5);
+            Assert.InRange(position.Timestamp, DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow);
         }
 
         [Fact]
@@ -240,7 +277,42 @@ namespace LanriNo.Tests
 
             Assert.Matches(@"Alert: Shake for emergency detected\..* \[Alerts\]", After(output, "accel shake"));
             Assert.Contains("MotionDetectionPage", After(output, "open"));
-            Assert.Contains("label lblCountdown \"1", After(output, "open"));
+            Assert.Matches("label lblCountdown \"(20|1[0-9])\"", After(output, "open"));
+            Assert.Equal(UserState.PanicEmergency, Jdoe().Status.State);
+        }
+
+        [Fact]
+        public void CompanyLosingTheAppSendsAMonitoredUserToLoginAndMainStartsNothing()
+        {
+            RunHost(s_login.Concat(new[] { "tap buttonCheckinReport", "tap Send without message", "answer Yes" }).ToArray());
+            Jdoe().Company.Features.MobileApps = false;
+            // Four hours on, the app reads the features again.
+            string preferences = Path.Combine(_data, "preferences.json");
+            File.WriteAllText(preferences, Regex.Replace(File.ReadAllText(preferences), "\"FeatureLastTimeUpdated\":\"[^\"]*\"", "\"FeatureLastTimeUpdated\":\"2000-01-01T00:00:00Z\""));
+
+            string output = RunHost("answer OK", "wait 3");
+
+            Assert.Contains(AppResources.RestrictMobileAppMessage, FirstScreen(output));
+            Assert.Contains("== LoginPage", LastScreen(output));
+            Assert.DoesNotContain("LocationUpdatesService", output);
+        }
+
+        [Fact]
+        public void WithTheServerOutOfReachTheTextStaysAndTheMotionEmergencyIsSentWhenItIsBack()
+        {
+            string output = RunHost(s_login.Concat(new[]
+            {
+                "tap buttonCheckinReport", "tap Send without message", "answer Yes", "menu Settings", "answer OK", "toggle ShakeForEmergencySwitch", "back",
+                "server down", "tap buttonCheckinReport", "tap Send text instead", "type textEditor All fine", "tap Send", "answer OK",
+                "accel shake", "wait 22", "answer OK", "home", "accel shake", "wait 32", "network off", "network on",
+                "server up", "network off", "network on"
+            }).ToArray());
+
+            Assert.Contains(AppResources.ErrorConnection, After(output, "tap Send\n"));
+            Assert.Contains("editor textEditor \"All fine\"", After(output, "tap Send\n"));
+            // The countdown ran out: the emergency could not be sent, and the user is told.
+            Assert.Contains(AppResources.ErrorConnection, After(output, "wait 22"));
+            Assert.Contains("== MainPage", After(output, "network on", 1));
             Assert.Equal(UserState.PanicEmergency, Jdoe().Status.State);
         }
 

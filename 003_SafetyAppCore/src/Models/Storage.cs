@@ -10,12 +10,15 @@ using Garviro.LanriNo.API.Client.V1.Models;
 using Garviro.LanriNo.WebApi.Client.Models;
 using Garviro.LanriNo.WebApi.Library.Models;
 
+using Xamarin.Essentials;
+
 namespace SafetyApp.Core.Models
 {
     /// <summary>
     /// Every value lives in the platform settings store under the property's own name, so renaming
-    /// a property orphans what is already saved on devices. Each setter raises a change notice only
-    /// when the store reports that it changed the value.
+    /// a property orphans what is already saved on devices; the password alone lives in the
+    /// platform's secure storage. Each setter raises a change notice only when the store reports
+    /// that it changed the value.
     /// </summary>
     public class Storage : ViewModelNavBase, IStorage
     {
@@ -186,14 +189,12 @@ namespace SafetyApp.Core.Models
 
         public string Password
         {
-            get => _storage.GetValueOrDefault(nameof(Password), PasswordDefault);
+            get => SecureStorage.GetAsync(nameof(Password)).Result ?? PasswordDefault;
 
             set
             {
-                if ( _storage.AddOrUpdateValue(nameof(Password), value) )
-                {
-                    OnPropertyChanged();
-                }
+                SecureStorage.SetAsync(nameof(Password), value).Wait();
+                OnPropertyChanged();
             }
         }
 

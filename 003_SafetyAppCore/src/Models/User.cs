@@ -7,6 +7,8 @@ using System;
 
 using Garviro.LanriNo.WebApi.Client.Models;
 
+using Xamarin.Essentials;
+
 namespace SafetyApp.Core.Models
 {
     /// <summary>
@@ -73,8 +75,9 @@ namespace SafetyApp.Core.Models
 
         public string Password
         {
-            get => _storage.GetValueOrDefault(nameof(Password), _passwordDefault);
-            set => _storage.AddOrUpdateValue(nameof(Password), value);
+            // Kept in the platform's secure storage, where Storage keeps it too.
+            get => SecureStorage.GetAsync(nameof(Password)).Result ?? _passwordDefault;
+            set => SecureStorage.SetAsync(nameof(Password), value).Wait();
         }
     }
 }

@@ -170,7 +170,7 @@ namespace SafetyApp.Core.Services
                 HorizontalAccuracy = location.Accuracy,
                 VerticalAccuracy = location.VerticalAccuracy,
                 Altitude = location.Altitude,
-                Date = location.Timestamp.DateTime.ToUniversalTime(),
+                Date = location.Timestamp.UtcDateTime,
                 Heading = location.Course,
                 Speed = location.Speed,
                 Device = deviceInfo

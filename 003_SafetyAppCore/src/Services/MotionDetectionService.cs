@@ -53,17 +53,24 @@ namespace SafetyApp.Core.Services
     /// </summary>
     private async void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
     {
-      if (e.NetworkAccess == NetworkAccess.Internet)
+      try
       {
-        if (_storage.MotionEventCached)
+        if (e.NetworkAccess == NetworkAccess.Internet)
         {
-          _storage.CurrentUserInfo = await _storage.Worker.Emergency();
-          await _gpsService.SendGeoLocationAsync();
-          StopAllServices();
-          // The flag is cleared only after the sends finish; if one of them throws, it stays set
-          // and the next connectivity change tries again.
-          _storage.MotionEventCached = false;
+          if (_storage.MotionEventCached)
+          {
+            _storage.CurrentUserInfo = await _storage.Worker.Emergency();
+            await _gpsService.SendGeoLocationAsync();
+            StopAllServices();
+            // The flag is cleared only after the sends finish; if one of them throws, it stays set
+            // and the next connectivity change tries again.
+            _storage.MotionEventCached = false;
+          }
         }
+      }
+      catch (Exception ex)
+      {
+        AnalyticsHelper.LogException(ex);
       }
     }
 
@@ -76,16 +83,25 @@ namespace SafetyApp.Core.Services
       _thirtySecondsWindowTimer.Reset();
       if (!_storage.AppOpened)
       {
-        if(Connectivity.NetworkAccess == NetworkAccess.Internet)
+        try
         {
-          _storage.CurrentUserInfo = await _storage.Worker.Emergency();
-          await _gpsService.SendGeoLocationAsync();
-          StopAllServices();
+          if(Connectivity.NetworkAccess == NetworkAccess.Internet)
+          {
+            _storage.CurrentUserInfo = await _storage.Worker.Emergency();
+            await _gpsService.SendGeoLocationAsync();
+            StopAllServices();
+          }
+          else
+          {
+            // With no internet, the emergency is deferred to Connectivity_ConnectivityChanged
+            // through this flag.
+            _storage.MotionEventCached = true;
+          }
         }
-        else
+        catch (Exception ex)
         {
-          // With no internet, the emergency is deferred to Connectivity_ConnectivityChanged
-          // through this flag.
+          // A failed send is deferred the same way.
+          AnalyticsHelper.LogException(ex);
           _storage.MotionEventCached = true;
         }
       }

@@ -40,8 +40,9 @@ namespace SafetyApp.Core.Services
 					await navigation.PushAsync(page);
 				}
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
+				AnalyticsHelper.LogException(ex, nameof(PushAsync));
 			}
 		}
 

@@ -81,6 +81,9 @@ namespace SafetyApp.Core.Services
       //Here we check if device has the sensor.
       try
       {
+        // Already monitored means it is there; starting it again would throw.
+        if (Accelerometer.IsMonitoring)
+          return true;
         Accelerometer.Start(SensorSpeed.UI);
         Accelerometer.Stop();
         return true;

@@ -270,7 +270,7 @@ namespace SafetyApp.Core.ViewModels
 
         private bool CheckInDue(TimeSpan timeLeft)
         {
-            return timeLeft < TimeSpan.Zero;
+            return timeLeft <= TimeSpan.Zero;
         }
 
         private bool TimeLeftToUpdateStatus(TimeSpan timeLeft)
@@ -378,11 +378,11 @@ namespace SafetyApp.Core.ViewModels
             {
                 AnalyticsHelper.LogEvent("main_on_navigated_to");
 
-                // A restricted device is sent to login, yet the remaining setup below still runs
-                // afterwards.
+                // A restricted device is sent to login, and none of the setup below runs.
                 if (await IsCurrentDeviceRestrictedAsync())
                 {
                     await ViewLoginAsync();
+                    return;
                 }
 
                 if (Device.RuntimePlatform.Equals("Android") || Device.RuntimePlatform.Equals("iOS"))
@@ -430,6 +430,8 @@ namespace SafetyApp.Core.ViewModels
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    // The full count shows until the timer's first tick, a second on.
+                    EmergencyCounter = (int)EMERGENCY_TIMER_SECONDS.TotalSeconds;
                     EmergencyLayoutVisible = true;
                     _emergencyCountdownTimer.Start();
                 });

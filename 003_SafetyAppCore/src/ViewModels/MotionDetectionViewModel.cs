@@ -164,12 +164,19 @@ namespace SafetyApp.Core.ViewModels
                 }
 
                 // Cleared after the emergency so a later timer expiry does not send a second one
-                // for the same event.
+                // for the same event; a failed emergency leaves it set.
                 Storage.MotionEventTimestamp = 0;
             }
             catch(Exception ex)
             {
                 ex.LogException();
+                // A timestamp still set means the emergency did not get through: the user is told,
+                // and MotionDetectionService sends it when the connection comes back.
+                if (Storage.MotionEventTimestamp != 0)
+                {
+                    Storage.MotionEventCached = true;
+                    DisplayConnectivityDialog();
+                }
             }
         }
 

@@ -86,7 +86,16 @@ namespace SafetyApp.Core.ViewModels
 
 				IsBusy = true;
 
-				await ReportTextMessage(text);
+				try
+				{
+					await ReportTextMessage(text);
+				}
+				catch
+				{
+					// Put back, so a failed send loses no message.
+					Text = text;
+					throw;
+				}
 
 				// The page is left before the location is sent; a location failure still shows the
 				// connectivity dialog.

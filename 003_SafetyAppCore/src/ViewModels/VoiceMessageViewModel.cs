@@ -153,7 +153,8 @@ namespace SafetyApp.Core.ViewModels
                 DependencyService.Get<IDetectCall>().Init();
 
                 // A call that arrives during recording leaves the screen. The recorder is then
-                // stopped in OnNavigatedFrom while _streamOpen is still set.
+                // stopped in OnNavigatedFrom while _streamOpen is still set, and the subscription
+                // ends there.
                 MessagingCenter.Subscribe<IncomingCallMessage>(this, nameof(IncomingCallMessage), (sender) =>
                 {
                     // The message may arrive off the UI thread, so navigation is marshalled back
@@ -186,6 +187,7 @@ namespace SafetyApp.Core.ViewModels
                 }
 
                 DependencyService.Get<IDetectCall>().ReleaseResources();
+                MessagingCenter.Unsubscribe<IncomingCallMessage>(this, nameof(IncomingCallMessage));
             }
             catch (Exception ex)
             {

@@ -133,28 +133,60 @@ namespace Xamarin.Essentials
     }
 
     /// <summary>
-    /// Kept in preferences.json in the device's data folder: read once per folder, written on
-    /// each change.
+    /// Kept in preferences.json in the device's data folder.
     /// </summary>
     public static class Preferences
     {
-        private static readonly object s_lock = new object();
-        private static string s_loadedFrom;
-        private static Dictionary<string, string> s_values;
+        private static readonly KeyValueFile s_file = new KeyValueFile("preferences.json");
 
-        private static string FilePath => Path.Combine(FileSystem.AppDataDirectory, "preferences.json");
+        public static string Get(string key, string defaultValue) => s_file.Get(key, defaultValue);
 
-        public static string Get(string key, string defaultValue)
+        public static void Set(string key, string value) => s_file.Set(key, value);
+    }
+
+    /// <summary>
+    /// Stands for the device's keystore-protected store: kept apart from the preferences, in
+    /// secure-storage.json in the device's data folder.
+    /// </summary>
+    public static class SecureStorage
+    {
+        private static readonly KeyValueFile s_file = new KeyValueFile("secure-storage.json");
+
+        public static Task<string> GetAsync(string key) => Task.FromResult(s_file.Get(key, null));
+
+        public static Task SetAsync(string key, string value)
         {
-            lock (s_lock)
+            s_file.Set(key, value ?? throw new ArgumentNullException(nameof(value)));
+            return Task.CompletedTask;
+        }
+    }
+
+    /// <summary>
+    /// Values kept in one file of the device's data folder: read once per folder, written on each
+    /// change.
+    /// </summary>
+    internal sealed class KeyValueFile
+    {
+        private readonly object _lock = new object();
+        private readonly string _fileName;
+        private string _loadedFrom;
+        private Dictionary<string, string> _values;
+
+        public KeyValueFile(string fileName) => _fileName = fileName;
+
+        private string FilePath => Path.Combine(FileSystem.AppDataDirectory, _fileName);
+
+        public string Get(string key, string defaultValue)
+        {
+            lock (_lock)
             {
                 return Load().TryGetValue(key, out string value) ? value : defaultValue;
             }
         }
 
-        public static void Set(string key, string value)
+        public void Set(string key, string value)
         {
-            lock (s_lock)
+            lock (_lock)
             {
                 Dictionary<string, string> values = Load();
                 if (value == null)
@@ -169,17 +201,17 @@ namespace Xamarin.Essentials
             }
         }
 
-        private static Dictionary<string, string> Load()
+        private Dictionary<string, string> Load()
         {
             string path = FilePath;
-            if (s_loadedFrom != path)
+            if (_loadedFrom != path)
             {
-                s_values = File.Exists(path)
+                _values = File.Exists(path)
                     ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(path))
                     : new Dictionary<string, string>();
-                s_loadedFrom = path;
+                _loadedFrom = path;
             }
-            return s_values;
+            return _values;
         }
     }
 
@@ -427,16 +459,21 @@ namespace Xamarin.Essentials
 
     public static class Accelerometer
     {
+        public static bool IsMonitoring { get; private set; }
+
         public static void Start(SensorSpeed sensorSpeed)
         {
             if (!DeviceFeed.HasAccelerometer)
             {
                 throw new FeatureNotSupportedException("This device has no accelerometer.");
             }
+            if (IsMonitoring)
+            {
+                throw new InvalidOperationException("Accelerometer has already been started.");
+            }
+            IsMonitoring = true;
         }
 
-        public static void Stop()
-        {
-        }
+        public static void Stop() => IsMonitoring = false;
     }
 }
