@@ -133,6 +133,30 @@ namespace LanriNo.Tests
             Assert.Equal(new[] { ActionType.Checkin, ActionType.Emergency }, actions);
         }
 
+        /// <summary>
+        /// Before the fall and lying still after it, in g: from tilted back to flat on the face
+        /// (no heading in the x-y plane), and from upright to the back, turned a little (the
+        /// heading passes ±180°).
+        /// </summary>
+        [Theory]
+        [InlineData(0, 0.7, 0.7, 0, 0, -1)]
+        [InlineData(0, 1, 0, -0.05, -1, 0.3)]
+        public async Task FallThenLyingInAnotherPositionRaisesFallDetection(double x, double y, double z, double xLying, double yLying, double zLying)
+        {
+            Task<MotionType> detected = NextMotionAsync();
+            MotionDetection.StartFallDetection(0.05, 120);
+            DeviceFeed.WaitForIdle();
+
+            Feed(15, 50, x * G, y * G, z * G);
+            Feed(3, 50, 0, 0.2, 0);
+            Feed(1, 50, 0, -4 * G, 2 * G);
+            Feed(40, 100, xLying * G, yLying * G, zLying * G);
+
+            Assert.Equal(MotionType.FallDetection, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
+            MotionDetection.StopFallDetection();
+            DeviceFeed.WaitForIdle();
+        }
+
         private static Task<MotionType> NextMotionAsync()
         {
             var detected = new TaskCompletionSource<MotionType>();

@@ -21,17 +21,17 @@ namespace Garviro.Essentials.Helpers
         }
 
         /// <summary>
-        /// x and y both 0 divide zero by zero and give NaN, which carries through to the final
-        /// angle.
+        /// A vector with x and y both 0 (the device lying flat) has no heading in the x-y plane; it
+        /// takes heading 0, as Math.Atan2(0, 0) gives in CalculateThetaTwo.
         /// </summary>
         public static double CalculateSinAlpha(double xBefore, double yBefore)
         {
-            return -yBefore / Math.Sqrt(Math.Pow(xBefore, 2) + Math.Pow(yBefore, 2));
+            return xBefore == 0 && yBefore == 0 ? 0 : -yBefore / Math.Sqrt(Math.Pow(xBefore, 2) + Math.Pow(yBefore, 2));
         }
 
         public static double CalculateCosAlpha(double xBefore, double yBefore)
         {
-            return xBefore / Math.Sqrt(Math.Pow(xBefore, 2) + Math.Pow(yBefore, 2));
+            return xBefore == 0 && yBefore == 0 ? 1 : xBefore / Math.Sqrt(Math.Pow(xBefore, 2) + Math.Pow(yBefore, 2));
         }
 
         public static double CalculateThetaOne(double xBefore, double yBefore, double zBefore)
@@ -65,12 +65,12 @@ namespace Garviro.Essentials.Helpers
 
         public static double CalculateSinBeta(double xAfter, double yAfter)
         {
-            return -yAfter / Math.Sqrt(Math.Pow(xAfter, 2) + Math.Pow(yAfter, 2));
+            return xAfter == 0 && yAfter == 0 ? 0 : -yAfter / Math.Sqrt(Math.Pow(xAfter, 2) + Math.Pow(yAfter, 2));
         }
 
         public static double CalculateCosBeta(double xAfter, double yAfter)
         {
-            return xAfter / Math.Sqrt(Math.Pow(xAfter, 2) + Math.Pow(yAfter, 2));
+            return xAfter == 0 && yAfter == 0 ? 1 : xAfter / Math.Sqrt(Math.Pow(xAfter, 2) + Math.Pow(yAfter, 2));
         }
 
         public static double CalculateThetaThree(double xAfter, double yAfter, double zAfter)
@@ -110,9 +110,9 @@ namespace Garviro.Essentials.Helpers
 
         public static double CalculateFinalTheta(double[,] q)
         {
-            // Atan with the vector part over w gives half the rotation angle; doubled, it is 0 to
-            // pi when w is positive, and a negative w gives a negative result.
-            return 2 * Math.Atan(Math.Sqrt(Math.Pow(q[1, 0], 2) + Math.Pow(q[2, 0], 2) + Math.Pow(q[3, 0], 2)) / q[0, 0]);
+            // Atan with the vector part over w gives half the rotation angle; q and -q are the same
+            // rotation, so w is taken as positive and the doubled result is 0 to pi.
+            return 2 * Math.Atan(Math.Sqrt(Math.Pow(q[1, 0], 2) + Math.Pow(q[2, 0], 2) + Math.Pow(q[3, 0], 2)) / Math.Abs(q[0, 0]));
         }
 
         public static double[,] MultiplyMatrix(double[,] a, double[,] b)
