@@ -157,6 +157,25 @@ namespace LanriNo.Tests
             DeviceFeed.WaitForIdle();
         }
 
+        /// <summary>
+        /// The service is started with no activity of the app open, as when Android restarts it.
+        /// </summary>
+        [Fact]
+        public async Task ShakeStartedWithTheAppClosedRaisesShakeForEmergency()
+        {
+            Task<MotionType> detected = NextMotionAsync();
+            Platform.CurrentActivity.Finish();
+            DeviceFeed.WaitForIdle();
+            MotionDetection.StartShakeForEmergency();
+            DeviceFeed.WaitForIdle();
+
+            Feed(5, 400, 4 * G, 0, 0);
+
+            Assert.Equal(MotionType.ShakeForEmergency, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
+            MotionDetection.StopShakeForEmergency();
+            DeviceFeed.WaitForIdle();
+        }
+
         private static Task<MotionType> NextMotionAsync()
         {
             var detected = new TaskCompletionSource<MotionType>();

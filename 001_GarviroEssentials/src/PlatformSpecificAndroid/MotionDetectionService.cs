@@ -117,7 +117,7 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
                 return;
             }
 
-            var notificationManager = (NotificationManager)Platform.CurrentActivity.ApplicationContext.GetSystemService(NotificationService);
+            var notificationManager = (NotificationManager)GetSystemService(NotificationService);
             // This looks up a channel id other than CHANNEL_ID, so the create branch runs on every
             // call; creating an existing channel again is harmless.
             if (notificationManager.GetNotificationChannel("SafetLine") == null)
