@@ -26,8 +26,8 @@ namespace Garviro.Essentials
         public static ObservableCollection<Plugin.Abstractions.Model.BluetoothDeviceMetadata> KnownDevices { get; } = new ObservableCollection<Plugin.Abstractions.Model.BluetoothDeviceMetadata>();
         public static ObservableCollection<Plugin.Abstractions.Model.BluetoothDeviceMetadata> DiscoveredDevices { get; } = new ObservableCollection<Plugin.Abstractions.Model.BluetoothDeviceMetadata>();
         /// <summary>
-        /// Null until StartBackgroundThreadAsync binds the service; every platform method below
-        /// goes through it.
+        /// Null until StartBackgroundThreadAsync binds the service, and again after
+        /// StopBackgroundThreadAsync; every platform method below goes through it.
         /// </summary>
         private static BluetoothServiceConnection s_serviceConnection;
         #region Public Static Events
@@ -209,8 +209,8 @@ namespace Garviro.Essentials
         }
 
         /// <summary>
-        /// The connection is created and its handlers attached only once. Later calls rebind with
-        /// the same object without adding the handlers again.
+        /// The connection is created, its handlers attached and the service bound only while there
+        /// is none, so a later call binds nothing again until DoUnBindService.
         /// </summary>
         private static void DoBindService()
         {
@@ -219,35 +219,43 @@ namespace Garviro.Essentials
                 s_serviceConnection = new BluetoothServiceConnection();
                 s_serviceConnection.ServiceConnected += ServiceConnection_ServiceConnected;
                 s_serviceConnection.ServiceDisconnected += ServiceConnection_ServiceDisconnected;
-            }
 
-            Intent serviceToStart = new Intent(Platform.AppContext, typeof(BluetoothBoundService));
-            // AutoCreate creates the service if it is not running; it then lives as long as
-            // something is bound to it.
-            Platform.AppContext.BindService(serviceToStart, s_serviceConnection, Bind.AutoCreate);
+                Intent serviceToStart = new Intent(Platform.AppContext, typeof(BluetoothBoundService));
+                // AutoCreate creates the service if it is not running; it then lives as long as
+                // something is bound to it.
+                Platform.AppContext.BindService(serviceToStart, s_serviceConnection, Bind.AutoCreate);
+            }
         }
 
         /// <summary>
         /// Requires a prior DoBindService: s_serviceConnection is used without a null check. The
-        /// field is kept, not set to null.
+        /// forwarding handlers are detached (Android reports no disconnection for an unbind) and
+        /// the field is set to null, so the next DoBindService starts with a new connection.
         /// </summary>
         private static void DoUnBindService()
         {
             Platform.AppContext.UnbindService(s_serviceConnection);
             s_serviceConnection.ServiceConnected -= ServiceConnection_ServiceConnected;
             s_serviceConnection.ServiceDisconnected -= ServiceConnection_ServiceDisconnected;
+            if (s_serviceConnection.IsConnected)
+            {
+                ServiceConnection_ServiceDisconnected(s_serviceConnection, EventArgs.Empty);
+            }
+            s_serviceConnection = null;
         }
         #endregion region
         #endregion
 
         #region Event Handlers from ServiceConnection
         /// <summary>
-        /// Subscribes to the service collections first and then copies their current items. The
-        /// copy appends, so anything already in KnownDevices or DiscoveredDevices stays.
+        /// Empties KnownDevices and DiscoveredDevices, subscribes to the service collections and
+        /// then copies their current items, so the mirrors hold the service's items in its order.
         /// </summary>
         private static void ServiceConnection_ServiceConnected(object sender, EventArgs e)
         {
             BluetoothBoundService boundService = s_serviceConnection.Binder.BluetoothService;
+            DiscoveredDevices.Clear();
+            KnownDevices.Clear();
 
             // These handlers are anonymous lambdas and cannot be removed with -=.
             // ServiceDisconnected detaches only the named handlers below.

@@ -176,6 +176,35 @@ namespace LanriNo.Tests
             DeviceFeed.WaitForIdle();
         }
 
+        [Fact]
+        public async Task PanicButtonsAreDiscoveredAfterTheBackgroundThreadRestarts()
+        {
+            BlePeripheral button = DeviceFeed.AddBlePeripheral("V.ALRT " + Guid.NewGuid().ToString("N"));
+            await BluetoothDevices.StartBackgroundThreadAsync();
+            DeviceFeed.WaitForIdle();
+            await BluetoothDevices.StopBackgroundThreadAsync();
+            DeviceFeed.WaitForIdle();
+            await BluetoothDevices.StartBackgroundThreadAsync();
+            DeviceFeed.WaitForIdle();
+            var discovered = new TaskCompletionSource<BluetoothDeviceMetadata>();
+            EventHandler<BluetoothEventArgs> handler = (s, e) =>
+            {
+                if (e.Device.Id == button.Id)
+                {
+                    discovered.TrySetResult(e.Device);
+                }
+            };
+            BluetoothDevices.DeviceDiscovered += handler;
+
+            Task scan = BluetoothDevices.StartScanningAsync();
+            BluetoothDeviceMetadata found = await discovered.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            BluetoothDevices.DeviceDiscovered -= handler;
+            await BluetoothDevices.StopScanningAsync();
+            await scan;
+
+            Assert.Contains(found, BluetoothDevices.DiscoveredDevices);
+        }
+
         private static Task<MotionType> NextMotionAsync()
         {
             var detected = new TaskCompletionSource<MotionType>();
