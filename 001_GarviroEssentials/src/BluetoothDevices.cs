@@ -154,26 +154,28 @@ namespace Garviro.Essentials
         #region Plaform-Specific
         private static async Task<IBluetoothTaskResult> StartScanningPlatformAsync()
         {
-            // Requires a bound service. With no connection the ?. yields a null task, and awaiting
-            // a null task throws.
-            return await s_serviceConnection?.ConnectionStartScanningAsync();
+            // Requires a bound service; until it is connected the result is an error.
+            return s_serviceConnection?.Binder == null ? NotBoundResult() : await s_serviceConnection.ConnectionStartScanningAsync();
         }
 
         private static async Task<IBluetoothTaskResult> StopScanningPlatformAsync()
         {
-            // The ?. guards only the connection; Binder and BluetoothService are dereferenced
-            // directly, so the service must already be connected.
-            return await s_serviceConnection?.Binder.BluetoothService.BoundServiceStopScanningAsync();
+            return s_serviceConnection?.Binder == null ? NotBoundResult() : await s_serviceConnection.Binder.BluetoothService.BoundServiceStopScanningAsync();
         }
 
         private static async Task<IBluetoothTaskResult> ConnectBLDevicePlatformAsync(Plugin.Abstractions.Model.BluetoothDeviceMetadata deviceMetadata)
         {
-            return await s_serviceConnection?.Binder.BluetoothService.BoundServiceConnectBLDeviceAsync(deviceMetadata);
+            return s_serviceConnection?.Binder == null ? NotBoundResult() : await s_serviceConnection.Binder.BluetoothService.BoundServiceConnectBLDeviceAsync(deviceMetadata);
         }
 
         private static async Task<IBluetoothTaskResult> DisconnectBLDevicePlatformAsync(Plugin.Abstractions.Model.BluetoothDeviceMetadata deviceMetadata)
         {
-            return await s_serviceConnection?.Binder.BluetoothService.BoundServiceDisconnectBLDeviceAsync(deviceMetadata);
+            return s_serviceConnection?.Binder == null ? NotBoundResult() : await s_serviceConnection.Binder.BluetoothService.BoundServiceDisconnectBLDeviceAsync(deviceMetadata);
+        }
+
+        private static IBluetoothTaskResult NotBoundResult()
+        {
+            return new BluetoothTaskResult(new System.InvalidOperationException("The Bluetooth service is not bound; call StartBackgroundThreadAsync first."));
         }
 
         private static async Task<IBluetoothTaskResult> StartBackgroundThreadPlatformAsync()

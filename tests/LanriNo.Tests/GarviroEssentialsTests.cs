@@ -205,6 +205,26 @@ namespace LanriNo.Tests
             Assert.Contains(found, BluetoothDevices.DiscoveredDevices);
         }
 
+        [Fact]
+        public async Task PanicButtonCallsWithTheBackgroundThreadStoppedReturnAndRaiseAnError()
+        {
+            await BluetoothDevices.StartBackgroundThreadAsync();
+            DeviceFeed.WaitForIdle();
+            await BluetoothDevices.StopBackgroundThreadAsync();
+            DeviceFeed.WaitForIdle();
+            int raised = 0;
+            EventHandler<Garviro.Essentials.Events.ErrorEventArgs> handler = (s, e) => raised++;
+            BluetoothDevices.ErrorOccurred += handler;
+
+            IBluetoothTaskResult scan = await BluetoothDevices.StartScanningAsync();
+            IBluetoothTaskResult connect = await BluetoothDevices.ConnectBLDeviceAsync(new BluetoothDeviceMetadata(Guid.NewGuid(), "V.ALRT", typeof(VALRT)));
+            BluetoothDevices.ErrorOccurred -= handler;
+
+            Assert.True(scan.HasError);
+            Assert.True(connect.HasError);
+            Assert.Equal(2, raised);
+        }
+
         private static Task<MotionType> NextMotionAsync()
         {
             var detected = new TaskCompletionSource<MotionType>();
