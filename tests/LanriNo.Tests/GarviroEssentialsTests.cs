@@ -225,6 +225,25 @@ namespace LanriNo.Tests
             Assert.Equal(2, raised);
         }
 
+        /// <summary>
+        /// Two saved buttons out of range, both advertising the same name.
+        /// </summary>
+        [Fact]
+        public async Task ForgettingAPanicButtonDropsThatButtonOnly()
+        {
+            await BluetoothDevices.StartBackgroundThreadAsync();
+            DeviceFeed.WaitForIdle();
+            var first = new BluetoothDeviceMetadata(Guid.NewGuid(), "V.ALRT", typeof(VALRT));
+            var second = new BluetoothDeviceMetadata(Guid.NewGuid(), "V.ALRT", typeof(VALRT));
+            await BluetoothDevices.ConnectBLDeviceAsync(first);
+            await BluetoothDevices.ConnectBLDeviceAsync(second);
+
+            await BluetoothDevices.DisconnectBLDeviceAsync(second);
+
+            Assert.Contains(first, BluetoothDevices.KnownDevices);
+            Assert.DoesNotContain(second, BluetoothDevices.KnownDevices);
+        }
+
         private static Task<MotionType> NextMotionAsync()
         {
             var detected = new TaskCompletionSource<MotionType>();

@@ -194,7 +194,7 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
             else    // if not deviceMetadata.IsSaved
             {
                 this.BoundServiceKnownDevices
-                    .Remove(this.BoundServiceKnownDevices.Where(x => x.Name.Equals(deviceMetadata.Name)).First());
+                    .Remove(this.BoundServiceKnownDevices.FirstOrDefault(x => x.Id == deviceMetadata.Id));
             }
 
             BluetoothDevicesStorage.SetBluetoothDevices(this.BoundServiceKnownDevices);
