@@ -89,6 +89,8 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
             _adapter.DeviceDiscovered -= Adapter_DeviceDiscoveredAsync;
             _adapter.DeviceConnectionLost -= Adapter_DeviceConnectionLostAsync;
             _ble.StateChanged -= Ble_StateChangedAsync;
+            _cancellationTokenSourcesToDispose.ForEach(source => source.Dispose());
+            _cancellationTokenSourcesToDispose.Clear();
         }
 
         public async Task<IBluetoothTaskResult> BoundServiceStartScanningAsync()
