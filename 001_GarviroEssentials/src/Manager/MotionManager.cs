@@ -70,9 +70,9 @@ namespace Garviro.Essentials.Manager
 
             if (!_algorithms.OfType<FallDetection>().Any())
             {
-                // The event's current delegate is copied in, so handlers added to
-                // MotionEventDetected later never reach this algorithm.
-                _algorithms.Add(new FallDetection(gravityTreshold, angleTreshold, ManDownTimeThreshold, ManDownSensitivity, MotionEventDetected));
+                // The algorithm raises through MotionEventDetected as it is when it raises, so
+                // handlers added or removed later are followed.
+                _algorithms.Add(new FallDetection(gravityTreshold, angleTreshold, ManDownTimeThreshold, ManDownSensitivity, (s, e) => MotionEventDetected?.Invoke(s, e)));
             }
         }
 
@@ -89,7 +89,7 @@ namespace Garviro.Essentials.Manager
 
             if (!_algorithms.OfType<ManDown>().Any())
             {
-                _algorithms.Add(new ManDown(interval, sensitivity, MotionEventDetected));
+                _algorithms.Add(new ManDown(interval, sensitivity, (s, e) => MotionEventDetected?.Invoke(s, e)));
             }
         }
 
@@ -106,7 +106,7 @@ namespace Garviro.Essentials.Manager
 
             if (!_algorithms.OfType<ShakeForEmergency>().Any())
             {
-                _algorithms.Add(new ShakeForEmergency(gravityTresholdShake, MotionEventDetected));
+                _algorithms.Add(new ShakeForEmergency(gravityTresholdShake, (s, e) => MotionEventDetected?.Invoke(s, e)));
             }
         }
 
