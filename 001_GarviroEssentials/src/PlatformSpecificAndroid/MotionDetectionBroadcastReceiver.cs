@@ -18,6 +18,7 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
 
         private string serviceTitle = "SafetLine";
         private string serviceDescription = "Motion Features are running.";
+        private bool _isRegistered;
 
         public event EventHandler<MotionEventArgs> MotionEventDetected;
 
@@ -42,7 +43,7 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
 
 
             _activity.StartService(_startServiceIntent);
-            _activity.RegisterReceiver(this, new IntentFilter("Plugin.MotionDetection.Android.action.START_NOMOTION"));
+            RegisterOnce();
         }
 
         public void StartShake(double gravityTresholdShake)
@@ -57,7 +58,7 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
 
 
             _activity.StartService(_startServiceIntent);
-            _activity.RegisterReceiver(this, new IntentFilter("Plugin.MotionDetection.Android.action.START_NOMOTION"));
+            RegisterOnce();
         }
 
         public void StartFallImpact(double gravityTresholdFall, double angleTreshold)
@@ -73,7 +74,20 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
 
 
             _activity.StartService(_startServiceIntent);
-            _activity.RegisterReceiver(this, new IntentFilter("Plugin.MotionDetection.Android.action.START_NOMOTION"));
+            RegisterOnce();
+        }
+
+        /// <summary>
+        /// Registers on the application context, which outlives the activity, and once only, so
+        /// each detection is received once.
+        /// </summary>
+        private void RegisterOnce()
+        {
+            if (!_isRegistered)
+            {
+                _activity.ApplicationContext.RegisterReceiver(this, new IntentFilter("Plugin.MotionDetection.Android.action.START_NOMOTION"));
+                _isRegistered = true;
+            }
         }
 
         public void StopNoMotion()
