@@ -133,6 +133,117 @@ namespace LanriNo.Tests
             Assert.Equal(new[] { ActionType.Checkin, ActionType.Emergency }, actions);
         }
 
+        /// <summary>
+        /// Before the fall and lying still after it, in g: from tilted back to flat on the face
+        /// (no heading in the x-y plane), and from upright to the back, turned a little (the
+        /// heading passes ±180°).
+        /// </summary>
+        [Theory]
+        [InlineData(0, 0.7, 0.7, 0, 0, -1)]
+        [InlineData(0, 1, 0, -0.05, -1, 0.3)]
+        public async Task FallThenLyingInAnotherPositionRaisesFallDetection(double x, double y, double z, double xLying, double yLying, double zLying)
+        {
+            Task<MotionType> detected = NextMotionAsync();
+            MotionDetection.StartFallDetection(0.05, 120);
+            DeviceFeed.WaitForIdle();
+
+            Feed(15, 50, x * G, y * G, z * G);
+            Feed(3, 50, 0, 0.2, 0);
+            Feed(1, 50, 0, -4 * G, 2 * G);
+            Feed(40, 100, xLying * G, yLying * G, zLying * G);
+
+            Assert.Equal(MotionType.FallDetection, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
+            MotionDetection.StopFallDetection();
+            DeviceFeed.WaitForIdle();
+        }
+
+        /// <summary>
+        /// The service is started with no activity of the app open, as when Android restarts it.
+        /// </summary>
+        [Fact]
+        public async Task ShakeStartedWithTheAppClosedRaisesShakeForEmergency()
+        {
+            Task<MotionType> detected = NextMotionAsync();
+            Platform.CurrentActivity.Finish();
+            DeviceFeed.WaitForIdle();
+            MotionDetection.StartShakeForEmergency();
+            DeviceFeed.WaitForIdle();
+
+            Feed(5, 400, 4 * G, 0, 0);
+
+            Assert.Equal(MotionType.ShakeForEmergency, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
+            MotionDetection.StopShakeForEmergency();
+            DeviceFeed.WaitForIdle();
+        }
+
+        [Fact]
+        public async Task PanicButtonsAreDiscoveredAfterTheBackgroundThreadRestarts()
+        {
+            BlePeripheral button = DeviceFeed.AddBlePeripheral("V.ALRT " + Guid.NewGuid().ToString("N"));
+            await BluetoothDevices.StartBackgroundThreadAsync();
+            DeviceFeed.WaitForIdle();
+            await BluetoothDevices.StopBackgroundThreadAsync();
+            DeviceFeed.WaitForIdle();
+            await BluetoothDevices.StartBackgroundThreadAsync();
+            DeviceFeed.WaitForIdle();
+            var discovered = new TaskCompletionSource<BluetoothDeviceMetadata>();
+            EventHandler<BluetoothEventArgs> handler = (s, e) =>
+            {
+                if (e.Device.Id == button.Id)
+                {
+                    discovered.TrySetResult(e.Device);
+                }
+            };
+            BluetoothDevices.DeviceDiscovered += handler;
+
+            Task scan = BluetoothDevices.StartScanningAsync();
+            BluetoothDeviceMetadata found = await discovered.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            BluetoothDevices.DeviceDiscovered -= handler;
+            await BluetoothDevices.StopScanningAsync();
+            await scan;
+
+            Assert.Contains(found, BluetoothDevices.DiscoveredDevices);
+        }
+
+        [Fact]
+        public async Task PanicButtonCallsWithTheBackgroundThreadStoppedReturnAndRaiseAnError()
+        {
+            await BluetoothDevices.StartBackgroundThreadAsync();
+            DeviceFeed.WaitForIdle();
+            await BluetoothDevices.StopBackgroundThreadAsync();
+            DeviceFeed.WaitForIdle();
+            int raised = 0;
+            EventHandler<Garviro.Essentials.Events.ErrorEventArgs> handler = (s, e) => raised++;
+            BluetoothDevices.ErrorOccurred += handler;
+
+            IBluetoothTaskResult scan = await BluetoothDevices.StartScanningAsync();
+            IBluetoothTaskResult connect = await BluetoothDevices.ConnectBLDeviceAsync(new BluetoothDeviceMetadata(Guid.NewGuid(), "V.ALRT", typeof(VALRT)));
+            BluetoothDevices.ErrorOccurred -= handler;
+
+            Assert.True(scan.HasError);
+            Assert.True(connect.HasError);
+            Assert.Equal(2, raised);
+        }
+
+        /// <summary>
+        /// Two saved buttons out of range, both advertising the same name.
+        /// </summary>
+        [Fact]
+        public async Task ForgettingAPanicButtonDropsThatButtonOnly()
+        {
+            await BluetoothDevices.StartBackgroundThreadAsync();
+            DeviceFeed.WaitForIdle();
+            var first = new BluetoothDeviceMetadata(Guid.NewGuid(), "V.ALRT", typeof(VALRT));
+            var second = new BluetoothDeviceMetadata(Guid.NewGuid(), "V.ALRT", typeof(VALRT));
+            await BluetoothDevices.ConnectBLDeviceAsync(first);
+            await BluetoothDevices.ConnectBLDeviceAsync(second);
+
+            await BluetoothDevices.DisconnectBLDeviceAsync(second);
+
+            Assert.Contains(first, BluetoothDevices.KnownDevices);
+            Assert.DoesNotContain(second, BluetoothDevices.KnownDevices);
+        }
+
         private static Task<MotionType> NextMotionAsync()
         {
             var detected = new TaskCompletionSource<MotionType>();

@@ -89,6 +89,8 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
             _adapter.DeviceDiscovered -= Adapter_DeviceDiscoveredAsync;
             _adapter.DeviceConnectionLost -= Adapter_DeviceConnectionLostAsync;
             _ble.StateChanged -= Ble_StateChangedAsync;
+            _cancellationTokenSourcesToDispose.ForEach(source => source.Dispose());
+            _cancellationTokenSourcesToDispose.Clear();
         }
 
         public async Task<IBluetoothTaskResult> BoundServiceStartScanningAsync()
@@ -194,7 +196,7 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
             else    // if not deviceMetadata.IsSaved
             {
                 this.BoundServiceKnownDevices
-                    .Remove(this.BoundServiceKnownDevices.Where(x => x.Name.Equals(deviceMetadata.Name)).First());
+                    .Remove(this.BoundServiceKnownDevices.FirstOrDefault(x => x.Id == deviceMetadata.Id));
             }
 
             BluetoothDevicesStorage.SetBluetoothDevices(this.BoundServiceKnownDevices);
