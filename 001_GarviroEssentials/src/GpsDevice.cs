@@ -148,8 +148,8 @@ namespace Garviro.Essentials
                     // with null.
                     if (changeEvent.NewConfig == null) throw new System.InvalidOperationException("GPS config cannot be null");
                     var oldConfig = s_config;
-                    // This restarts the service only while tracking. When stopped, s_config is
-                    // unchanged and ConfigChanged reports it as the new config.
+                    // This restarts the service only while tracking. When stopped, the config is
+                    // only stored.
                     await UpdateConfigPlatformAsync(changeEvent.NewConfig);
                     ConfigChanged?.Invoke(null, new GpsConfigChangedEventArgs(s_config, oldConfig));
                 }
@@ -193,30 +193,33 @@ namespace Garviro.Essentials
             LastKnownLocation = new Location(locationData.Latitude, locationData.Longitude);
 
             GpsConfig useConfig = null;
+            Task<GpsConfig> behaviourConfig = null;
             if (s_behaviour != null)
             {
                 // We want to send off the location *now* in parallel.
-                MainThread.BeginInvokeOnMainThread(async () =>
-                    useConfig = await s_behaviour.OnBreadcrumbAsync(_args.LocationData));
+                behaviourConfig = MainThread.InvokeOnMainThreadAsync(() => s_behaviour.OnBreadcrumbAsync(_args.LocationData));
             }
 
             // Send out the LocationReceived event so applications can have access 
             // to the latest update
             LocationReceived?.Invoke(null, _args);
-            // A NewConfig set by a LocationReceived handler overwrites whatever the behaviour's
-            // callback assigned.
+            // A NewConfig set by a LocationReceived handler wins over the behaviour's config.
             if (_args.NewConfig != null)
             {
                 useConfig = _args.NewConfig;
             }
 
-            // Update our config, if required
-            if (useConfig != null)
+            // Update our config, if required, once the behaviour has returned its config.
+            // Posted to the main thread; a config with the current Id is dropped by
+            // UpdateConfigAsync.
+            MainThread.BeginInvokeOnMainThread(async () =>
             {
-                // Posted to the main thread; a config with the current Id is dropped by
-                // UpdateConfigAsync.
-                MainThread.BeginInvokeOnMainThread(async () => await UpdateConfigAsync(useConfig));
-            }
+                useConfig ??= behaviourConfig == null ? null : await behaviourConfig;
+                if (useConfig != null)
+                {
+                    await UpdateConfigAsync(useConfig);
+                }
+            });
         }
 
         #region Platform-specific
@@ -243,8 +246,8 @@ namespace Garviro.Essentials
                 // Start the right service!
                 Platform.AppContext.StartService(new Intent(Platform.AppContext, typeof(LocationUpdatesService)));
                 // The service is started as well as bound, so it is not tied to the binding alone.
-                // Binding uses the current activity, so one must exist.
-                Platform.CurrentActivity.BindService(new Intent(Platform.CurrentActivity, typeof(LocationUpdatesService)),
+                // Bound on the app context, where StopTrackingPlatform unbinds it.
+                Platform.AppContext.BindService(new Intent(Platform.AppContext, typeof(LocationUpdatesService)),
                                           s_locationUpdateServiceConnection,
                                           Bind.AutoCreate);
             }
@@ -261,6 +264,7 @@ namespace Garviro.Essentials
                 // the new config.
                 return StartTrackingPlatformAsync(config);
             }
+            s_config = config;
             return Task.CompletedTask;
         }
 
@@ -268,14 +272,14 @@ namespace Garviro.Essentials
         {
             s_locationUpdateServiceConnection.ServiceConnected -= LocationUpdateServiceConnection_ServiceConnected;
             s_locationUpdateServiceConnection.ServiceDisconnected -= LocationUpdateServiceConnection_ServiceDisconnected;
-            // Binder is dereferenced directly, so the service must have connected before tracking
-            // is stopped.
-            s_locationUpdateServiceConnection.Binder.LocationService.RemoveLocationUpdates();
+            // Before the service has connected, no updates have been requested yet.
+            s_locationUpdateServiceConnection.Binder?.LocationService.RemoveLocationUpdates();
 
             if (s_locationUpdateServiceConnection != null)
             {
                 Platform.AppContext.StopService(new Intent(Platform.AppContext, typeof(LocationUpdatesService)));
                 s_locationUpdateServiceConnection?.Binder?.LocationService?.StopSelf();
+                Platform.AppContext.UnbindService(s_locationUpdateServiceConnection);
             }
             // Clearing the field is what marks tracking as stopped for IsRunningPlatform.
             s_locationUpdateServiceConnection = null;

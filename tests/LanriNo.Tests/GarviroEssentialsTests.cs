@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Android;
 using Android.App;
+using Android.Content;
 using Garviro.Essentials;
 using Garviro.Essentials.Config;
 using Garviro.Essentials.Constants;
@@ -94,6 +95,119 @@ namespace LanriNo.Tests
             GpsDevice.StopTracking();
             Assert.Equal(47.3769, fix.Latitude, 4);
             Assert.Equal(8.5417, fix.Longitude, 4);
+        }
+
+        [Fact]
+        public async Task StopTrackingBeforeTheServiceHasConnectedStopsIt()
+        {
+            var mainBusy = new ManualResetEventSlim();
+            DeviceFeed.RunOnMainThread(mainBusy.Wait);
+            try
+            {
+                await GpsDevice.StartTrackingAsync(new GpsConfig { Id = "early", LocationRequestIntervalInMilliseconds = 1000, Priority = 100 });
+                GpsDevice.StopTracking();
+            }
+            finally
+            {
+                mainBusy.Set();
+            }
+            DeviceFeed.WaitForIdle();
+
+            Assert.False(GpsDevice.IsRunning());
+        }
+
+        /// <summary>
+        /// Stopping ends the service, so the next start creates it anew, which reports the last
+        /// known fix at once, and then delivers fixes again.
+        /// </summary>
+        [Fact]
+        public async Task TrackingStartedAgainAfterAStopRunsANewService()
+        {
+            var config = new GpsConfig { Id = "again", LocationRequestIntervalInMilliseconds = 1000, Priority = 100 };
+            await GpsDevice.StartTrackingAsync(config);
+            DeviceFeed.WaitForIdle();
+            DeviceFeed.FeedLocation(46.948, 7.4474);
+            GpsDevice.StopTracking();
+            DeviceFeed.WaitForIdle();
+            var latitudes = new List<double>();
+            EventHandler<GpsLocationEventArgs> handler = (s, e) => latitudes.Add(e.LocationData.Latitude);
+            GpsDevice.LocationReceived += handler;
+
+            await GpsDevice.StartTrackingAsync(config);
+            DeviceFeed.WaitForIdle();
+            DeviceFeed.FeedLocation(46.95, 7.45);
+            DeviceFeed.WaitForIdle();
+            GpsDevice.LocationReceived -= handler;
+            GpsDevice.StopTracking();
+
+            Assert.Equal(new[] { 46.948, 46.95 }, latitudes);
+        }
+
+        /// <summary>
+        /// As the system restarts the sticky service after the location permission was withdrawn.
+        /// </summary>
+        [Fact]
+        public void GpsServiceWithoutLocationPermissionStopsWithoutACrash()
+        {
+            Assert.False(GpsDevice.IsRunning());
+            var errors = new StringWriter();
+            TextWriter standardError = Console.Error;
+            string[] location = { nameof(Permissions.LocationAlways), nameof(Permissions.LocationWhenInUse) };
+            Console.SetError(TextWriter.Synchronized(errors));
+            DeviceFeed.DeniedPermissions.UnionWith(location);
+            try
+            {
+                Assert.NotNull(Application.Context.StartService(new Intent("com.Garviro.Essentials.GPSBreadcrumbs")));
+                // The service stops itself from OnCreate; the second wait lets that stop finish.
+                DeviceFeed.WaitForIdle();
+                DeviceFeed.WaitForIdle();
+            }
+            finally
+            {
+                DeviceFeed.DeniedPermissions.ExceptWith(location);
+                Console.SetError(standardError);
+            }
+
+            Assert.DoesNotContain("LocationUpdatesService", errors.ToString());
+        }
+
+        private class SlowBehaviour : IGpsBehavior
+        {
+            public GpsConfig DefaultConfig { get; } = new GpsConfig { Id = "slow", LocationRequestIntervalInMilliseconds = 1000, Priority = 100 };
+
+            public async Task<GpsConfig> OnBreadcrumbAsync(GpsLocationData locationData)
+            {
+                await Task.Delay(10);
+                return new GpsConfig { Id = "next", LocationRequestIntervalInMilliseconds = 5000, Priority = 100 };
+            }
+        }
+
+        [Fact]
+        public async Task ConfigTheBehaviourReturnsForAFixIsApplied()
+        {
+            var changed = new TaskCompletionSource();
+            EventHandler<GpsConfigChangedEventArgs> handler = (s, e) =>
+            {
+                if (e.NewConfig.Id == "next")
+                {
+                    changed.TrySetResult();
+                }
+            };
+            GpsDevice.ConfigChanged += handler;
+            GpsDevice.Behavior = new SlowBehaviour();
+            try
+            {
+                await GpsDevice.StartTrackingAsync();
+                DeviceFeed.WaitForIdle();
+                DeviceFeed.FeedLocation(46.95, 7.45);
+                await changed.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            }
+            finally
+            {
+                GpsDevice.ConfigChanged -= handler;
+                GpsDevice.StopTracking();
+                GpsDevice.Behavior = null;
+            }
         }
 
         [Fact]

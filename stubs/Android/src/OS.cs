@@ -67,6 +67,15 @@ namespace Android.OS
 
         internal void Post(Action action) => _queue.Add(action);
 
+        /// <summary>
+        /// The thread ends; what is still queued is dropped.
+        /// </summary>
+        public void Quit()
+        {
+            _queue.CompleteAdding();
+            Clear();
+        }
+
         internal void Clear()
         {
             while (_queue.TryTake(out _))
@@ -143,6 +152,8 @@ namespace Android.OS
         {
             _looper = looper;
         }
+
+        public Looper Looper => _looper;
 
         public bool Post(Action action)
         {

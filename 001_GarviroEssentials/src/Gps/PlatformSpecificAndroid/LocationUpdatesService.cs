@@ -94,7 +94,7 @@ namespace Garviro.Essentials.Gps.PlatformSpecificAndroid
             RegisterLocationListener();
 
             // The looper thread is named after Tag; OnDestroy clears this handler's pending
-            // callbacks and messages.
+            // callbacks and messages and quits its looper.
             var handlerThread = new HandlerThread(Tag);
             handlerThread.Start();
             _serviceHandler = new Handler(handlerThread.Looper);
@@ -121,7 +121,10 @@ namespace Garviro.Essentials.Gps.PlatformSpecificAndroid
 
         public override void OnDestroy()
         {
-            _serviceHandler.RemoveCallbacksAndMessages(null);
+            // Both stay null when OnCreate stopped the service for lack of permission.
+            _fusedLocationClient?.RemoveLocationUpdates(_locationCallback);
+            _serviceHandler?.RemoveCallbacksAndMessages(null);
+            _serviceHandler?.Looper.Quit();
         }
 
         #region Client API
@@ -251,16 +254,11 @@ namespace Garviro.Essentials.Gps.PlatformSpecificAndroid
 
         private bool GetLocationPermissionIsGranted()
         {
-            bool status = false;
-            // Checking permission status runs on the main thread; either Always or WhenInUse
-            // counts as granted.
-            MainThread.BeginInvokeOnMainThread(async () =>
-            {
-                var locationPermissionAlways = await Permissions.CheckStatusAsync<LocationAlways>();
-                var locationPermissionWhenInUse = await Permissions.CheckStatusAsync<LocationWhenInUse>();
-                status = locationPermissionWhenInUse == PermissionStatus.Granted || locationPermissionAlways == PermissionStatus.Granted;
-            });
-            return status;
+            // Checking a permission's status completes at once, so it is read here before
+            // returning; either Always or WhenInUse counts as granted.
+            var locationPermissionAlways = Permissions.CheckStatusAsync<LocationAlways>().GetAwaiter().GetResult();
+            var locationPermissionWhenInUse = Permissions.CheckStatusAsync<LocationWhenInUse>().GetAwaiter().GetResult();
+            return locationPermissionWhenInUse == PermissionStatus.Granted || locationPermissionAlways == PermissionStatus.Granted;
         }
 
         /// <summary>
