@@ -16,7 +16,7 @@ namespace Garviro.Essentials
         /// <summary>
         /// One fixed path for every recording, so each new recording overwrites the previous file.
         /// </summary>
-        private static readonly string s_filePath = $"{System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal)}temporaryFile";
+        private static readonly string s_filePath = $"{System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal)}/temporaryFile";
 
         #region Public Static Tasks
         /// <summary>
@@ -60,6 +60,8 @@ namespace Garviro.Essentials
                 throw new System.InvalidOperationException("The microphone recording is disabled for emulators. It might work in the future and the condition in RecordAudio_Android.cs could be removed.");
             }
 
+            // A recorder left from an earlier start still holds the microphone until released.
+            s_recorder?.Release();
             // Initialize the MediaRecorder with the right parameters
             s_recorder = new MediaRecorder();
             // MediaRecorder needs this order: source, output format, encoder and rate, output
@@ -70,10 +72,20 @@ namespace Garviro.Essentials
             // samplingRate is passed through unchecked.
             s_recorder.SetAudioSamplingRate(samplingRate);
             s_recorder.SetOutputFile(s_filePath);
-            s_recorder.Prepare();
+            try
+            {
+                s_recorder.Prepare();
 
-            // Begin recording
-            s_recorder.Start();
+                // Begin recording
+                s_recorder.Start();
+            }
+            catch
+            {
+                // A recorder that failed to start is released, so it does not hold the microphone.
+                s_recorder.Release();
+                s_recorder = null;
+                throw;
+            }
         }
 
         /// <summary>
@@ -89,7 +101,7 @@ namespace Garviro.Essentials
                 s_recorder.Stop();
                 s_recorder.Reset();
                 s_recorder.Release();
-
+                s_recorder = null;
 
                 // Load audio file for StreamReader and then create a stream copy to return it
                 using StreamReader playStreamReader = File.OpenText(s_filePath);

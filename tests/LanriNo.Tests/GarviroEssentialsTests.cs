@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Android;
@@ -208,6 +209,18 @@ namespace LanriNo.Tests
                 GpsDevice.StopTracking();
                 GpsDevice.Behavior = null;
             }
+        }
+
+        [Fact]
+        public async Task ASecondRecordingStartReleasesTheFirstRecorder()
+        {
+            int before = DeviceFeed.Reports.Count;
+            await Microphone.StartRecordingAsync(8000, AudioQuality.Low);
+            await Microphone.StartRecordingAsync(8000, AudioQuality.Low);
+            (await Microphone.StopRecordingAsync()).Dispose();
+
+            Assert.Equal(new[] { "microphone: recording", "microphone: released", "microphone: recording", "microphone: stopped" },
+                DeviceFeed.Reports.Skip(before).Where(r => r.StartsWith("microphone")));
         }
 
         [Fact]

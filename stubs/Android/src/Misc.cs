@@ -85,8 +85,16 @@ namespace Android.Media
             _path = null;
         }
 
+        /// <summary>
+        /// Frees the microphone, which a recorder still recording held.
+        /// </summary>
         public void Release()
         {
+            if (_recording)
+            {
+                _recording = false;
+                DeviceFeed.Report("microphone", "released");
+            }
         }
     }
 }
