@@ -92,13 +92,14 @@ namespace Garviro.Essentials
                     string t1 = InternalStorage.PushNotificationsToken;
                     List<string> t2 = categories;
 
-                    PayloadGenerator.CreatePayloadTemplate(payloadStructure, ANDROID_PLATFORM_KEY);
+                    string template = PayloadGenerator.CreatePayloadTemplate(payloadStructure, ANDROID_PLATFORM_KEY);
 
                     // Clearing every registration for this token first leaves the device
                     // registered under only the categories passed in now; without it, earlier
                     // category sets stay active.
                     Hub.UnregisterAll(t1);
                     Hub.Register(t1, t2.ToArray());
+                    Hub.RegisterTemplate(t1, PushNotificationsConstants.NOTIFICATION_TEMPLATE_NAME, template, t2.ToArray());
                     
                     Android.Util.Log.Debug("FCM Push Notification", "Android Token registered");
 

@@ -224,6 +224,20 @@ namespace LanriNo.Tests
         }
 
         [Fact]
+        public async Task RegisterUserRegistersThePayloadTemplate()
+        {
+            PushNotifications.InitializeNotificationHub("lanrino", "Endpoint=sb://127.0.0.1/");
+            DeviceFeed.WaitForIdle();
+
+            IPushNotificationsTaskResult result = await PushNotifications.RegisterUserAsync(new List<string> { "essentials" }, new List<string> { "userstatus" });
+
+            Assert.False(result.HasError);
+            WindowsAzure.Messaging.TemplateRegistration template = WindowsAzure.Messaging.NotificationHub.Registrations
+                .OfType<WindowsAzure.Messaging.TemplateRegistration>().Single(r => r.Tags.Contains("essentials"));
+            Assert.Equal("{\"data\":{\"content-available\":1, \"userstatus\":\"$(userstatus)\"}}", template.BodyTemplate);
+        }
+
+        [Fact]
         public async Task PanicButtonClickAndLongPressRaiseCheckinAndEmergency()
         {
             BlePeripheral button = DeviceFeed.AddBlePeripheral("V.ALRT " + Guid.NewGuid().ToString("N"));

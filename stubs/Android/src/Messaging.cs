@@ -76,6 +76,19 @@ namespace WindowsAzure.Messaging
         public string[] Tags { get; }
     }
 
+    public class TemplateRegistration : Registration
+    {
+        internal TemplateRegistration(string hubName, string pnsHandle, string templateName, string bodyTemplate, string[] tags)
+            : base(hubName, pnsHandle, tags)
+        {
+            TemplateName = templateName;
+            BodyTemplate = bodyTemplate;
+        }
+
+        public string TemplateName { get; }
+        public string BodyTemplate { get; }
+    }
+
     public class NotificationHub : Java.Lang.Object
     {
         private static readonly List<Registration> s_registrations = new List<Registration>();
@@ -108,6 +121,17 @@ namespace WindowsAzure.Messaging
                 s_registrations.Add(registration);
             }
             Android.DeviceFeed.Report("push", $"registered with {_hubName} for {string.Join(", ", tags)}");
+            return registration;
+        }
+
+        public TemplateRegistration RegisterTemplate(string pnsHandle, string templateName, string template, params string[] tags)
+        {
+            var registration = new TemplateRegistration(_hubName, pnsHandle, templateName, template, tags);
+            lock (s_registrations)
+            {
+                s_registrations.Add(registration);
+            }
+            Android.DeviceFeed.Report("push", $"registered template {templateName} with {_hubName} for {string.Join(", ", tags)}");
             return registration;
         }
 
