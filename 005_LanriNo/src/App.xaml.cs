@@ -25,6 +25,7 @@ namespace LanriNo
     public partial class App : Application
     {
         private static ViewModelLocator s_locator;
+        private static BluetoothService s_bluetoothService;
         private Storage _storage;
         private readonly string _runtimePlatform;
         private readonly SemaphoreSlim _semaphorSlim = new SemaphoreSlim(10);
@@ -262,7 +263,9 @@ namespace LanriNo
         {
             if (FeatureToggles.Feature.IsEnabled<TogglePanicButton>())
             {
-                var bleInstance = new BluetoothService();
+                // One per process: it subscribes to BluetoothDevices' static events, so an App made
+                // again reuses it rather than adding a second subscriber.
+                var bleInstance = s_bluetoothService ??= new BluetoothService();
                 // Any earlier registration is removed so this instance replaces it. The factory
                 // returns the same bleInstance on every resolve.
                 if (SimpleIoc.Default.IsRegistered<IBluetoothService>())

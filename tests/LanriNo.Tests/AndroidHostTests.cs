@@ -319,13 +319,16 @@ namespace LanriNo.Tests
         [Fact]
         public void PanicButtonConnectsWithItsBatteryAndItsClickChecksInAndLongPressRaisesEmergency()
         {
-            string output = RunHost(s_login.Concat(new[] { "ble add V.ALRT-1", "ble add V.ALRT-2", "ble battery V.ALRT-1 3", "menu Bluetooth devices", "tap add.png", "select BLDevicesListView V.ALRT-1", "ble click V.ALRT-1", "ble longpress V.ALRT-1", "tap Delete" }).ToArray());
+            string output = RunHost(s_login.Concat(new[] { "ble add V.ALRT-1", "ble add V.ALRT-2", "ble battery V.ALRT-1 3", "menu Bluetooth devices", "tap add.png", "select BLDevicesListView V.ALRT-1", "ble click V.ALRT-1",
+                "quit", "open", "ble click V.ALRT-1", "ble longpress V.ALRT-1", "menu Bluetooth devices", "tap Delete" }).ToArray());
 
             Assert.Contains("    - V.ALRT-1\n    - V.ALRT-2", After(output, "tap add.png"));
             string connected = After(output, "select BLDevicesListView");
             Assert.Contains("V.ALRT-1: Battery low", connected);
             Assert.Contains("- V.ALRT-1 | Single click | Check in | Long press | Emergency | Battery | 3% | Status | Connected | [Delete]", connected);
             Assert.Contains("V.ALRT-1: Check-in sent", After(output, "ble click"));
+            // The app opened again in the same process sends one check-in a click.
+            Assert.Single(Regex.Matches(After(output, "ble click", 1), "Check-in sent"));
             Assert.Contains("V.ALRT-1: Emergency sent", After(output, "ble longpress"));
             Assert.DoesNotContain("- V.ALRT-1", After(output, "tap Delete"));
             Assert.Equal(UserState.PanicEmergency, Jdoe().Status.State);
