@@ -45,38 +45,28 @@ namespace LanriNo.Tests
 
         /// <summary>
         /// The app is closed (its activity destroyed) once detection runs, as when the phone is in
-        /// a pocket.
+        /// a pocket, or before it starts, as when Android restarts the service.
         /// </summary>
-        [Fact]
-        public async Task ShakeWithTheAppClosedRaisesShakeForEmergency()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task ShakeWithTheAppClosedRaisesShakeForEmergency(bool closedBeforeTheStart)
         {
             Task<MotionType> detected = NextMotionAsync();
+            if (closedBeforeTheStart)
+            {
+                Platform.CurrentActivity.Finish();
+                DeviceFeed.WaitForIdle();
+            }
             MotionDetection.StartShakeForEmergency();
             DeviceFeed.WaitForIdle();
-            Platform.CurrentActivity.Finish();
+            Platform.CurrentActivity?.Finish();
             DeviceFeed.WaitForIdle();
 
             Feed(5, 400, 4 * G, 0, 0);
 
             Assert.Equal(MotionType.ShakeForEmergency, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
             MotionDetection.StopShakeForEmergency();
-            DeviceFeed.WaitForIdle();
-        }
-
-        [Fact]
-        public async Task FallThenLyingStillRaisesFallDetection()
-        {
-            Task<MotionType> detected = NextMotionAsync();
-            MotionDetection.StartFallDetection(0.05, 120);
-            DeviceFeed.WaitForIdle();
-
-            Feed(15, 50, 0, G, 0);
-            Feed(3, 50, 0, 0.2, 0);
-            Feed(1, 50, 0, -4 * G, 2 * G);
-            Feed(40, 100, 0, -G, 0.5);
-
-            Assert.Equal(MotionType.FallDetection, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
-            MotionDetection.StopFallDetection();
             DeviceFeed.WaitForIdle();
         }
 
@@ -275,14 +265,15 @@ namespace LanriNo.Tests
         }
 
         /// <summary>
-        /// Before the fall and lying still after it, in g: from tilted back to flat on the face
-        /// (no heading in the x-y plane), and from upright to the back, turned a little (the
-        /// heading passes ±180°).
+        /// Before the fall and lying still after it, in g: from upright to upside down; from tilted
+        /// back to flat on the face (no heading in the x-y plane); and from upright to the back,
+        /// turned a little (the heading passes ±180°).
         /// </summary>
         [Theory]
+        [InlineData(0, 1, 0, 0, -1, 0.5 / G)]
         [InlineData(0, 0.7, 0.7, 0, 0, -1)]
         [InlineData(0, 1, 0, -0.05, -1, 0.3)]
-        public async Task FallThenLyingInAnotherPositionRaisesFallDetection(double x, double y, double z, double xLying, double yLying, double zLying)
+        public async Task FallThenLyingStillRaisesFallDetection(double x, double y, double z, double xLying, double yLying, double zLying)
         {
             Task<MotionType> detected = NextMotionAsync();
             MotionDetection.StartFallDetection(0.05, 120);
@@ -295,25 +286,6 @@ namespace LanriNo.Tests
 
             Assert.Equal(MotionType.FallDetection, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
             MotionDetection.StopFallDetection();
-            DeviceFeed.WaitForIdle();
-        }
-
-        /// <summary>
-        /// The service is started with no activity of the app open, as when Android restarts it.
-        /// </summary>
-        [Fact]
-        public async Task ShakeStartedWithTheAppClosedRaisesShakeForEmergency()
-        {
-            Task<MotionType> detected = NextMotionAsync();
-            Platform.CurrentActivity.Finish();
-            DeviceFeed.WaitForIdle();
-            MotionDetection.StartShakeForEmergency();
-            DeviceFeed.WaitForIdle();
-
-            Feed(5, 400, 4 * G, 0, 0);
-
-            Assert.Equal(MotionType.ShakeForEmergency, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
-            MotionDetection.StopShakeForEmergency();
             DeviceFeed.WaitForIdle();
         }
 
