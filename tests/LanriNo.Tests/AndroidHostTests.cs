@@ -61,12 +61,10 @@ namespace LanriNo.Tests
             using var host = Process.Start(start);
             var output = new StringBuilder();
             using var caughtUp = new SemaphoreSlim(0);
+            // Lines arrive one at a time from the process's reader.
             host.OutputDataReceived += (s, e) =>
             {
-                lock (output)
-                {
-                    output.Append(e.Data).Append('\n');
-                }
+                output.Append(e.Data).Append('\n');
                 if (e.Data == "> wait 0")
                 {
                     caughtUp.Release();
@@ -87,6 +85,7 @@ namespace LanriNo.Tests
             }
             host.StandardInput.Close();
             Assert.True(host.WaitForExit(300_000));
+            // Waits for the last output lines as well.
             host.WaitForExit();
             return output.ToString();
         }
