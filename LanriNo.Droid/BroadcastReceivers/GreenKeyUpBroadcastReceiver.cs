@@ -25,7 +25,7 @@ namespace LanriNo.Droid.BroadcastReceivers
                 {
                     _storage.CurrentUserInfo = await _storage.Worker.EndMonitoring();
 
-                    if (_storage.CurrentUserInfo.UserStatus == UserStatus.Safe)
+                    if (_storage.CurrentUserInfo.UserStatus == UserStatus.NOT_MONITORED)
                     {
                         Vibration.Vibrate();
                     }

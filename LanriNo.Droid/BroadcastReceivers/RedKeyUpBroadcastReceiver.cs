@@ -20,7 +20,7 @@ namespace LanriNo.Droid.BroadcastReceivers
                 {
                     _storage.CurrentUserInfo = await _storage.Worker.Emergency();
 
-                    if (_storage.CurrentUserInfo.UserStatus == Garviro.LanriNo.WebApi.Client.Models.UserStatus.EmergencyCall)
+                    if (_storage.CurrentUserInfo.UserStatus == Garviro.LanriNo.WebApi.Client.Models.UserStatus.PANIC_EMERGENCY)
                     {
                         Vibration.Vibrate(TimeSpan.FromSeconds(5));
                     }

@@ -20,7 +20,7 @@ namespace LanriNo.Droid.BroadcastReceivers
                 {
                     _storage.CurrentUserInfo = await _storage.Worker.Checkin();
 
-                    if (_storage.CurrentUserInfo.UserStatus == Garviro.LanriNo.WebApi.Client.Models.UserStatus.CheckinUnselected)
+                    if (_storage.CurrentUserInfo.UserStatus == Garviro.LanriNo.WebApi.Client.Models.UserStatus.OK)
                     {
                         Vibration.Vibrate();
                     }

@@ -13,7 +13,7 @@ namespace SafetyApp.Core.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            return (UserStatus)value == UserStatus.CheckinRequired;
+            return (UserStatus)value == UserStatus.OK;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

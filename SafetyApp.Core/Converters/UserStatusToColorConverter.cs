@@ -14,10 +14,10 @@ namespace SafetyApp.Core.Converters
         {
             switch ((UserStatus)value)
             {
-                case UserStatus.Emergency:
-                case UserStatus.UnconfirmedEmergency:
+                case UserStatus.PANIC_EMERGENCY:
+                case UserStatus.UNCONFIRMED_EMERGENCY:
                     return Color.FromHex(AppConstants.Red);
-                case UserStatus.CheckinRequired:
+                case UserStatus.OK:
                     return Color.FromHex(AppConstants.Green);
                 default:
                     return Color.FromHex(AppConstants.White);

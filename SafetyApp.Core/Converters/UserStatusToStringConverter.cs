@@ -15,15 +15,15 @@ namespace SafetyApp.Core.Converters
         {
             switch ((UserStatus)value)
             {
-                case UserStatus.CheckinRequired:
+                case UserStatus.OK:
                     return AppResources.StatusCheckinRequired;
-                case UserStatus.MonitoringEnded:
+                case UserStatus.NOT_MONITORED:
                     return AppResources.StatusMonitoringEnded;
-                case UserStatus.Emergency:
+                case UserStatus.PANIC_EMERGENCY:
                     return AppResources.StatusEmergency;
-                case UserStatus.UnconfirmedEmergency:
+                case UserStatus.UNCONFIRMED_EMERGENCY:
                     return AppResources.StatusUnconfirmedEmergency;
-                case UserStatus.Invalid:
+                case UserStatus.INVALID_LOGIN:
                     return AppResources.StatusInvalidLogin;
                 case UserStatus.Default:
                     return AppResources.StatusNoConnection;

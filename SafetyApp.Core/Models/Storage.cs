@@ -81,7 +81,7 @@ namespace SafetyApp.Core.Models
                 UniqueUserID = value.UniqueUserId.ToString();
                 // Reads back the value just stored, so a status the enum does not define is
                 // persisted as received and is logged only when it equals None.
-                if ( UserStatus == UserStatus.None )
+                if ( UserStatus == UserStatus.UNKNOWN )
                 {
                     AnalyticsHelper.LogEvent("unknown_userstatus_from_server");
                 }
@@ -121,7 +121,7 @@ namespace SafetyApp.Core.Models
         /// The enum is stored as its int value, so renumbering UserStatus changes what existing
         /// saved values mean.
         /// </summary>
-        public readonly int UserStatusDefault = (int)UserStatus.None;
+        public readonly int UserStatusDefault = (int)UserStatus.UNKNOWN;
 
         public UserStatus UserStatus
         {

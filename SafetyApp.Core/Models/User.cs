@@ -28,7 +28,7 @@ namespace SafetyApp.Core.Models
             _storage = SettingsPlugin.Instance;
         }
 
-        private readonly int _userStatusDefault = (int)UserStatus.None;
+        private readonly int _userStatusDefault = (int)UserStatus.UNKNOWN;
 
         private readonly long _nextReportDefault = 0;
 

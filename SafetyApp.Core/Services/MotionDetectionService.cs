@@ -270,7 +270,7 @@ namespace SafetyApp.Core.Services
     /// </summary>
     private bool HasInvalidStatus()
     {
-      return _storage.UserStatus == UserStatus.UnconfirmedEmergency ||
+      return _storage.UserStatus == UserStatus.UNCONFIRMED_EMERGENCY ||
         _storage.UserStatus == UserStatus.Watching ||
         !(_storage.NoMotionDetection || _storage.ShakeForEmergency || _storage.FallImpactDetection);
     }

@@ -123,7 +123,7 @@ namespace SafetyApp.Core.Services
     {
       var notificationIsAnyValidEmergency = _unconfirmedEmergencyStatusCodes
         .Any(code => userStatusNotification.Contains(code));
-      var userIsCurrentlyInEmergency = _storage.UserStatus.Equals(UserStatus.InEmergency);
+      var userIsCurrentlyInEmergency = _storage.UserStatus.Equals(UserStatus.PANIC_EMERGENCY);
       return notificationIsAnyValidEmergency && userIsCurrentlyInEmergency;
     }
   }

@@ -144,7 +144,7 @@ namespace SafetyApp.Core.ViewModels
                     AnalyticsHelper.LogEvent("custom_checkin_command_set");
 
                     _reportService.StoreReport(new CustomCheckin(customCheckinResult.ToString(),
-                        Garviro.LanriNo.WebApi.Client.Models.UserStatus.ManualCheckIn));
+                        Garviro.LanriNo.WebApi.Client.Models.UserStatus.OK));
 
                     ViewVoiceMessagePage.Execute(null);
                 }

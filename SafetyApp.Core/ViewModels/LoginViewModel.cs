@@ -119,7 +119,7 @@ namespace SafetyApp.Core.ViewModels
                     // they rely on GetUserInfo updating it.
                     Storage.CurrentUserInfo = await Storage.Worker.GetUserInfo();
 
-                    if (Storage.UserStatus == UserStatus.Invalid)
+                    if (Storage.UserStatus == UserStatus.INVALID_LOGIN)
                     {
                         AnalyticsHelper.LogEvent("login_command_failed");
                         Storage.UserLoggedIn = false;

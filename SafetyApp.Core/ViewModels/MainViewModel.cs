@@ -60,7 +60,7 @@ namespace SafetyApp.Core.ViewModels
         private readonly TimeSpan SECOND_TIME_TO_UPDATE_USERSTATUS = TimeSpan.FromSeconds(-20);
         private readonly TimeSpan THIRD_TIME_TO_UPDATE_USERSTATUS = TimeSpan.FromMinutes(-2);
 
-        public bool NextCheckinIsVisible => Storage.UserStatus == UserStatus.CheckinRequired;
+        public bool NextCheckinIsVisible => Storage.UserStatus == UserStatus.OK;
         public UserStatus UserStatus => Storage.UserStatus;
         public string UserName => Storage.Username;
         public Location CurrentPosition
@@ -288,7 +288,7 @@ namespace SafetyApp.Core.ViewModels
                 // run and the overlay stays visible.
                 Storage.CurrentUserInfo = await Storage.Worker.Emergency();
                 await _gpsService.SendGeoLocationAsync();
-                _reportService.StoreReport(new Emergency(UserStatus.EmergencyRequired));
+                _reportService.StoreReport(new Emergency(UserStatus.PANIC_EMERGENCY));
                 // Timer events may arrive off the UI thread, so the overlay and navigation are
                 // changed on the main thread.
                 Device.BeginInvokeOnMainThread(() =>
@@ -317,7 +317,7 @@ namespace SafetyApp.Core.ViewModels
             // other status stops the countdown, the motion services and the pending notifications.
             if (e.PropertyName.Equals(nameof(Storage.NextReport)))
             {
-                if (Storage.UserStatus == UserStatus.CheckinRequired)
+                if (Storage.UserStatus == UserStatus.OK)
                 {
                     _nextCheckinCountdownTimer.StartTime = Storage.NextReport;
                     _nextCheckinCountdownTimer.Start();
@@ -469,7 +469,7 @@ namespace SafetyApp.Core.ViewModels
                 // after the user ends monitoring.
                 EmergencyReleased();
                 AnalyticsHelper.LogEvent("main_end_report");
-                _reportService.StoreReport(new EndMonitoring(UserStatus.MonitoringEnded));
+                _reportService.StoreReport(new EndMonitoring(UserStatus.NOT_MONITORED));
                 ViewVoiceMessagePage.Execute(null);
             }
             catch (Exception ex)
@@ -486,7 +486,7 @@ namespace SafetyApp.Core.ViewModels
                 // Cancels a pending emergency countdown before the check-in report is stored.
                 EmergencyReleased();
                 AnalyticsHelper.LogEvent("main_checkin");
-                _reportService.StoreReport(new Checkin(UserStatus.CheckinRequired));
+                _reportService.StoreReport(new Checkin(UserStatus.OK));
                 ViewVoiceMessagePage.Execute(null);
             }
             catch (Exception ex)
@@ -603,7 +603,7 @@ namespace SafetyApp.Core.ViewModels
         {
             try
             {
-                if (Storage.UserStatus == UserStatus.MonitoringEnded ||
+                if (Storage.UserStatus == UserStatus.NOT_MONITORED ||
                     Storage.UserStatus == UserStatus.Connected)
                 {
                     _motionDetectionService.StopAllServices();
@@ -619,7 +619,7 @@ namespace SafetyApp.Core.ViewModels
         {
             // Example: NextReport of 00:45:00 at 14:00 gives 14:45; any other status clears the
             // value.
-            NextCheckinDateTime = Storage.UserStatus == UserStatus.CheckinRequired
+            NextCheckinDateTime = Storage.UserStatus == UserStatus.OK
                 ? baseDateTime.Add(Storage.NextReport)
                 : (DateTime?)null;
         }

@@ -146,7 +146,7 @@ namespace SafetyApp.Core.ViewModels
                 
                 // The local report is stored even when the motion event was already cleared and no
                 // emergency is sent.
-                _reportService.StoreReport(new Emergency(UserStatus.Emergency));
+                _reportService.StoreReport(new Emergency(UserStatus.PANIC_EMERGENCY));
 
                 // Only emergency when motion detection event is still active.
                 if (Storage.MotionEventTimestamp != 0)

@@ -93,7 +93,7 @@ namespace SafetyApp.Core.ViewModels
         /// </summary>
         public async Task CheckValidCredentials(UserStatus userStatus)
         {
-            if (userStatus == UserStatus.Invalid)
+            if (userStatus == UserStatus.INVALID_LOGIN)
             {
                 await _navigationService.DisplayAlert(AppResources.Warning, AppResources.ErrorCredentials, AppResources.OK);
                 await ViewLoginAsync();

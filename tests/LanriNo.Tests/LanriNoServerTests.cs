@@ -57,7 +57,7 @@ namespace LanriNo.Tests
         {
             var info = await NewWorker(password: "wrong").GetUserInfo();
 
-            Assert.Equal(UserStatus.Invalid, info.UserStatus);
+            Assert.Equal(UserStatus.INVALID_LOGIN, info.UserStatus);
             Assert.Equal(TimeSpan.Zero, info.NextReport);
         }
 

@@ -154,7 +154,7 @@ namespace LanriNo.Tests
         public async Task StatusPushGivesItsLocalNotification()
         {
             await LoginAsync("42", "jdoe", "secret");
-            await new Emergency(UserStatus.EmergencyRequired).NoMessage();
+            await new Emergency(UserStatus.PANIC_EMERGENCY).NoMessage();
 
             DeviceFeed.FeedPush(new Dictionary<string, string> { ["notificationtype"] = "UserStatusChanged", ["userstatus"] = "4" });
 

@@ -138,10 +138,10 @@ namespace LanriNo.Tests
 
         public static IEnumerable<object[]> Reports()
         {
-            yield return new object[] { new Checkin(UserStatus.CheckinRequired), null, new[] { OkCommand.NAME } };
-            yield return new object[] { new EndMonitoring(UserStatus.MonitoringEnded), "text", new[] { EndCommand.NAME, ReportDataCommand.NAME } };
-            yield return new object[] { new Emergency(UserStatus.EmergencyRequired), "voice", new[] { EmergencyCommand.NAME } };
-            yield return new object[] { new CustomCheckin("90", UserStatus.ManualCheckIn), "voice", new[] { SetNextCommand.NAME } };
+            yield return new object[] { new Checkin(UserStatus.OK), null, new[] { OkCommand.NAME } };
+            yield return new object[] { new EndMonitoring(UserStatus.NOT_MONITORED), "text", new[] { EndCommand.NAME, ReportDataCommand.NAME } };
+            yield return new object[] { new Emergency(UserStatus.PANIC_EMERGENCY), "voice", new[] { EmergencyCommand.NAME } };
+            yield return new object[] { new CustomCheckin("90", UserStatus.OK), "voice", new[] { SetNextCommand.NAME } };
         }
 
         [Theory]
@@ -174,8 +174,8 @@ namespace LanriNo.Tests
             {
                 Assert.Equal("90", ((SetNextCommand)commands[0]).Time);
             }
-            Assert.Equal(UserStatus.Emergency, storage.CurrentUserInfo.UserStatus);
-            Assert.Equal(UserStatus.Emergency, storage.UserStatus);
+            Assert.Equal(UserStatus.PANIC_EMERGENCY, storage.CurrentUserInfo.UserStatus);
+            Assert.Equal(UserStatus.PANIC_EMERGENCY, storage.UserStatus);
         }
     }
 }

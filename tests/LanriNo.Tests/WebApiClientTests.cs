@@ -55,16 +55,16 @@ namespace LanriNo.Tests
 
             var info = await worker.Checkin();
 
-            Assert.Equal(UserStatus.CheckinRequired, info.UserStatus);
+            Assert.Equal(UserStatus.OK, info.UserStatus);
             Assert.Equal("Doe, Jane [jdoe]", info.UserName);
             Assert.Equal(TimeSpan.FromHours(1), info.NextReport);
             Assert.True(worker.IsMonitored);
         }
 
         [Theory]
-        [InlineData(UserState.NotSystemMonitored, UserStatus.MonitoringEnded)]
+        [InlineData(UserState.NotSystemMonitored, UserStatus.NOT_MONITORED)]
         [InlineData(UserState.PanicEmergency, UserStatus.PANIC_EMERGENCY)]
-        [InlineData(UserState.UnconfirmedEmergency, UserStatus.UnconfirmedEmergency)]
+        [InlineData(UserState.UnconfirmedEmergency, UserStatus.UNCONFIRMED_EMERGENCY)]
         public async Task ServerStatesMapToAppStatus(UserState state, UserStatus expected)
         {
             using var api = new LoopbackApi(_ => (200, UserInfoReply(state, 0)));
@@ -81,7 +81,7 @@ namespace LanriNo.Tests
 
             var info = await worker.GetUserInfo();
 
-            Assert.Equal(UserStatus.Invalid, info.UserStatus);
+            Assert.Equal(UserStatus.INVALID_LOGIN, info.UserStatus);
             Assert.Equal(string.Empty, info.UserName);
         }
 

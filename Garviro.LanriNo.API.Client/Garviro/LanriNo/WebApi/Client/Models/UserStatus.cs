@@ -1,8 +1,8 @@
 namespace Garviro.LanriNo.WebApi.Client.Models
 {
     /// <summary>
-    /// UNKNOWN is 0, so a default value means no valid state was read. The names the app uses
-    /// for a server state share its value; the app's own states follow from 6 on.
+    /// UNKNOWN is 0, so a default value means no valid state was read. The server's states come
+    /// first; the app's own states follow from 6 on.
     /// </summary>
     public enum UserStatus
     {
@@ -12,19 +12,6 @@ namespace Garviro.LanriNo.WebApi.Client.Models
         OK = 3,
         PANIC_EMERGENCY = 4,
         UNCONFIRMED_EMERGENCY = 5,
-
-        None = UNKNOWN,
-        Invalid = INVALID_LOGIN,
-        MonitoringEnded = NOT_MONITORED,
-        Safe = NOT_MONITORED,
-        CheckinRequired = OK,
-        ManualCheckIn = OK,
-        CheckinUnselected = OK,
-        Emergency = PANIC_EMERGENCY,
-        EmergencyRequired = PANIC_EMERGENCY,
-        EmergencyCall = PANIC_EMERGENCY,
-        InEmergency = PANIC_EMERGENCY,
-        UnconfirmedEmergency = UNCONFIRMED_EMERGENCY,
 
         Default = 6,
         ConnectionError = 7,
