@@ -11,7 +11,7 @@ namespace SafetyApp.Android.DependencyServices
 {
     public class LocationTemporary_Android : ILocationTemporary
     {
-        public Task<bool> IsGSPEnabledInDeviceAsync()
+        public Task<bool> IsGPSEnabledInDeviceAsync()
         {
             // "gps" is the LocationManager provider name for satellite positioning only;
             // network-based location is not checked.

@@ -4,6 +4,6 @@ namespace SafetyApp.Core.DependencyServices
 {
     public interface ILocationTemporary
     {
-        Task<bool> IsGSPEnabledInDeviceAsync();
+        Task<bool> IsGPSEnabledInDeviceAsync();
     }
 }

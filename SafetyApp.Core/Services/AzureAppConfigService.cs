@@ -22,8 +22,8 @@ namespace SafetyApp.Core.Services
         private readonly ISettings _storage;
 
         private const string LAST_SYNCED_SUFFIX = "LastSynced";
-        private const string COMPANY_FEATURE_FLAG_SUFIX = "Company";
-        private const string PLATFORM_FEATURE_FLAG_SUFIX = "Platform";
+        private const string COMPANY_FEATURE_FLAG_SUFFIX = "Company";
+        private const string PLATFORM_FEATURE_FLAG_SUFFIX = "Platform";
 
         [ExcludeFromCodeCoverage]
         public AzureAppConfigService(IConfigurationRoot configuration,
@@ -81,10 +81,10 @@ namespace SafetyApp.Core.Services
                     // "Company" suffix, and the platform against the key with the "Platform"
                     // suffix.
                     var filter = new TargetingContext { Groups = new List<string> { companyId } };
-                    var isEnabledForCompany = await _featureManager.IsEnabledAsync(key + COMPANY_FEATURE_FLAG_SUFIX, filter);
+                    var isEnabledForCompany = await _featureManager.IsEnabledAsync(key + COMPANY_FEATURE_FLAG_SUFFIX, filter);
 
                     filter = new TargetingContext { Groups = new List<string> { platform } };
-                    var isEnabledForPlatform = await _featureManager.IsEnabledAsync(key + PLATFORM_FEATURE_FLAG_SUFIX, filter);
+                    var isEnabledForPlatform = await _featureManager.IsEnabledAsync(key + PLATFORM_FEATURE_FLAG_SUFFIX, filter);
 
                     // The flag is on only when both the company flag and the platform flag are on.
                     var isEnabled = isEnabledForCompany && isEnabledForPlatform;

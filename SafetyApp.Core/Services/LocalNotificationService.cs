@@ -17,7 +17,7 @@ namespace SafetyApp.Core.Services
         private readonly ILocalNotifications _localNotifications;
         private readonly IAppConfigService _azureAppConfigService;
         private readonly TimeSpan TIME_BEFORE_FIRST_REMINDER_NOTIFICATION = TimeSpan.FromMinutes(5);
-        private readonly TimeSpan TIME_BEFORE_SECOND_REMIDER_NOTIFICATION = TimeSpan.FromMinutes(2);
+        private readonly TimeSpan TIME_BEFORE_SECOND_REMINDER_NOTIFICATION = TimeSpan.FromMinutes(2);
         private readonly Storage _storage = Storage.Instance;
 
         public LocalNotificationService(ILocalNotifications localNotifications, IAppConfigService azureAppConfigService)
@@ -46,9 +46,9 @@ namespace SafetyApp.Core.Services
             }
 
             if (!isPushNotificationServiceEnabled &&
-                (_storage.NextReport - TIME_BEFORE_SECOND_REMIDER_NOTIFICATION) > TimeSpan.Zero)
+                (_storage.NextReport - TIME_BEFORE_SECOND_REMINDER_NOTIFICATION) > TimeSpan.Zero)
             {
-                _localNotifications.Push(AppResources.Alert, AppResources.NextReportExpiresNotification, _storage.AlertLocalNotifications ? NotificationType.AlertNotification : NotificationType.NormalNotification, _storage.NextReport - TIME_BEFORE_SECOND_REMIDER_NOTIFICATION);
+                _localNotifications.Push(AppResources.Alert, AppResources.NextReportExpiresNotification, _storage.AlertLocalNotifications ? NotificationType.AlertNotification : NotificationType.NormalNotification, _storage.NextReport - TIME_BEFORE_SECOND_REMINDER_NOTIFICATION);
             }
         }
 

@@ -124,7 +124,7 @@ namespace SafetyApp.Core.Services
 
         public async Task<bool> GetLocationIsEnabledAsync()
         {
-            return await DependencyService.Get<ILocationTemporary>(DependencyFetchTarget.GlobalInstance).IsGSPEnabledInDeviceAsync();
+            return await DependencyService.Get<ILocationTemporary>(DependencyFetchTarget.GlobalInstance).IsGPSEnabledInDeviceAsync();
         }
 
         /// <summary>
