@@ -45,10 +45,10 @@ namespace SafetyApp.Core.Services
                 _storage.IsAnyBluetoothDeviceConnected = false;
                 _addedDevices = new ObservableCollection<BluetoothDeviceMetadata>();
                 _connectedDevices = new ObservableCollection<BluetoothDeviceMetadata>();
-                BluetoothDevices.DeviceConnected += _devicesBluetooth_DeviceConnected;
-                BluetoothDevices.ActionDiscovered += _devicesBluetooth_ActionDiscovered;
-                BluetoothDevices.DeviceAdded += _devicesBluetooth_DeviceAdded;
-                BluetoothDevices.DeviceConnectionLost += _devicesBluetooth_DeviceConnectionLost;
+                BluetoothDevices.DeviceConnected += BluetoothDevices_DeviceConnected;
+                BluetoothDevices.ActionDiscovered += BluetoothDevices_ActionDiscovered;
+                BluetoothDevices.DeviceAdded += BluetoothDevices_DeviceAdded;
+                BluetoothDevices.DeviceConnectionLost += BluetoothDevices_DeviceConnectionLost;
             }
             catch (Exception e)
             {
@@ -60,7 +60,7 @@ namespace SafetyApp.Core.Services
         /// Ignored when no user is logged in or panic-button access is off, so disconnects in that
         /// state leave the collections and the icon flag unchanged.
         /// </summary>
-        private void _devicesBluetooth_DeviceConnectionLost(object sender, BluetoothEventArgs e)
+        private void BluetoothDevices_DeviceConnectionLost(object sender, BluetoothEventArgs e)
         {
             try
             {
@@ -89,7 +89,7 @@ namespace SafetyApp.Core.Services
         /// The same login and access gate as on disconnect applies, so a device connecting before
         /// login is not recorded as connected.
         /// </summary>
-        private void _devicesBluetooth_DeviceConnected(object sender, BluetoothEventArgs e)
+        private void BluetoothDevices_DeviceConnected(object sender, BluetoothEventArgs e)
         {
             try
             {
@@ -158,7 +158,7 @@ namespace SafetyApp.Core.Services
         /// Added devices are kept unique by name; a later device with an existing name is not
         /// stored.
         /// </summary>
-        private void _devicesBluetooth_DeviceAdded(object sender, BluetoothEventArgs e)
+        private void BluetoothDevices_DeviceAdded(object sender, BluetoothEventArgs e)
         {
             try
             {
@@ -177,7 +177,7 @@ namespace SafetyApp.Core.Services
         /// async void because it is an event handler; exceptions must be caught here or they are
         /// not observed by any caller.
         /// </summary>
-        private async void _devicesBluetooth_ActionDiscovered(object sender, ActionEventArgs e)
+        private async void BluetoothDevices_ActionDiscovered(object sender, ActionEventArgs e)
         {
             try
             {
@@ -264,7 +264,7 @@ namespace SafetyApp.Core.Services
             }
         }
 
-        public async Task StopBackgroundThread()
+        public async Task StopBackgroundThreadAsync()
         {
             try
             {
