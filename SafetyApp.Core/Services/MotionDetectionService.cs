@@ -239,7 +239,7 @@ namespace SafetyApp.Core.Services
               // delayed past the cancel window.
               if (TimeSpan.FromTicks(DateTime.UtcNow.Ticks - _storage.MotionEventTimestamp).TotalSeconds < 30 || _storage.MotionEventCached)
               {
-                _navigationService.SetRootPage("MotionDetectionPage");
+                _navigationService.SetRootPage(PageLocator.MotionDetectionPage);
                 _storage.MotionEventCached = false;
               }
             });

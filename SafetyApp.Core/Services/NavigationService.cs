@@ -50,7 +50,7 @@ namespace SafetyApp.Core.Services
 		{
 			// On iOS the main page is the hamburger menu, and navigation is bound to that menu's
 			// inner NavPage.
-			if (Xamarin.Forms.Device.RuntimePlatform.Equals("iOS") && pageKey.Equals("MainPage"))
+			if (Xamarin.Forms.Device.RuntimePlatform.Equals(Xamarin.Forms.Device.iOS) && pageKey.Equals(PageLocator.MainPage))
 			{
 				var mainPage = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<Views.Menu.HamburgerMenuPage>(pageKey);
 				Initialize(mainPage.NavPage);

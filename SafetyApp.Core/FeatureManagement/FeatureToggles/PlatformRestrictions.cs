@@ -1,3 +1,5 @@
+using Xamarin.Forms;
+
 namespace SafetyApp.Core.FeatureManagement.FeatureToggles
 {
     /// <summary>
@@ -14,11 +16,11 @@ namespace SafetyApp.Core.FeatureManagement.FeatureToggles
         {
             switch (runtimePlatform)
             {
-                case "Android":
+                case Device.Android:
                     return AndroidEnabled;
-                case "iOS":
+                case Device.iOS:
                     return iOSEnabled;
-                case "UWP":
+                case Device.UWP:
                     return UWPEnabled;
                 default:
                     return false;
