@@ -80,7 +80,7 @@ namespace SafetyApp.Core.Models
                 // Stored as text, so the persisted form is the identifier's ToString output.
                 UniqueUserID = value.UniqueUserId.ToString();
                 // Reads back the value just stored, so a status the enum does not define is
-                // persisted as received and is logged only when it equals None.
+                // persisted as received and is logged only when it equals UNKNOWN.
                 if ( UserStatus == UserStatus.UNKNOWN )
                 {
                     AnalyticsHelper.LogEvent("unknown_userstatus_from_server");
