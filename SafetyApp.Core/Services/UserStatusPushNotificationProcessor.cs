@@ -84,7 +84,7 @@ namespace SafetyApp.Core.Services
 
       foreach (XmlNode childNode in xmlDocument.FirstChild.ChildNodes)
       {
-        dataDictionary[childNode.LocalName.ToString()] = childNode.InnerText;
+        dataDictionary[childNode.LocalName] = childNode.InnerText;
       }
 
       return new PushNotificationEventArgs(dataDictionary);
