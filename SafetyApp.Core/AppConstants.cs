@@ -61,9 +61,9 @@ namespace SafetyApp.Core
         /// <summary>
         /// Hours above this are clamped by the custom check-in screen to 95h 55m.
         /// </summary>
-        public const int REPORT_INTERVAL_MAXIMIUM_SUPPORTED_HOURS = 96;
-        public const int GPSVREADCRUMBS_TIME_INTERVAL = FIFTEEN_MINUTES_MS;
-        public const int GPSBREACRUMBS_RADIUS_INTERVAL = 500;
+        public const int REPORT_INTERVAL_MAXIMUM_SUPPORTED_HOURS = 96;
+        public const int GPSBREADCRUMBS_TIME_INTERVAL = FIFTEEN_MINUTES_MS;
+        public const int GPSBREADCRUMBS_RADIUS_INTERVAL = 500;
 
         //GPSLocator
         public const double POSITION_DESIRED_ACCURACY_METERS = 100d;
@@ -101,9 +101,9 @@ namespace SafetyApp.Core
         /// <summary>
         /// Shared message instances, mutable static fields rather than constants.
         /// </summary>
-        public static UpdateInfoMessage UPDATE_INFO_MEESAGE_OBJECT = new UpdateInfoMessage();
+        public static UpdateInfoMessage UPDATE_INFO_MESSAGE_OBJECT = new UpdateInfoMessage();
         public static UpdateMenuMessage UPDATE_MENU_MEESAGE_OBJECT = new UpdateMenuMessage();
-        public static IncomingCallMessage INCOMING_CALL_MEESAGE_OBJECT = new IncomingCallMessage();
+        public static IncomingCallMessage INCOMING_CALL_MESSAGE_OBJECT = new IncomingCallMessage();
         public static MapLocationPermissionMessage MAP_LOCATION_PERMISSION_OBJECT = new MapLocationPermissionMessage();
 
         public const string UWP_MAP_KEY = "YOUR_UWP_MAP_KEY";
@@ -111,7 +111,7 @@ namespace SafetyApp.Core
         // Tokens
         public const string LANRINO_ANDROID_APPCENTER = "YOUR_ANDROID_APPCENTER_SECRET";
         public const string LANRINO_IOS_APPCENTER = "YOUR_IOS_APPCENTER_SECRET";
-        public const string LANRINO_UWP_APPCENETER = "YOUR_UWP_APPCENTER_SECRET";
+        public const string LANRINO_UWP_APPCENTER = "YOUR_UWP_APPCENTER_SECRET";
         
         /// <summary>
         /// Battery percentage at or under which the battery is treated as exhausted.

@@ -35,7 +35,7 @@ namespace SafetyApp.Android.Services
                     _storage.IncomingCall = true;
                     // Sent on each ringing or off-hook broadcast, so subscribers may receive it
                     // more than once per call.
-                    MessagingCenter.Send(AppConstants.INCOMING_CALL_MEESAGE_OBJECT, "IncomingCallMessage");
+                    MessagingCenter.Send(AppConstants.INCOMING_CALL_MESSAGE_OBJECT, "IncomingCallMessage");
                 }
                 else
                 {

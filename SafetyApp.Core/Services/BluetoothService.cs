@@ -201,7 +201,7 @@ namespace SafetyApp.Core.Services
                         break;
                 }
                 // Tells listeners to refresh user info after the server call has completed.
-                MessagingCenter.Send<MessagingCenterClasses.UpdateInfoMessage>(AppConstants.UPDATE_INFO_MEESAGE_OBJECT, "UpdateInfoMessage");
+                MessagingCenter.Send<MessagingCenterClasses.UpdateInfoMessage>(AppConstants.UPDATE_INFO_MESSAGE_OBJECT, "UpdateInfoMessage");
             }
             catch (Exception exception)
             {

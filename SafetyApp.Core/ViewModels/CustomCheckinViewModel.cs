@@ -237,7 +237,7 @@ namespace SafetyApp.Core.ViewModels
             int maximumReportIntervalHours = (int)maximumReportInterval.TotalHours;
 
             // Example: 120 hours returns 95h 55m with overflow set.
-            if (maximumReportInterval.TotalHours > AppConstants.REPORT_INTERVAL_MAXIMIUM_SUPPORTED_HOURS)
+            if (maximumReportInterval.TotalHours > AppConstants.REPORT_INTERVAL_MAXIMUM_SUPPORTED_HOURS)
             {
                 return (95, ReportIntervalMinutesMax, true);
             }
