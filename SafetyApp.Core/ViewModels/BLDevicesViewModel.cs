@@ -34,7 +34,7 @@ namespace SafetyApp.Core.ViewModels
         /// Static so item templates can bind to it; each new instance replaces the command, and it
         /// then targets that instance.
         /// </summary>
-        public static RelayCommand<string> RemoveBleutoothDevice { get; private set; }
+        public static RelayCommand<string> RemoveBluetoothDevice { get; private set; }
         #endregion
 
         #region Private Memebers
@@ -57,7 +57,7 @@ namespace SafetyApp.Core.ViewModels
             {
                 ViewBLDevicesConnectCommand.Execute(null);
             });
-            RemoveBleutoothDevice = new RelayCommand<string>(async (deviceName) => await RemoveBluetoothDeviceCommand(deviceName));
+            RemoveBluetoothDevice = new RelayCommand<string>(async (deviceName) => await RemoveBluetoothDeviceCommand(deviceName));
 
             // Starts true so no warning shows until the check runs; non-Android platforms keep it
             // true.

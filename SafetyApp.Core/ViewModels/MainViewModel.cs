@@ -146,14 +146,14 @@ namespace SafetyApp.Core.ViewModels
             }
         }
 
-        public bool ButtonAvailibility
+        public bool ButtonAvailability
         {
             get => _buttonAvailability;
 
             set
             {
                 _buttonAvailability = value;
-                OnPropertyChanged(nameof(ButtonAvailibility));
+                OnPropertyChanged(nameof(ButtonAvailability));
             }
         }
 
@@ -529,11 +529,11 @@ namespace SafetyApp.Core.ViewModels
                     Storage.AppOpened)
                 {
                     DisplayConnectivityDialog();
-                    Device.BeginInvokeOnMainThread(() => { ButtonAvailibility = false; });
+                    Device.BeginInvokeOnMainThread(() => { ButtonAvailability = false; });
                 }
                 else
                 {
-                    Device.BeginInvokeOnMainThread(() => { ButtonAvailibility = true; });
+                    Device.BeginInvokeOnMainThread(() => { ButtonAvailability = true; });
                     await UpdateUserInfoAsync();
                 }
             }
@@ -551,11 +551,11 @@ namespace SafetyApp.Core.ViewModels
                 // previous availability.
                 if (Storage.UserLoggedIn == false)
                 {
-                    ButtonAvailibility = false;
+                    ButtonAvailability = false;
                 }
                 else if (Storage.UserLoggedIn && Connectivity.NetworkAccess == NetworkAccess.Internet)
                 {
-                    ButtonAvailibility = true;
+                    ButtonAvailability = true;
                 }
             }
             catch (Exception ex)

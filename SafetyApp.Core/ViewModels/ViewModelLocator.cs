@@ -52,13 +52,13 @@ namespace SafetyApp.Core.ViewModels
             {
                 _appSettingsFactory = CreateAppSettingsFactory();
                 // The lambda hands back the same instance that is cached in the field, so the
-                // container and CreateAzureConfigrationService use one factory.
+                // container and CreateAzureConfigurationService use one factory.
                 SimpleIoc.Default.Register(() => _appSettingsFactory);
             }
 
             if (!SimpleIoc.Default.IsRegistered<IAppConfigService>())
             {
-                _azureAppConfigService = CreateAzureConfigrationService();
+                _azureAppConfigService = CreateAzureConfigurationService();
                 SimpleIoc.Default.Register(() => _azureAppConfigService);
             }
 
@@ -440,9 +440,9 @@ namespace SafetyApp.Core.ViewModels
             {
                 if (!SimpleIoc.Default.IsRegistered<IAppConfigService>())
                 {
-                    // Resolving through this path still calls CreateAzureConfigrationService,
+                    // Resolving through this path still calls CreateAzureConfigurationService,
                     // which reads the registered settings factory.
-                    SimpleIoc.Default.Register(() => CreateAzureConfigrationService());
+                    SimpleIoc.Default.Register(() => CreateAzureConfigurationService());
                 }
 
                 return SimpleIoc.Default.GetInstance<IAppConfigService>();
@@ -471,7 +471,7 @@ namespace SafetyApp.Core.ViewModels
         /// <summary>
         /// Builds the feature-flag service from the connection string in the registered settings.
         /// </summary>
-        private IAppConfigService CreateAzureConfigrationService()
+        private IAppConfigService CreateAzureConfigurationService()
         {
             // The connection string comes from the embedded file, so the settings factory has to
             // exist before any remote flags can be read.

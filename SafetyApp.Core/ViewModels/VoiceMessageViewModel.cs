@@ -29,9 +29,9 @@ namespace SafetyApp.Core.ViewModels
         private bool _voiceExecuted;
         private PermissionStatus _microphonePermissionStatus;
         private bool _microphoneAvailable;
-        private bool _progressBarVisbility;
+        private bool _progressBarVisibility;
         private string _time;
-        private double _progessIndicator;
+        private double _progressIndicator;
         private bool _buttonBlocked;
         private int _isAvailable;
         private TimeSpan _timeLeft;
@@ -51,10 +51,10 @@ namespace SafetyApp.Core.ViewModels
         }
         public bool ProgressBarVisibility
         {
-            get => _progressBarVisbility;
+            get => _progressBarVisibility;
             private set
             {
-                _progressBarVisbility = value;
+                _progressBarVisibility = value;
                 OnPropertyChanged(nameof(ProgressBarVisibility));
             }
         }
@@ -69,10 +69,10 @@ namespace SafetyApp.Core.ViewModels
         }
         public double ProgressIndicator
         {
-            get => _progessIndicator;
+            get => _progressIndicator;
             private set
             {
-                _progessIndicator = value;
+                _progressIndicator = value;
                 OnPropertyChanged(nameof(ProgressIndicator));
             }
         }
