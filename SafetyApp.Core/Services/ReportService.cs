@@ -15,7 +15,7 @@ namespace SafetyApp.Core.Services
             var textMessageVM = SimpleIoc.Default.GetInstance<TextMessageViewModel>();
 
             voiceMessageVM.Report = report;
-            textMessageVM._report = report;
+            textMessageVM.Report = report;
         }
     }
 }

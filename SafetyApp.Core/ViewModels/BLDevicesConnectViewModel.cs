@@ -35,7 +35,7 @@ namespace SafetyApp.Core.ViewModels
 
             // Subscribes to a static event with no matching unsubscribe, so each instance keeps
             // receiving discoveries.
-            BluetoothDevices.DeviceDiscovered += DevicesBluetooth_DeviceDiscovered;
+            BluetoothDevices.DeviceDiscovered += BluetoothDevices_DeviceDiscovered;
         }
 
         #endregion
@@ -90,7 +90,7 @@ namespace SafetyApp.Core.ViewModels
         #endregion
 
         #region Private Methods
-        private void DevicesBluetooth_DeviceDiscovered(object sender, Garviro.Essentials.Events.BluetoothEventArgs e)
+        private void BluetoothDevices_DeviceDiscovered(object sender, Garviro.Essentials.Events.BluetoothEventArgs e)
         {
             try
             {

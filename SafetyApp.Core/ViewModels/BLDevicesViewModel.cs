@@ -57,7 +57,7 @@ namespace SafetyApp.Core.ViewModels
             {
                 ViewBLDevicesConnectCommand.Execute(null);
             });
-            RemoveBluetoothDevice = new RelayCommand<string>(async (deviceName) => await RemoveBluetoothDeviceCommand(deviceName));
+            RemoveBluetoothDevice = new RelayCommand<string>(async (deviceName) => await RemoveBluetoothDeviceAsync(deviceName));
 
             // Starts true so no warning shows until the check runs; non-Android platforms keep it
             // true.
@@ -86,7 +86,7 @@ namespace SafetyApp.Core.ViewModels
         /// First throws if no device has that name; the exception is logged and nothing is
         /// disconnected.
         /// </summary>
-        private async Task RemoveBluetoothDeviceCommand(string deviceName)
+        private async Task RemoveBluetoothDeviceAsync(string deviceName)
         {
             try
             {

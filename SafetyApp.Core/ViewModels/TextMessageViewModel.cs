@@ -17,7 +17,7 @@ namespace SafetyApp.Core.ViewModels
 
         #endregion
 
-        public IReport _report;
+        public IReport Report;
 
         private string _text;
         public string Text
@@ -115,10 +115,10 @@ namespace SafetyApp.Core.ViewModels
 			}
         }
 
-        private async Task ReportTextMessage(string _data)
+        private async Task ReportTextMessage(string data)
         {
-            // _report is public and assigned elsewhere; it must be set before sending.
-            await _report.TextMessage(_data);
+            // Report is public and assigned elsewhere; it must be set before sending.
+            await Report.TextMessage(data);
         }
     }
 }
