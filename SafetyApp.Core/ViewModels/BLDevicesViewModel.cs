@@ -148,7 +148,7 @@ namespace SafetyApp.Core.ViewModels
                 else
                 {
                     GeolocationPermissionsGranted = false;
-                    await _navigationService.DisplayAlert(AppResources.Warning, AppResources.ErrorNoGPSService, "OK");
+                    await _navigationService.DisplayAlert(AppResources.Warning, AppResources.ErrorNoGPSService, AppResources.OK);
                 }
             }
             catch(Exception ex)

@@ -206,7 +206,7 @@ namespace SafetyApp.Core.ViewModels
             // On UWP the emergency timer handlers are wired once for the lifetime of the view
             // model; on Android and iOS they are wired and unwired on each navigation instead, so
             // doing both would double-subscribe.
-            if (Device.RuntimePlatform.Equals("UWP"))
+            if (Device.RuntimePlatform.Equals(Device.UWP))
             {
                 SubscribeTimers();
             }
@@ -223,10 +223,10 @@ namespace SafetyApp.Core.ViewModels
             EmergencyReleasedCommand = new RelayCommand(() => EmergencyReleased());
 
             InitConnectivityChangedEvent();
-            MessagingCenter.Send(AppConstants.MAP_LOCATION_PERMISSION_OBJECT, "MapLocationPermissionMessage");
+            MessagingCenter.Send(AppConstants.MAP_LOCATION_PERMISSION_OBJECT, AppConstants.MAP_LOCATION_PERMISSION_MESSAGE);
             // Each UpdateInfoMessage refreshes the status first, so HandleMotionDetection reads
             // the new Storage.UserStatus.
-            MessagingCenter.Subscribe<UpdateInfoMessage>(this, "UpdateInfoMessage", async sender =>
+            MessagingCenter.Subscribe<UpdateInfoMessage>(this, AppConstants.UPDATE_INFO_MESSAGE, async sender =>
             {
                 await UpdateUserInfoAsync();
                 HandleMotionDetection();
@@ -357,7 +357,7 @@ namespace SafetyApp.Core.ViewModels
         private async void PositionUpdateTimerTickAsync(object state)
         {
             await _gpsService.HandleGPSBreadcrumbsAsync();
-            MessagingCenter.Send(AppConstants.MAP_LOCATION_PERMISSION_OBJECT, "MapLocationPermissionMessage");
+            MessagingCenter.Send(AppConstants.MAP_LOCATION_PERMISSION_OBJECT, AppConstants.MAP_LOCATION_PERMISSION_MESSAGE);
             try
             {
                 CurrentPosition = await _gpsService.RetrieveGeolocationAsync();
@@ -385,7 +385,7 @@ namespace SafetyApp.Core.ViewModels
                     return;
                 }
 
-                if (Device.RuntimePlatform.Equals("Android") || Device.RuntimePlatform.Equals("iOS"))
+                if (Device.RuntimePlatform.Equals(Device.Android) || Device.RuntimePlatform.Equals(Device.iOS))
                 {
                     SubscribeTimers();
                 }
@@ -418,7 +418,7 @@ namespace SafetyApp.Core.ViewModels
             AnalyticsHelper.LogEvent("main_on_navigated_from");
 
             //Some servoces aren't running in the background so we need to unsubscribe events
-            if (Device.RuntimePlatform.Equals("Android") || Device.RuntimePlatform.Equals("iOS"))
+            if (Device.RuntimePlatform.Equals(Device.Android) || Device.RuntimePlatform.Equals(Device.iOS))
             {
                 UnsubscribeTimers();
             }

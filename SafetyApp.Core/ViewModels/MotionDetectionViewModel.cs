@@ -140,8 +140,8 @@ namespace SafetyApp.Core.ViewModels
                 // the timer's thread.
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    _navigationService.SetRootPage("MainPage");
-                    _navigationService.PushAsync("VoiceMessagePage");
+                    _navigationService.SetRootPage(PageLocator.MainPage);
+                    _navigationService.PushAsync(PageLocator.VoiceMessagePage);
                 });
                 
                 // The local report is stored even when the motion event was already cleared and no
@@ -216,7 +216,7 @@ namespace SafetyApp.Core.ViewModels
 
 				Device.BeginInvokeOnMainThread(() =>
 				{
-                    _navigationService.SetRootPage("MainPage");
+                    _navigationService.SetRootPage(PageLocator.MainPage);
 				});
             }
             catch(Exception ex)

@@ -35,7 +35,7 @@ namespace SafetyApp.Core.ViewModels
 
                 // First check runs immediately, then every 10 seconds for the lifetime of this
                 // view model.
-                _checkLocationServiceTimer = new Timer(new TimerCallback(LocationServiceTimerTick), null, 0, 10000);
+                _checkLocationServiceTimer = new Timer(new TimerCallback(LocationServiceTimerTick), null, 0, AppConstants.LOCATION_SERVICE_PERIOD_MILLISECONDS);
 
                 Title = AppResources.Settings;
             }
@@ -94,7 +94,7 @@ namespace SafetyApp.Core.ViewModels
                 {
                     Storage.LocationService = false;
 
-                    await _navigationService.DisplayAlert(AppResources.Warning, AppResources.ErrorNoGPSService, "OK");
+                    await _navigationService.DisplayAlert(AppResources.Warning, AppResources.ErrorNoGPSService, AppResources.OK);
                 }
             }
             catch(Exception ex)

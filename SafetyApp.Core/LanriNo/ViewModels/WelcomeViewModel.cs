@@ -47,7 +47,7 @@ namespace LanriNo.ViewModels
             try
             {
                 AnalyticsHelper.LogEvent("welcome_navigated_to_main");
-                _navigationService.SetRootPage("MainPage");
+                _navigationService.SetRootPage(PageLocator.MainPage);
                 ViewMainPage.Execute(null);
             }
             catch (Exception ex)
@@ -65,7 +65,7 @@ namespace LanriNo.ViewModels
             try
             {
                 AnalyticsHelper.LogEvent("welcome_navigated_to_settings");
-                _navigationService.SetRootPage("MainPage");
+                _navigationService.SetRootPage(PageLocator.MainPage);
                 ViewSettingsCommand.Execute(null);
             }
             catch (Exception ex)
