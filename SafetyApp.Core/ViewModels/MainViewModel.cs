@@ -313,7 +313,7 @@ namespace SafetyApp.Core.ViewModels
 
         private async void Storage_PropertyChangedAsync(object s, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            // Only a CheckinRequired status starts the countdown and schedules reminders; any
+            // Only an OK status starts the countdown and schedules reminders; any
             // other status stops the countdown, the motion services and the pending notifications.
             if (e.PropertyName.Equals(nameof(Storage.NextReport)))
             {
@@ -584,7 +584,7 @@ namespace SafetyApp.Core.ViewModels
                 else
                 {
                     // Offline the status falls back to Default, which by the NextReport handler
-                    // does not count as CheckinRequired.
+                    // does not count as OK.
                     Storage.UserStatus = UserStatus.Default;
                 }
             }

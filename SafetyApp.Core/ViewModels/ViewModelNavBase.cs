@@ -88,7 +88,7 @@ namespace SafetyApp.Core.ViewModels
         }
 
         /// <summary>
-        /// A status of Invalid means the stored credentials were refused: the user is told and
+        /// A status of INVALID_LOGIN means the stored credentials were refused: the user is told and
         /// sent back to login.
         /// </summary>
         public async Task CheckValidCredentials(UserStatus userStatus)
