@@ -34,7 +34,7 @@ namespace SafetyApp.Core.ViewModels
         /// Static so item templates can bind to it; each new instance replaces the command, and it
         /// then targets that instance.
         /// </summary>
-        public static RelayCommand<string> RemoveBleutoothDevice { get; private set; }
+        public static RelayCommand<string> RemoveBluetoothDevice { get; private set; }
         #endregion
 
         #region Private Memebers
@@ -57,7 +57,7 @@ namespace SafetyApp.Core.ViewModels
             {
                 ViewBLDevicesConnectCommand.Execute(null);
             });
-            RemoveBleutoothDevice = new RelayCommand<string>(async (deviceName) => await RemoveBluetoothDeviceCommand(deviceName));
+            RemoveBluetoothDevice = new RelayCommand<string>(async (deviceName) => await RemoveBluetoothDeviceAsync(deviceName));
 
             // Starts true so no warning shows until the check runs; non-Android platforms keep it
             // true.
@@ -86,7 +86,7 @@ namespace SafetyApp.Core.ViewModels
         /// First throws if no device has that name; the exception is logged and nothing is
         /// disconnected.
         /// </summary>
-        private async Task RemoveBluetoothDeviceCommand(string deviceName)
+        private async Task RemoveBluetoothDeviceAsync(string deviceName)
         {
             try
             {
@@ -148,7 +148,7 @@ namespace SafetyApp.Core.ViewModels
                 else
                 {
                     GeolocationPermissionsGranted = false;
-                    await _navigationService.DisplayAlert(AppResources.Warning, AppResources.ErrorNoGPSService, "OK");
+                    await _navigationService.DisplayAlert(AppResources.Warning, AppResources.ErrorNoGPSService, AppResources.OK);
                 }
             }
             catch(Exception ex)
