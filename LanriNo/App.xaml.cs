@@ -28,7 +28,7 @@ namespace LanriNo
         private static BluetoothService s_bluetoothService;
         private Storage _storage;
         private readonly string _runtimePlatform;
-        private readonly SemaphoreSlim _semaphorSlim = new SemaphoreSlim(10);
+        private readonly SemaphoreSlim _semaphoreSlim = new SemaphoreSlim(10);
 
         public App()
         {
@@ -114,7 +114,7 @@ namespace LanriNo
             {
                 // Up to ten OnResume runs can hold the semaphore at once. The finally block always
                 // releases it, even when an error is swallowed.
-                await _semaphorSlim.WaitAsync();
+                await _semaphoreSlim.WaitAsync();
 
                 _storage.AppOpened = true;
                 MessagingCenter.Send<MapLocationPermissionMessage>(AppConstants.MAP_LOCATION_PERMISSION_OBJECT, "MapLocationPermissionMessage");
@@ -153,7 +153,7 @@ namespace LanriNo
             }
             finally
             {
-                _semaphorSlim.Release();
+                _semaphoreSlim.Release();
             }
         }
 
