@@ -100,7 +100,7 @@ namespace LanriNo
 
             // On Android the stack is popped to the root before cleanup, and MainViewModelCleanUp
             // runs only after the pop finishes.
-            if (_runtimePlatform.Equals("Android"))
+            if (_runtimePlatform.Equals(Device.Android))
             {
                 await Locator.Navigation.PopToRootAsync();
             }
@@ -119,7 +119,7 @@ namespace LanriNo
                 _storage.AppOpened = true;
                 MessagingCenter.Send<MapLocationPermissionMessage>(AppConstants.MAP_LOCATION_PERMISSION_OBJECT, "MapLocationPermissionMessage");
 
-                if (_runtimePlatform.Equals("iOS") || _runtimePlatform.Equals("Android"))
+                if (_runtimePlatform.Equals(Device.iOS) || _runtimePlatform.Equals(Device.Android))
                 {
                     // Guard against reopening the motion screen just after it was opened. For
                     // example, if it opened 4 s ago, this is skipped even when an event is still
@@ -235,7 +235,7 @@ namespace LanriNo
 
                 //We don't even need separate MainPage files for Android and iOS - only the HamburgerMenuPage 
                 //that is part of the SafetyApp.Core project so that does not seem like it makes any sense.
-                if (Device.RuntimePlatform.Equals("iOS"))
+                if (Device.RuntimePlatform.Equals(Device.iOS))
                 {
                     // On iOS, "MainPage" is registered under the HamburgerMenuPage type, not Page.
                     // A lookup by key must use the matching type for each platform.

@@ -212,7 +212,7 @@ namespace LanriNo.Views
         void UpdateMenu()
         {
             // Don't build the Context Menu on iOS.
-            var isIOS = Device.RuntimePlatform.Equals("iOS");
+            var isIOS = Device.RuntimePlatform.Equals(Device.iOS);
             if (isIOS)
                 return;
 

@@ -19,7 +19,7 @@ namespace LanriNo.Views
         public TranslateExtension()
         {
             // On other platforms _ci stays null, so the lookup uses the current UI culture.
-            if (Device.RuntimePlatform.Equals("iOS") || Device.RuntimePlatform.Equals("Android"))
+            if (Device.RuntimePlatform.Equals(Device.iOS) || Device.RuntimePlatform.Equals(Device.Android))
                 _ci = DependencyService.Get<ILocalize>().GetCurrentCultureInfo();
         }
 
