@@ -117,7 +117,7 @@ namespace LanriNo
                 await _semaphoreSlim.WaitAsync();
 
                 _storage.AppOpened = true;
-                MessagingCenter.Send<MapLocationPermissionMessage>(AppConstants.MAP_LOCATION_PERMISSION_OBJECT, "MapLocationPermissionMessage");
+                MessagingCenter.Send<MapLocationPermissionMessage>(AppConstants.MAP_LOCATION_PERMISSION_OBJECT, AppConstants.MAP_LOCATION_PERMISSION_MESSAGE);
 
                 if (_runtimePlatform.Equals(Device.iOS) || _runtimePlatform.Equals(Device.Android))
                 {

@@ -45,7 +45,7 @@ namespace LanriNo.Views
 
             // Rebuilds the menu when another part of the app asks for it, for example after
             // PanicButtonAccess changes.
-            MessagingCenter.Subscribe<UpdateMenuMessage>(this, "UpdateMenuMessage", sender =>
+            MessagingCenter.Subscribe<UpdateMenuMessage>(this, AppConstants.UPDATE_MENU_MESSAGE, sender =>
             {
                 UpdateMenu();
             });
@@ -86,7 +86,7 @@ namespace LanriNo.Views
         private void HandleMap()
         {
             // handle map when Location Permission Message is received
-            MessagingCenter.Subscribe<MapLocationPermissionMessage>(this, "MapLocationPermissionMessage",
+            MessagingCenter.Subscribe<MapLocationPermissionMessage>(this, AppConstants.MAP_LOCATION_PERMISSION_MESSAGE,
                 async sender => { await SetupMapAsync(); });
         }
 
@@ -180,7 +180,7 @@ namespace LanriNo.Views
             base.OnAppearing();
 
             // fire location serive related checks:
-            MessagingCenter.Send(AppConstants.MAP_LOCATION_PERMISSION_OBJECT, "MapLocationPermissionMessage");
+            MessagingCenter.Send(AppConstants.MAP_LOCATION_PERMISSION_OBJECT, AppConstants.MAP_LOCATION_PERMISSION_MESSAGE);
 
             await _viewModel.OnNavigatedTo();
         }

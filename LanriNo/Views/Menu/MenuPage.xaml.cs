@@ -37,7 +37,7 @@ namespace LanriNo.Views.Menu
         {
             // Each "UpdateMenuMessage" rebuilds the whole menu, picking up changed access flags;
             // the subscription is tied to this page instance.
-            MessagingCenter.Subscribe<UpdateMenuMessage>(this, "UpdateMenuMessage",
+            MessagingCenter.Subscribe<UpdateMenuMessage>(this, AppConstants.UPDATE_MENU_MESSAGE,
                 sender => { UpdateMenu(); });
         }
     }
