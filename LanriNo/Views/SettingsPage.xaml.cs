@@ -54,7 +54,7 @@ namespace LanriNo.Views
             // Saved only when leaving the page, so the choice between "only when checked in" and
             // "only in an emergency" stays in the picker until then. Index 1 stores true and index
             // 0 stores false.
-            _storage.GPSOnEmergency = picker.SelectedIndex == 1 ? true : false;
+            _storage.GPSOnEmergency = picker.SelectedIndex == 1;
 
         }
 

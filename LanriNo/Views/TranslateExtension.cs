@@ -33,9 +33,7 @@ namespace LanriNo.Views
 
             ResourceManager resMgr = new ResourceManager(ResourceId, typeof(TranslateExtension).GetTypeInfo().Assembly);
 
-            string translation = null;
-
-            translation = resMgr.GetString(Text, _ci);
+            string translation = resMgr.GetString(Text, _ci);
 
             // An untranslated key shows the key itself, so a missing resource stays visible
             // instead of blank.
