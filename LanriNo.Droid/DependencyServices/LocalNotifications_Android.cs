@@ -125,7 +125,7 @@ namespace LanriNo.Droid.DependencyServices
 
         private void CreateAlertNotificationChannel()
         {
-            if ((int)Build.VERSION.SdkInt < 26)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.O)
                 return;
 
             // Every channel must have a channel ID. Any post notification with that ID
@@ -159,7 +159,7 @@ namespace LanriNo.Droid.DependencyServices
         {
             // Notification channels are a new feature in Android 8.0 that allow context developers
             // to group notification requests and allow users to control global notification settings.
-            if ((int)Build.VERSION.SdkInt < 26)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.O)
                 return;
 
             // Every channel must have a channel ID. Any post notification with that ID
