@@ -103,9 +103,9 @@ namespace LanriNo.Droid.DependencyServices
             else
             {
                 // Schedule to post
-                var alarmBuilder = new Intent(Platform.AppContext, typeof(LocalNotificationReceiver));
-                alarmBuilder.PutExtra("LocalNotification", _notification);
-                PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(Platform.AppContext, _notificationID, alarmBuilder, pendingIntentFlags);
+                var receiverIntent = new Intent(Platform.AppContext, typeof(LocalNotificationReceiver));
+                receiverIntent.PutExtra("LocalNotification", _notification);
+                PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(Platform.AppContext, _notificationID, receiverIntent, pendingIntentFlags);
                 _alarmManager.Set(AlarmType.ElapsedRealtime, SystemClock.ElapsedRealtime() + (int)interval.TotalMilliseconds, pendingAlarmIntent);
             }
         }
@@ -114,9 +114,9 @@ namespace LanriNo.Droid.DependencyServices
         {
             foreach (var notificationId in LocalNotificationHelper.LocalNotificationIDs)
             {
-                var alarmBuilder = new Intent(Platform.AppContext, typeof(LocalNotificationReceiver));
-                alarmBuilder.PutExtra("LocalNotification", _notification);
-                PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(Platform.AppContext, notificationId, alarmBuilder, PendingIntentFlags.UpdateCurrent);
+                var receiverIntent = new Intent(Platform.AppContext, typeof(LocalNotificationReceiver));
+                receiverIntent.PutExtra("LocalNotification", _notification);
+                PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(Platform.AppContext, notificationId, receiverIntent, PendingIntentFlags.UpdateCurrent);
                 _alarmManager.Cancel(pendingAlarmIntent);
             }
 
@@ -131,8 +131,8 @@ namespace LanriNo.Droid.DependencyServices
             // Every channel must have a channel ID. Any post notification with that ID
             // will be displayed with the notification channel's behavior. If an ID is given
             // that does not match any channel, the notification will not be shown.
-            var alertNotificationChannel = (NotificationManager)Platform.AppContext.GetSystemService(Context.NotificationService);
-            var channel = alertNotificationChannel.GetNotificationChannel(ALERT_CHANNEL_ID);
+            var notificationManager = (NotificationManager)Platform.AppContext.GetSystemService(Context.NotificationService);
+            var channel = notificationManager.GetNotificationChannel(ALERT_CHANNEL_ID);
             if (channel == null)
             {
                 var notificationChannel = new NotificationChannel(ALERT_CHANNEL_ID, AppResources.AlertNotificationChannel, NotificationImportance.Max)
@@ -151,7 +151,7 @@ namespace LanriNo.Droid.DependencyServices
                     .Build();
                 notificationChannel.SetSound(uri, audioAttributes);
 
-                alertNotificationChannel.CreateNotificationChannel(notificationChannel);
+                notificationManager.CreateNotificationChannel(notificationChannel);
             }
         }
 
@@ -165,15 +165,15 @@ namespace LanriNo.Droid.DependencyServices
             // Every channel must have a channel ID. Any post notification with that ID
             // will be displayed with the notification channel's behavior. If an ID is given
             // that does not match any channel, the notification will not be shown.
-            var alertNotificationChannel = (NotificationManager)Platform.AppContext.GetSystemService(Context.NotificationService);
-            var channel = alertNotificationChannel.GetNotificationChannel(NORMAL_CHANNEL_ID);
+            var notificationManager = (NotificationManager)Platform.AppContext.GetSystemService(Context.NotificationService);
+            var channel = notificationManager.GetNotificationChannel(NORMAL_CHANNEL_ID);
             if (channel == null)
             {
                 var notificationChannel = new NotificationChannel(NORMAL_CHANNEL_ID, AppResources.AndroidNotificationChannel, NotificationImportance.Max)
                 {
                     Description = AppResources.AndroidNotificationChannelDescription
                 };
-                alertNotificationChannel.CreateNotificationChannel(notificationChannel);
+                notificationManager.CreateNotificationChannel(notificationChannel);
             }
         }
     }
