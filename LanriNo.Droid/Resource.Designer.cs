@@ -43,7 +43,7 @@ namespace LanriNo.Droid
 		public partial class Raw
 		{
 			// aapt resource value: 0x7f0f0000
-			public const int Alert = 2131689472;
+			public const int alert = 2131689472;
 			
 			static Raw()
 			{

@@ -75,7 +75,7 @@ namespace LanriNo.Droid.DependencyServices
                     .SetDeleteIntent(dismissedPending)
                     .SetVisibility(NotificationCompat.VisibilityPublic)
                     .SetVibrate(ALERT_VIBRATE_PATTERN)
-                    .SetSound(Android.Net.Uri.Parse($"android.resource://{Platform.AppContext.PackageName}/{Resource.Raw.Alert}"));
+                    .SetSound(Android.Net.Uri.Parse($"android.resource://{Platform.AppContext.PackageName}/{Resource.Raw.alert}"));
             }
             else
             {
@@ -144,7 +144,7 @@ namespace LanriNo.Droid.DependencyServices
                 notificationChannel.SetVibrationPattern(ALERT_VIBRATE_PATTERN);
 
                 // Sound
-                var uri = Android.Net.Uri.Parse($"android.resource://{Platform.AppContext.PackageName}/{Resource.Raw.Alert}");
+                var uri = Android.Net.Uri.Parse($"android.resource://{Platform.AppContext.PackageName}/{Resource.Raw.alert}");
                 var audioAttributes = new AudioAttributes.Builder()
                     .SetContentType(AudioContentType.Sonification)
                     .SetUsage(AudioUsageKind.Alarm)
