@@ -75,7 +75,7 @@ namespace LanriNo.Droid.DependencyServices
                     .SetDeleteIntent(dismissedPending)
                     .SetVisibility(NotificationCompat.VisibilityPublic)
                     .SetVibrate(ALERT_VIBRATE_PATTERN)
-                    .SetSound(Android.Net.Uri.Parse($"android.resource://{Platform.AppContext.PackageName}/{Resource.Raw.Alert}"));
+                    .SetSound(Android.Net.Uri.Parse($"android.resource://{Platform.AppContext.PackageName}/{Resource.Raw.alert}"));
             }
             else
             {
@@ -103,9 +103,9 @@ namespace LanriNo.Droid.DependencyServices
             else
             {
                 // Schedule to post
-                var alarmBuilder = new Intent(Platform.AppContext, typeof(LocalNotificationReceiver));
-                alarmBuilder.PutExtra("LocalNotification", _notification);
-                PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(Platform.AppContext, _notificationID, alarmBuilder, pendingIntentFlags);
+                var receiverIntent = new Intent(Platform.AppContext, typeof(LocalNotificationReceiver));
+                receiverIntent.PutExtra("LocalNotification", _notification);
+                PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(Platform.AppContext, _notificationID, receiverIntent, pendingIntentFlags);
                 _alarmManager.Set(AlarmType.ElapsedRealtime, SystemClock.ElapsedRealtime() + (int)interval.TotalMilliseconds, pendingAlarmIntent);
             }
         }
@@ -114,9 +114,9 @@ namespace LanriNo.Droid.DependencyServices
         {
             foreach (var notificationId in LocalNotificationHelper.LocalNotificationIDs)
             {
-                var alarmBuilder = new Intent(Platform.AppContext, typeof(LocalNotificationReceiver));
-                alarmBuilder.PutExtra("LocalNotification", _notification);
-                PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(Platform.AppContext, notificationId, alarmBuilder, PendingIntentFlags.UpdateCurrent);
+                var receiverIntent = new Intent(Platform.AppContext, typeof(LocalNotificationReceiver));
+                receiverIntent.PutExtra("LocalNotification", _notification);
+                PendingIntent pendingAlarmIntent = PendingIntent.GetBroadcast(Platform.AppContext, notificationId, receiverIntent, PendingIntentFlags.UpdateCurrent);
                 _alarmManager.Cancel(pendingAlarmIntent);
             }
 
@@ -125,14 +125,14 @@ namespace LanriNo.Droid.DependencyServices
 
         private void CreateAlertNotificationChannel()
         {
-            if ((int)Build.VERSION.SdkInt < 26)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.O)
                 return;
 
             // Every channel must have a channel ID. Any post notification with that ID
             // will be displayed with the notification channel's behavior. If an ID is given
             // that does not match any channel, the notification will not be shown.
-            var alertNotificationChannel = (NotificationManager)Platform.AppContext.GetSystemService(Context.NotificationService);
-            var channel = alertNotificationChannel.GetNotificationChannel(ALERT_CHANNEL_ID);
+            var notificationManager = (NotificationManager)Platform.AppContext.GetSystemService(Context.NotificationService);
+            var channel = notificationManager.GetNotificationChannel(ALERT_CHANNEL_ID);
             if (channel == null)
             {
                 var notificationChannel = new NotificationChannel(ALERT_CHANNEL_ID, AppResources.AlertNotificationChannel, NotificationImportance.Max)
@@ -144,14 +144,14 @@ namespace LanriNo.Droid.DependencyServices
                 notificationChannel.SetVibrationPattern(ALERT_VIBRATE_PATTERN);
 
                 // Sound
-                var uri = Android.Net.Uri.Parse($"android.resource://{Platform.AppContext.PackageName}/{Resource.Raw.Alert}");
+                var uri = Android.Net.Uri.Parse($"android.resource://{Platform.AppContext.PackageName}/{Resource.Raw.alert}");
                 var audioAttributes = new AudioAttributes.Builder()
                     .SetContentType(AudioContentType.Sonification)
                     .SetUsage(AudioUsageKind.Alarm)
                     .Build();
                 notificationChannel.SetSound(uri, audioAttributes);
 
-                alertNotificationChannel.CreateNotificationChannel(notificationChannel);
+                notificationManager.CreateNotificationChannel(notificationChannel);
             }
         }
 
@@ -159,21 +159,21 @@ namespace LanriNo.Droid.DependencyServices
         {
             // Notification channels are a new feature in Android 8.0 that allow context developers
             // to group notification requests and allow users to control global notification settings.
-            if ((int)Build.VERSION.SdkInt < 26)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.O)
                 return;
 
             // Every channel must have a channel ID. Any post notification with that ID
             // will be displayed with the notification channel's behavior. If an ID is given
             // that does not match any channel, the notification will not be shown.
-            var alertNotificationChannel = (NotificationManager)Platform.AppContext.GetSystemService(Context.NotificationService);
-            var channel = alertNotificationChannel.GetNotificationChannel(NORMAL_CHANNEL_ID);
+            var notificationManager = (NotificationManager)Platform.AppContext.GetSystemService(Context.NotificationService);
+            var channel = notificationManager.GetNotificationChannel(NORMAL_CHANNEL_ID);
             if (channel == null)
             {
                 var notificationChannel = new NotificationChannel(NORMAL_CHANNEL_ID, AppResources.AndroidNotificationChannel, NotificationImportance.Max)
                 {
                     Description = AppResources.AndroidNotificationChannelDescription
                 };
-                alertNotificationChannel.CreateNotificationChannel(notificationChannel);
+                notificationManager.CreateNotificationChannel(notificationChannel);
             }
         }
     }

@@ -19,7 +19,7 @@ namespace LanriNo.Views
         public TranslateExtension()
         {
             // On other platforms _ci stays null, so the lookup uses the current UI culture.
-            if (Device.RuntimePlatform.Equals("iOS") || Device.RuntimePlatform.Equals("Android"))
+            if (Device.RuntimePlatform.Equals(Device.iOS) || Device.RuntimePlatform.Equals(Device.Android))
                 _ci = DependencyService.Get<ILocalize>().GetCurrentCultureInfo();
         }
 
@@ -33,9 +33,7 @@ namespace LanriNo.Views
 
             ResourceManager resMgr = new ResourceManager(ResourceId, typeof(TranslateExtension).GetTypeInfo().Assembly);
 
-            string translation = null;
-
-            translation = resMgr.GetString(Text, _ci);
+            string translation = resMgr.GetString(Text, _ci);
 
             // An untranslated key shows the key itself, so a missing resource stays visible
             // instead of blank.
