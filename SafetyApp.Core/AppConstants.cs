@@ -102,7 +102,7 @@ namespace SafetyApp.Core
         /// Shared message instances, mutable static fields rather than constants.
         /// </summary>
         public static UpdateInfoMessage UPDATE_INFO_MESSAGE_OBJECT = new UpdateInfoMessage();
-        public static UpdateMenuMessage UPDATE_MENU_MEESAGE_OBJECT = new UpdateMenuMessage();
+        public static UpdateMenuMessage UPDATE_MENU_MESSAGE_OBJECT = new UpdateMenuMessage();
         public static IncomingCallMessage INCOMING_CALL_MESSAGE_OBJECT = new IncomingCallMessage();
         public static MapLocationPermissionMessage MAP_LOCATION_PERMISSION_OBJECT = new MapLocationPermissionMessage();
 

@@ -45,7 +45,7 @@ namespace SafetyApp.Core.Services
           SetFeaturesForPanicButton(features);
 
           // Tells the menu to rebuild for the new feature set.
-          Xamarin.Forms.MessagingCenter.Send(AppConstants.UPDATE_MENU_MEESAGE_OBJECT, "UpdateMenuMessage");
+          Xamarin.Forms.MessagingCenter.Send(AppConstants.UPDATE_MENU_MESSAGE_OBJECT, AppConstants.UPDATE_MENU_MESSAGE);
         }
       }
       catch (Exception e)
