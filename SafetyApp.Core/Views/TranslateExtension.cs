@@ -42,8 +42,7 @@ namespace SafetyApp.Core.Views
             // The manager is built on every call, looking up AppResources in this assembly.
             ResourceManager resmgr = new ResourceManager(ResourceId, typeof(TranslateExtension).GetTypeInfo().Assembly);
 
-            string translation = null;
-            translation = resmgr.GetString(Text, _ci);
+            string translation = resmgr.GetString(Text, _ci);
             
             if (translation == null)
             {
