@@ -9,15 +9,15 @@ using Xamarin.Essentials;
 namespace Garviro.Essentials.PlatformSpecificAndroid
 {
     [BroadcastReceiver(Enabled = true)]
-    [IntentFilter(new[] { "Plugin.MotionDetection.Android.action.START_NOMOTION" })]
+    [IntentFilter(new[] { MotionDetectionConstants.BROADCASTRECEIVER_NAME })]
     internal class MotionDetectionBroadcastReceiver : BroadcastReceiver
     {
         private readonly Activity _activity = Platform.CurrentActivity;
         private Intent _startServiceIntent;
         private Intent _stopServiceIntent;
 
-        private string serviceTitle = "SafetLine";
-        private string serviceDescription = "Motion Features are running.";
+        private string serviceTitle = MotionDetectionConstants.APPTITLE;
+        private string serviceDescription = MotionDetectionConstants.DESCRIPTION;
         private bool _isRegistered;
 
         public event EventHandler<MotionEventArgs> MotionEventDetected;
@@ -26,7 +26,7 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
         {
             MainThread.BeginInvokeOnMainThread(() =>
             {
-                MotionEventDetected?.Invoke(this, new MotionEventArgs((MotionType)intent.GetIntExtra("Plugin.MotionDetection.Android.intent.MOTIONTYPE", 0)));
+                MotionEventDetected?.Invoke(this, new MotionEventArgs((MotionType)intent.GetIntExtra(MotionDetectionConstants.INTENT_MOTIONTYPE, MotionDetectionConstants.DEFAULT_MOTIONTYPE)));
             });
         }
 
@@ -34,12 +34,12 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
         {
             _startServiceIntent = new Intent(_activity.ApplicationContext, typeof(MotionDetectionService));
 
-            _startServiceIntent.SetAction("Plugin.MotionDetection.Android.action.START_NOMOTION");
-            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.INTERVAL", interval.Ticks);
-            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.SENSITIVITY", sensitivity);
+            _startServiceIntent.SetAction(MotionDetectionConstants.ACTION_START_NOMOTION);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_INTERVAL, interval.Ticks);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_SENSITIVITY, sensitivity);
 
-            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.TITLE", serviceTitle);
-            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.DESCRIPTION", serviceDescription);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_TITLE, serviceTitle);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_DESCRIPTION, serviceDescription);
 
 
             _activity.StartService(_startServiceIntent);
@@ -50,11 +50,11 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
         {
             _startServiceIntent = new Intent(_activity.ApplicationContext, typeof(MotionDetectionService));
 
-            _startServiceIntent.SetAction("Plugin.MotionDetection.Android.action.START_SHAKE");
-            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android3.intent.GRAVITY_TRESHOLD_SHAKEL", gravityTresholdShake);
+            _startServiceIntent.SetAction(MotionDetectionConstants.ACTION_START_SHAKE);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_GRAVITY_TRESHOLD_SHAKE, gravityTresholdShake);
 
-            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.TITLE", serviceTitle);
-            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.DESCRIPTION", serviceDescription);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_TITLE, serviceTitle);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_DESCRIPTION, serviceDescription);
 
 
             _activity.StartService(_startServiceIntent);
@@ -65,12 +65,12 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
         {
             _startServiceIntent = new Intent(_activity.ApplicationContext, typeof(MotionDetectionService));
 
-            _startServiceIntent.SetAction("Plugin.MotionDetection.Android.action.START_FALL");
-            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.GRAVITY_TRESHOLD_FALL", gravityTresholdFall);
-            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.ANGLE_TRESHOLD_FALL", angleTreshold);
+            _startServiceIntent.SetAction(MotionDetectionConstants.ACTION_START_FALL);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_GRAVITY_TRESHOLD_FALL, gravityTresholdFall);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_ANGLE_TRESHOLD_FALL, angleTreshold);
 
-            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.TITLE", serviceTitle);
-            _startServiceIntent.PutExtra("Plugin.MotionDetection.Android.intent.DESCRIPTION", serviceDescription);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_TITLE, serviceTitle);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_DESCRIPTION, serviceDescription);
 
 
             _activity.StartService(_startServiceIntent);
@@ -85,7 +85,7 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
         {
             if (!_isRegistered)
             {
-                _activity.ApplicationContext.RegisterReceiver(this, new IntentFilter("Plugin.MotionDetection.Android.action.START_NOMOTION"));
+                _activity.ApplicationContext.RegisterReceiver(this, new IntentFilter(MotionDetectionConstants.BROADCASTRECEIVER_NAME));
                 _isRegistered = true;
             }
         }
@@ -93,14 +93,14 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
         public void StopNoMotion()
         {
             _stopServiceIntent = new Intent(_activity.ApplicationContext, typeof(MotionDetectionService));
-            _stopServiceIntent.SetAction("Plugin.MotionDetection.Android.action.STOP_NOMOTION");
+            _stopServiceIntent.SetAction(MotionDetectionConstants.ACTION_STOP_NOMOTION);
             _activity.StartService(_stopServiceIntent);
             _activity.StartService(_stopServiceIntent);
         }
         public void StopShake()
         {
             _stopServiceIntent = new Intent(_activity.ApplicationContext, typeof(MotionDetectionService));
-            _stopServiceIntent.SetAction("Plugin.MotionDetection.Android.action.STOP_SHAKE");
+            _stopServiceIntent.SetAction(MotionDetectionConstants.ACTION_STOP_SHAKE);
             _activity.StartService(_stopServiceIntent);
             _activity.StartService(_stopServiceIntent);
         }
@@ -108,7 +108,7 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
         public void StopFallImpact()
         {
             _stopServiceIntent = new Intent(_activity.ApplicationContext, typeof(MotionDetectionService));
-            _stopServiceIntent.SetAction("Plugin.MotionDetection.Android.action.STOP_FALL");
+            _stopServiceIntent.SetAction(MotionDetectionConstants.ACTION_STOP_FALL);
             _activity.StartService(_stopServiceIntent);
             _activity.StartService(_stopServiceIntent);
         }

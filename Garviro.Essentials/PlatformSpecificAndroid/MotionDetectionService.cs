@@ -51,8 +51,8 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
         {
             // The action string is the same one OnStartCommand uses to start no-motion detection,
             // so this broadcast and that start command share a name.
-            var intent = new Intent("Plugin.MotionDetection.Android.action.START_NOMOTION");
-            intent.PutExtra("Plugin.MotionDetection.Android.intent.MOTIONTYPE", (int)e.Motion);
+            var intent = new Intent(MotionDetectionConstants.BROADCASTRECEIVER_NAME);
+            intent.PutExtra(MotionDetectionConstants.INTENT_MOTIONTYPE, (int)e.Motion);
             this.SendBroadcast(intent);
         });
         }
@@ -70,7 +70,7 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
             NotificationManager notificationManager = (NotificationManager)this.GetSystemService(Context.NotificationService);
             // 10000 must match the id passed to StartForeground, or the ongoing notification stays
             // visible after the service is gone.
-            notificationManager.Cancel(10000);
+            notificationManager.Cancel(MotionDetectionConstants.SERVICE_RUNNING_NOTIFICATION_ID);
 
             base.OnDestroy();
         }
@@ -104,7 +104,7 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
             }
 
             // Enlist this instance of the service as a foreground service
-            StartForeground(10000, notification);
+            StartForeground(MotionDetectionConstants.SERVICE_RUNNING_NOTIFICATION_ID, notification);
         }
 
         void CreateNotificationChannel(string description)
@@ -120,7 +120,7 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
             var notificationManager = (NotificationManager)GetSystemService(NotificationService);
             // This looks up a channel id other than CHANNEL_ID, so the create branch runs on every
             // call; creating an existing channel again is harmless.
-            if (notificationManager.GetNotificationChannel("SafetLine") == null)
+            if (notificationManager.GetNotificationChannel(MotionDetectionConstants.APPTITLE) == null)
             {
                 var channel = new NotificationChannel(CHANNEL_ID, MOTIONDETECTION_CHANNEL_NAME, NotificationImportance.Max)
                 {
@@ -138,10 +138,10 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
         [Obsolete]
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
-            var title = intent.GetStringExtra("Plugin.MotionDetection.Android.intent.TITLE");
-            var description = intent.GetStringExtra("Plugin.MotionDetection.Android.intent.DESCRIPTION");
+            var title = intent.GetStringExtra(MotionDetectionConstants.INTENT_TITLE);
+            var description = intent.GetStringExtra(MotionDetectionConstants.INTENT_DESCRIPTION);
 
-            if (intent.Action.Equals("Plugin.MotionDetection.Android.action.START_NOMOTION"))
+            if (intent.Action.Equals(MotionDetectionConstants.ACTION_START_NOMOTION))
             {
                 // Must run before StartNoMotion: StartBackgroundService only promotes the service
                 // while no algorithm is listening yet.
@@ -149,36 +149,36 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
                 // Interval extra is in ticks; the default 6000000000 ticks is 600 seconds (10
                 // minutes).
                 _motionManager.StartNoMotion(
-                                TimeSpan.FromTicks(intent.GetLongExtra("Plugin.MotionDetection.Android.intent.INTERVAL", 6000000000)),
-                                intent.GetDoubleExtra("Plugin.MotionDetection.Android.intent.SENSITIVITY", 0.15)
+                                TimeSpan.FromTicks(intent.GetLongExtra(MotionDetectionConstants.INTENT_INTERVAL, MotionDetectionConstants.DEFAULT_INTERVAL)),
+                                intent.GetDoubleExtra(MotionDetectionConstants.INTENT_SENSITIVITY, MotionDetectionConstants.DEFAULT_SENSITIVITY)
                             );
             }
-            else if (intent.Action.Equals("Plugin.MotionDetection.Android.action.START_SHAKE"))
+            else if (intent.Action.Equals(MotionDetectionConstants.ACTION_START_SHAKE))
             {
                 StartBackgroundService(title, description);
-                _motionManager.StartShake(intent.GetDoubleExtra("Plugin.MotionDetection.Android3.intent.GRAVITY_TRESHOLD_SHAKEL", 3));
+                _motionManager.StartShake(intent.GetDoubleExtra(MotionDetectionConstants.INTENT_GRAVITY_TRESHOLD_SHAKE, MotionDetectionConstants.DEFAULT_GRAVITY_TRESHOLD_SHAKE));
             }
-            else if (intent.Action.Equals("Plugin.MotionDetection.Android.action.START_FALL"))
+            else if (intent.Action.Equals(MotionDetectionConstants.ACTION_START_FALL))
             {
                 StartBackgroundService(title, description);
                 _motionManager.StartFallImpact(
-                                intent.GetDoubleExtra("Plugin.MotionDetection.Android.intent.GRAVITY_TRESHOLD_FALL", 0.15),
-                                intent.GetDoubleExtra("Plugin.MotionDetection.Android.intent.ANGLE_TRESHOLD_FALL", 90)
+                                intent.GetDoubleExtra(MotionDetectionConstants.INTENT_GRAVITY_TRESHOLD_FALL, MotionDetectionConstants.DEFAULT_GRAVITY_TRESHOLD_FALL),
+                                intent.GetDoubleExtra(MotionDetectionConstants.INTENT_ANGLE_TRESHOLD_FALL, MotionDetectionConstants.DEFAULT_ANGLE_TRESHOLD)
                             );
             }
-            else if (intent.Action.Equals("Plugin.MotionDetection.Android.action.STOP_NOMOTION"))
+            else if (intent.Action.Equals(MotionDetectionConstants.ACTION_STOP_NOMOTION))
             {
                 // Stop removes the algorithm first so that StopBackgroundService sees IsListening
                 // false once the last one is gone.
                 _motionManager.StopNoMotion();
                 StopBackgroundService();
             }
-            else if (intent.Action.Equals("Plugin.MotionDetection.Android.action.STOP_SHAKE"))
+            else if (intent.Action.Equals(MotionDetectionConstants.ACTION_STOP_SHAKE))
             {
                 _motionManager.StopShake();
                 StopBackgroundService();
             }
-            else if (intent.Action.Equals("Plugin.MotionDetection.Android.action.STOP_FALL"))
+            else if (intent.Action.Equals(MotionDetectionConstants.ACTION_STOP_FALL))
             {
                 _motionManager.StopFallImpact();
                 StopBackgroundService();
