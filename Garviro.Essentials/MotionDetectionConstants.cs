@@ -29,9 +29,9 @@ namespace Garviro.Essentials
         // keys to exchange data vie Intents
         public const String INTENT_INTERVAL = "Plugin.MotionDetection.Android.intent.INTERVAL";
         public const String INTENT_SENSITIVITY = "Plugin.MotionDetection.Android.intent.SENSITIVITY";
-        public const String INTENT_GRAVITY_TRESHOLD_SHAKE = "Plugin.MotionDetection.Android3.intent.GRAVITY_TRESHOLD_SHAKEL";
-        public const String INTENT_GRAVITY_TRESHOLD_FALL = "Plugin.MotionDetection.Android.intent.GRAVITY_TRESHOLD_FALL";
-        public const String INTENT_ANGLE_TRESHOLD_FALL = "Plugin.MotionDetection.Android.intent.ANGLE_TRESHOLD_FALL";
+        public const String INTENT_GRAVITY_THRESHOLD_SHAKE = "Plugin.MotionDetection.Android3.intent.GRAVITY_TRESHOLD_SHAKEL";
+        public const String INTENT_GRAVITY_THRESHOLD_FALL = "Plugin.MotionDetection.Android.intent.GRAVITY_TRESHOLD_FALL";
+        public const String INTENT_ANGLE_THRESHOLD_FALL = "Plugin.MotionDetection.Android.intent.ANGLE_TRESHOLD_FALL";
         public const String INTENT_MOTIONTYPE = "Plugin.MotionDetection.Android.intent.MOTIONTYPE";
         public const String INTENT_TITLE = "Plugin.MotionDetection.Android.intent.TITLE";
         public const String INTENT_DESCRIPTION = "Plugin.MotionDetection.Android.intent.DESCRIPTION";
@@ -42,9 +42,9 @@ namespace Garviro.Essentials
         /// </summary>
         public const long DEFAULT_INTERVAL = 6000000000;
         public const double DEFAULT_SENSITIVITY = 0.15;
-        public const double DEFAULT_ANGLE_TRESHOLD = 90;
-        public const double DEFAULT_GRAVITY_TRESHOLD_SHAKE = 3;
-        public const double DEFAULT_GRAVITY_TRESHOLD_FALL = 0.15;
+        public const double DEFAULT_ANGLE_THRESHOLD = 90;
+        public const double DEFAULT_GRAVITY_THRESHOLD_SHAKE = 3;
+        public const double DEFAULT_GRAVITY_THRESHOLD_FALL = 0.15;
         /// <summary>
         /// A value of 0 is MotionType.NoMotion when cast, because that enum's first member takes 0.
         /// </summary>

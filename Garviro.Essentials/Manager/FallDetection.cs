@@ -16,8 +16,8 @@ namespace Garviro.Essentials.Manager
     class FallDetection : IMotionAlgorithm
     {
         double _acceleration;
-        readonly double _accelerationTreshold;
-        readonly double _angleTreshold;
+        readonly double _accelerationThreshold;
+        readonly double _angleThreshold;
         readonly double _manDownTimeThreshold;
         readonly Queue<Coordinate> _storedCoordinates;
         readonly ManDown _manDown;
@@ -28,11 +28,11 @@ namespace Garviro.Essentials.Manager
         event EventHandler<MotionEventArgs> MotionEventDetected;
         event EventHandler<MotionEventArgs> InnerMotionEventDetected;
 
-        public FallDetection(double accelerationTreshold, double angleTreshold, double manDownTimeThreshold, double manDownSensitivity, EventHandler<MotionEventArgs> motionEventDetected)
+        public FallDetection(double accelerationThreshold, double angleThreshold, double manDownTimeThreshold, double manDownSensitivity, EventHandler<MotionEventArgs> motionEventDetected)
         {
-            _accelerationTreshold = accelerationTreshold;
+            _accelerationThreshold = accelerationThreshold;
             MotionEventDetected = motionEventDetected;
-            _angleTreshold = angleTreshold;
+            _angleThreshold = angleThreshold;
             _manDownTimeThreshold = manDownTimeThreshold;
             _storedCoordinates = new Queue<Coordinate>();
 
@@ -55,7 +55,7 @@ namespace Garviro.Essentials.Manager
         {
             var angle = AngleHelper.CalculateAngle(_firstCoordinate, _currentCoordinate);
 
-            if (NormalizeAngle(angle) > _angleTreshold)
+            if (NormalizeAngle(angle) > _angleThreshold)
             {
                 Trace.WriteLine($"Man Down: angle={angle}");
                 MotionEventDetected?.Invoke(this, new MotionEventArgs(MotionType.FallAndImpact));
@@ -73,7 +73,7 @@ namespace Garviro.Essentials.Manager
 
             // A free-fall reading (below the threshold) opens the window from its timestamp;
             // later readings keep it open until it runs out.
-            if (_acceleration < _accelerationTreshold)
+            if (_acceleration < _accelerationThreshold)
             {
                 _accelerationCoordinate = coordinate;
                 _manDown.Reset();

@@ -57,9 +57,9 @@ namespace Garviro.Essentials.Manager
         /// <summary>
         /// Start a fall detection service
         /// </summary>
-        /// <param name="gravityTreshold"></param>
-        /// <param name="angleTreshold"></param>
-        public void StartFallImpact(double gravityTreshold, double angleTreshold)
+        /// <param name="gravityThreshold"></param>
+        /// <param name="angleThreshold"></param>
+        public void StartFallImpact(double gravityThreshold, double angleThreshold)
         {
             // The accelerometer starts only on the first algorithm, so the handler is attached
             // once.
@@ -72,7 +72,7 @@ namespace Garviro.Essentials.Manager
             {
                 // The algorithm raises through MotionEventDetected as it is when it raises, so
                 // handlers added or removed later are followed.
-                _algorithms.Add(new FallDetection(gravityTreshold, angleTreshold, ManDownTimeThreshold, ManDownSensitivity, (s, e) => MotionEventDetected?.Invoke(s, e)));
+                _algorithms.Add(new FallDetection(gravityThreshold, angleThreshold, ManDownTimeThreshold, ManDownSensitivity, (s, e) => MotionEventDetected?.Invoke(s, e)));
             }
         }
 
@@ -96,8 +96,8 @@ namespace Garviro.Essentials.Manager
         /// <summary>
         /// Start ShakeDetection
         /// </summary>
-        /// <param name="gravityTresholdShake"></param>
-        public void StartShake(double gravityTresholdShake)
+        /// <param name="gravityThresholdShake"></param>
+        public void StartShake(double gravityThresholdShake)
         {
             if (!IsListening)
             {
@@ -106,7 +106,7 @@ namespace Garviro.Essentials.Manager
 
             if (!_algorithms.OfType<ShakeForEmergency>().Any())
             {
-                _algorithms.Add(new ShakeForEmergency(gravityTresholdShake, (s, e) => MotionEventDetected?.Invoke(s, e)));
+                _algorithms.Add(new ShakeForEmergency(gravityThresholdShake, (s, e) => MotionEventDetected?.Invoke(s, e)));
             }
         }
 
@@ -164,31 +164,31 @@ namespace Garviro.Essentials.Manager
 
         void StartAccelerometer()
         {
-            var accelometer = CrossDeviceSensors.Current.Accelerometer;
-            if (accelometer.IsSupported)
+            var accelerometer = CrossDeviceSensors.Current.Accelerometer;
+            if (accelerometer.IsSupported)
             {
-                accelometer.OnReadingChanged += Accelerometer_OnReadingChanged;
+                accelerometer.OnReadingChanged += Accelerometer_OnReadingChanged;
                 // -1 is passed as the reading interval to the plugin.
-                accelometer.StartReading(-1);
+                accelerometer.StartReading(-1);
             }
         }
 
         void StopAccelerometer()
         {
-            var accelometer = CrossDeviceSensors.Current.Accelerometer;
-            if (accelometer.IsSupported)
+            var accelerometer = CrossDeviceSensors.Current.Accelerometer;
+            if (accelerometer.IsSupported)
             {
-                accelometer.OnReadingChanged -= Accelerometer_OnReadingChanged;
-                accelometer.StopReading();
+                accelerometer.OnReadingChanged -= Accelerometer_OnReadingChanged;
+                accelerometer.StopReading();
             }
         }
 
         void Accelerometer_OnReadingChanged(object sender, DeviceSensorReadingEventArgs<VectorReading> e)
         {
-            NormalizeCoordiatesForAndroid(e.Reading);
+            NormalizeCoordinatesForAndroid(e.Reading);
         }
 
-        void NormalizeCoordiatesForAndroid(VectorReading reading)
+        void NormalizeCoordinatesForAndroid(VectorReading reading)
         {
             if (DeviceInfo.Platform == DevicePlatform.Android)
             {

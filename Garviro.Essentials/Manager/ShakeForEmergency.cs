@@ -14,26 +14,26 @@ namespace Garviro.Essentials.Manager
         /// <summary>
         /// The initializer is always overwritten by the constructor argument.
         /// </summary>
-        readonly double _gravityTresholdShake = 2.7;
+        readonly double _gravityThresholdShake = 2.7;
         readonly TimeSpan _shakeSlopTime = TimeSpan.FromMilliseconds(300);
-        readonly TimeSpan _shakeCounResetTime = TimeSpan.FromMilliseconds(2000);
+        readonly TimeSpan _shakeCountResetTime = TimeSpan.FromMilliseconds(2000);
         TimeSpan _shakeTimestamp = TimeSpan.FromTicks(0);
 
         int _shakeCount = 0;
-        const int ShakeTreshold = 3;
+        const int ShakeThreshold = 3;
         event EventHandler<MotionEventArgs> MotionEventDetected;
 
 
-        public ShakeForEmergency(double gravityTresholdShake, EventHandler<MotionEventArgs> motionEventDetected)
+        public ShakeForEmergency(double gravityThresholdShake, EventHandler<MotionEventArgs> motionEventDetected)
         {
-            _gravityTresholdShake = gravityTresholdShake;
+            _gravityThresholdShake = gravityThresholdShake;
             MotionEventDetected = motionEventDetected;
         }
 
         public void ProcessCoordinates(Coordinate coordinate)
         {
             var acceleration = AngleHelper.VectorLength(coordinate.X, coordinate.Y, coordinate.Z);
-            if (acceleration > _gravityTresholdShake)
+            if (acceleration > _gravityThresholdShake)
             {
                 var now = coordinate.Timestamp;
 
@@ -44,7 +44,7 @@ namespace Garviro.Essentials.Manager
                 }
 
                 // reset the shake count after (2s)
-                if (_shakeTimestamp + _shakeCounResetTime < now)
+                if (_shakeTimestamp + _shakeCountResetTime < now)
                 {
                     _shakeCount = 0;
                 }
@@ -54,7 +54,7 @@ namespace Garviro.Essentials.Manager
 
 
                 // Greater than 3, so the fourth counted shake triggers the alert.
-                if (_shakeCount > ShakeTreshold)
+                if (_shakeCount > ShakeThreshold)
                 {
                     MotionEventDetected?.Invoke(this, new MotionEventArgs(MotionType.ShakeToEmergency));
                     _shakeCount = 0;

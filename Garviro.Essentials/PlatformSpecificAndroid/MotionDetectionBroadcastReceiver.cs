@@ -46,12 +46,12 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
             RegisterOnce();
         }
 
-        public void StartShake(double gravityTresholdShake)
+        public void StartShake(double gravityThresholdShake)
         {
             _startServiceIntent = new Intent(_activity.ApplicationContext, typeof(MotionDetectionService));
 
             _startServiceIntent.SetAction(MotionDetectionConstants.ACTION_START_SHAKE);
-            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_GRAVITY_TRESHOLD_SHAKE, gravityTresholdShake);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_GRAVITY_THRESHOLD_SHAKE, gravityThresholdShake);
 
             _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_TITLE, serviceTitle);
             _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_DESCRIPTION, serviceDescription);
@@ -61,13 +61,13 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
             RegisterOnce();
         }
 
-        public void StartFallImpact(double gravityTresholdFall, double angleTreshold)
+        public void StartFallImpact(double gravityThresholdFall, double angleThreshold)
         {
             _startServiceIntent = new Intent(_activity.ApplicationContext, typeof(MotionDetectionService));
 
             _startServiceIntent.SetAction(MotionDetectionConstants.ACTION_START_FALL);
-            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_GRAVITY_TRESHOLD_FALL, gravityTresholdFall);
-            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_ANGLE_TRESHOLD_FALL, angleTreshold);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_GRAVITY_THRESHOLD_FALL, gravityThresholdFall);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_ANGLE_THRESHOLD_FALL, angleThreshold);
 
             _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_TITLE, serviceTitle);
             _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_DESCRIPTION, serviceDescription);
@@ -125,10 +125,10 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
             return new MotionManager();
         }
 
-        public void LocalizeAndroidService(string title, string decription)
+        public void LocalizeAndroidService(string title, string description)
         {
             serviceTitle = title;
-            serviceDescription = decription;
+            serviceDescription = description;
         }
     }
 }

@@ -38,14 +38,14 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
 
             _motionManager = new MotionManager();
 
-            _motionManager.MotionEventDetected += _motionManger_MotionEventDetected;
+            _motionManager.MotionEventDetected += MotionManager_MotionEventDetected;
         }
 
         /// <summary>
         /// Every detection is broadcast with the START_NOMOTION action; receivers tell no-motion,
         /// shake and fall apart only by the MOTIONTYPE extra.
         /// </summary>
-        private void _motionManger_MotionEventDetected(object sender, MotionEventArgs e)
+        private void MotionManager_MotionEventDetected(object sender, MotionEventArgs e)
         {
             MainThread.BeginInvokeOnMainThread(() =>
         {
@@ -63,7 +63,7 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
 
             // Unsubscribing before dropping the manager keeps a late accelerometer reading from
             // raising into a destroyed service.
-            _motionManager.MotionEventDetected -= _motionManger_MotionEventDetected;
+            _motionManager.MotionEventDetected -= MotionManager_MotionEventDetected;
 
             _motionManager = null;
 
@@ -156,14 +156,14 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
             else if (intent.Action.Equals(MotionDetectionConstants.ACTION_START_SHAKE))
             {
                 StartBackgroundService(title, description);
-                _motionManager.StartShake(intent.GetDoubleExtra(MotionDetectionConstants.INTENT_GRAVITY_TRESHOLD_SHAKE, MotionDetectionConstants.DEFAULT_GRAVITY_TRESHOLD_SHAKE));
+                _motionManager.StartShake(intent.GetDoubleExtra(MotionDetectionConstants.INTENT_GRAVITY_THRESHOLD_SHAKE, MotionDetectionConstants.DEFAULT_GRAVITY_THRESHOLD_SHAKE));
             }
             else if (intent.Action.Equals(MotionDetectionConstants.ACTION_START_FALL))
             {
                 StartBackgroundService(title, description);
                 _motionManager.StartFallImpact(
-                                intent.GetDoubleExtra(MotionDetectionConstants.INTENT_GRAVITY_TRESHOLD_FALL, MotionDetectionConstants.DEFAULT_GRAVITY_TRESHOLD_FALL),
-                                intent.GetDoubleExtra(MotionDetectionConstants.INTENT_ANGLE_TRESHOLD_FALL, MotionDetectionConstants.DEFAULT_ANGLE_TRESHOLD)
+                                intent.GetDoubleExtra(MotionDetectionConstants.INTENT_GRAVITY_THRESHOLD_FALL, MotionDetectionConstants.DEFAULT_GRAVITY_THRESHOLD_FALL),
+                                intent.GetDoubleExtra(MotionDetectionConstants.INTENT_ANGLE_THRESHOLD_FALL, MotionDetectionConstants.DEFAULT_ANGLE_THRESHOLD)
                             );
             }
             else if (intent.Action.Equals(MotionDetectionConstants.ACTION_STOP_NOMOTION))
