@@ -11,7 +11,7 @@ namespace Garviro.Essentials
     /// </summary>
     public static class MotionDetection
     {
-        private static readonly MotionDetectionBroadcastReceiver _broadcastReceiver;
+        private static readonly MotionDetectionBroadcastReceiver s_broadcastReceiver;
 
         /// <summary>
         /// A static constructor runs once, before first use, so the receiver is created and
@@ -19,8 +19,8 @@ namespace Garviro.Essentials
         /// </summary>
         static MotionDetection()
         {
-            _broadcastReceiver = new MotionDetectionBroadcastReceiver();
-            _broadcastReceiver.MotionEventDetected += _broadcastReceiver_MotionEventDetected;
+            s_broadcastReceiver = new MotionDetectionBroadcastReceiver();
+            s_broadcastReceiver.MotionEventDetected += BroadcastReceiver_MotionEventDetected;
         }
 
         public static event EventHandler<MotionEventArgs> MotionEventDetected;
@@ -74,37 +74,37 @@ namespace Garviro.Essentials
 
         private static void StartManDownPlatform(TimeSpan interval, double sensitivity)
         {
-            _broadcastReceiver.StartNoMotion(interval, sensitivity);
+            s_broadcastReceiver.StartNoMotion(interval, sensitivity);
         }
 
         private static void StopManDownPlatform()
         {
-            _broadcastReceiver.StopNoMotion();
+            s_broadcastReceiver.StopNoMotion();
         }
 
         private static void StartShakeForEmergencyPlatform(double gravityThreshold)
         {
-            _broadcastReceiver.StartShake(gravityThreshold);
+            s_broadcastReceiver.StartShake(gravityThreshold);
         }
 
         private static void StopShakeForEmergencyPlatform()
         {
-            _broadcastReceiver.StopShake();
+            s_broadcastReceiver.StopShake();
         }
 
         private static void StartFallDetectionPlatform(double gravityThresholdFall, double angleThreshold)
         {
-            _broadcastReceiver.StartFallImpact(gravityThresholdFall, angleThreshold);
+            s_broadcastReceiver.StartFallImpact(gravityThresholdFall, angleThreshold);
         }
 
         private static void StopFallDetectionPlatform()
         {
-            _broadcastReceiver.StopFallImpact();
+            s_broadcastReceiver.StopFallImpact();
         }
 
         private static void StopAllServicesPlatform()
         {
-            _broadcastReceiver.StopAllServices();
+            s_broadcastReceiver.StopAllServices();
         }
 
         private static MotionManager RetrieveManagerPlatform()
@@ -112,7 +112,7 @@ namespace Garviro.Essentials
            throw new NotSupportedException();
         }
 
-        private static void _broadcastReceiver_MotionEventDetected(object sender, MotionEventArgs e)
+        private static void BroadcastReceiver_MotionEventDetected(object sender, MotionEventArgs e)
         {
             // The receiver's sender is passed on unchanged, and with no subscribers the event is
             // dropped.

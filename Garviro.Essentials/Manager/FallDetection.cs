@@ -39,7 +39,7 @@ namespace Garviro.Essentials.Manager
 
             // The inner handler is attached before ManDown is built because ManDown keeps the
             // delegate value it receives, not the event.
-            InnerMotionEventDetected += FallImpactDetection_innerMotionEventDetected;
+            InnerMotionEventDetected += FallDetection_InnerMotionEventDetected;
 
             _manDown = new ManDown(TimeSpan.FromMilliseconds(manDownTimeThreshold), manDownSensitivity, InnerMotionEventDetected);
 
@@ -51,7 +51,7 @@ namespace Garviro.Essentials.Manager
         /// Runs when ManDown reports stillness; compares the averaged pre-fall orientation with the
         /// latest reading.
         /// </summary>
-        void FallImpactDetection_innerMotionEventDetected(object sender, MotionEventArgs e)
+        void FallDetection_InnerMotionEventDetected(object sender, MotionEventArgs e)
         {
             var angle = AngleHelper.CalculateAngle(_firstCoordinate, _currentCoordinate);
 

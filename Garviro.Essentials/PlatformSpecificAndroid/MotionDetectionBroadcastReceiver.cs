@@ -16,8 +16,8 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
         private Intent _startServiceIntent;
         private Intent _stopServiceIntent;
 
-        private string serviceTitle = MotionDetectionConstants.APPTITLE;
-        private string serviceDescription = MotionDetectionConstants.DESCRIPTION;
+        private string _serviceTitle = MotionDetectionConstants.APPTITLE;
+        private string _serviceDescription = MotionDetectionConstants.DESCRIPTION;
         private bool _isRegistered;
 
         public event EventHandler<MotionEventArgs> MotionEventDetected;
@@ -38,8 +38,8 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
             _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_INTERVAL, interval.Ticks);
             _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_SENSITIVITY, sensitivity);
 
-            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_TITLE, serviceTitle);
-            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_DESCRIPTION, serviceDescription);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_TITLE, _serviceTitle);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_DESCRIPTION, _serviceDescription);
 
 
             _activity.StartService(_startServiceIntent);
@@ -53,8 +53,8 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
             _startServiceIntent.SetAction(MotionDetectionConstants.ACTION_START_SHAKE);
             _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_GRAVITY_THRESHOLD_SHAKE, gravityThresholdShake);
 
-            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_TITLE, serviceTitle);
-            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_DESCRIPTION, serviceDescription);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_TITLE, _serviceTitle);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_DESCRIPTION, _serviceDescription);
 
 
             _activity.StartService(_startServiceIntent);
@@ -69,8 +69,8 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
             _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_GRAVITY_THRESHOLD_FALL, gravityThresholdFall);
             _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_ANGLE_THRESHOLD_FALL, angleThreshold);
 
-            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_TITLE, serviceTitle);
-            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_DESCRIPTION, serviceDescription);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_TITLE, _serviceTitle);
+            _startServiceIntent.PutExtra(MotionDetectionConstants.INTENT_DESCRIPTION, _serviceDescription);
 
 
             _activity.StartService(_startServiceIntent);
@@ -127,8 +127,8 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
 
         public void LocalizeAndroidService(string title, string description)
         {
-            serviceTitle = title;
-            serviceDescription = description;
+            _serviceTitle = title;
+            _serviceDescription = description;
         }
     }
 }
