@@ -10,10 +10,10 @@ namespace Garviro.Essentials.Helpers
     class AngleHelper
     {
         /// <summary>
-        /// Despite the name, this is degrees-to-radians (pi/180); dividing by it converts radians
+        /// Degrees-to-radians (pi/180); dividing by it converts radians
         /// to degrees.
         /// </summary>
-        const double RAD_TO_DEG = 0.017453292519943295;
+        const double DEG_TO_RAD = 0.017453292519943295;
 
         public static double VectorLength(double x, double y, double z)
         {
@@ -179,7 +179,7 @@ namespace Garviro.Essentials.Helpers
             var finalQuaternion = CalculateFinalQuaternion(quaternionOne, quaternionTwoConst, quaternionThreeConst);
             var finalTheta = CalculateFinalTheta(finalQuaternion);
             // Example: pi/2 radians becomes 90 degrees.
-            return finalTheta / RAD_TO_DEG;
+            return finalTheta / DEG_TO_RAD;
         }
     }
 }
