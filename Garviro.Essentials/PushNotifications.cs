@@ -90,7 +90,6 @@ namespace Garviro.Essentials
                 return await Task.Run(() =>
                 {
                     string t1 = InternalStorage.PushNotificationsToken;
-                    List<string> t2 = categories;
 
                     string template = PayloadGenerator.CreatePayloadTemplate(payloadStructure, ANDROID_PLATFORM_KEY);
 
@@ -98,8 +97,8 @@ namespace Garviro.Essentials
                     // registered under only the categories passed in now; without it, earlier
                     // category sets stay active.
                     Hub.UnregisterAll(t1);
-                    Hub.Register(t1, t2.ToArray());
-                    Hub.RegisterTemplate(t1, PushNotificationsConstants.NOTIFICATION_TEMPLATE_NAME, template, t2.ToArray());
+                    Hub.Register(t1, categories.ToArray());
+                    Hub.RegisterTemplate(t1, PushNotificationsConstants.NOTIFICATION_TEMPLATE_NAME, template, categories.ToArray());
                     
                     Android.Util.Log.Debug("FCM Push Notification", "Android Token registered");
 

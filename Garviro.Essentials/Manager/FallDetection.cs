@@ -108,17 +108,16 @@ namespace Garviro.Essentials.Manager
 
         Coordinate MovingAverage(Queue<Coordinate> collection)
         {
-            var queue = collection;
             var sumX = 0.0;
             var sumY = 0.0;
             var sumZ = 0.0;
-            foreach (var item in queue)
+            foreach (var item in collection)
             {
                 sumX += item.X;
                 sumY += item.Y;
                 sumZ += item.Z;
             }
-            var count = queue.Count;
+            var count = collection.Count;
             // count is at least 1 when called from StoreCoordinate; an empty queue would make
             // First throw.
             return new Coordinate((sumX / count), (sumY / count), (sumZ / count), collection.First().Timestamp);
