@@ -225,7 +225,7 @@ namespace Garviro.Essentials.Gps.PlatformSpecificAndroid
         {
             // VerticalAccuracyMeters exists only from API 26; older devices report null rather
             // than a value.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 return locationData.VerticalAccuracyMeters;
             return null;
         }
@@ -269,7 +269,7 @@ namespace Garviro.Essentials.Gps.PlatformSpecificAndroid
             Notification notification;
             // From API 26 a notification must name a channel, so the channel is created here;
             // creating an existing channel id again leaves it in place.
-            if ((int)Build.VERSION.SdkInt >= 26)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 notification = new NotificationCompat.Builder(this, CHANNEL_ID)
                     .SetContentTitle(GPSBREADCRUMBS_NAME)
