@@ -181,7 +181,7 @@ namespace Garviro.Essentials
             if (LastKnownLocation != null)
                 gpsDistanceInfo = new GpsDistanceInfo(LastKnownLocation, new Location(locationData.Latitude, locationData.Longitude));
 
-            GpsLocationEventArgs _args = new GpsLocationEventArgs(
+            GpsLocationEventArgs args = new GpsLocationEventArgs(
                 new GpsLocationData(locationData)
                 {
                     DistanceFromFirstLocation = new GpsDistanceInfo(FirstLocation,
@@ -197,16 +197,16 @@ namespace Garviro.Essentials
             if (s_behaviour != null)
             {
                 // We want to send off the location *now* in parallel.
-                behaviourConfig = MainThread.InvokeOnMainThreadAsync(() => s_behaviour.OnBreadcrumbAsync(_args.LocationData));
+                behaviourConfig = MainThread.InvokeOnMainThreadAsync(() => s_behaviour.OnBreadcrumbAsync(args.LocationData));
             }
 
             // Send out the LocationReceived event so applications can have access 
             // to the latest update
-            LocationReceived?.Invoke(null, _args);
+            LocationReceived?.Invoke(null, args);
             // A NewConfig set by a LocationReceived handler wins over the behaviour's config.
-            if (_args.NewConfig != null)
+            if (args.NewConfig != null)
             {
-                useConfig = _args.NewConfig;
+                useConfig = args.NewConfig;
             }
 
             // Update our config, if required, once the behaviour has returned its config.

@@ -89,16 +89,16 @@ namespace Garviro.Essentials
                 // caller's.
                 return await Task.Run(() =>
                 {
-                    string t1 = InternalStorage.PushNotificationsToken;
+                    string token = InternalStorage.PushNotificationsToken;
 
                     string template = PayloadGenerator.CreatePayloadTemplate(payloadStructure, ANDROID_PLATFORM_KEY);
 
                     // Clearing every registration for this token first leaves the device
                     // registered under only the categories passed in now; without it, earlier
                     // category sets stay active.
-                    Hub.UnregisterAll(t1);
-                    Hub.Register(t1, categories.ToArray());
-                    Hub.RegisterTemplate(t1, PushNotificationsConstants.NOTIFICATION_TEMPLATE_NAME, template, categories.ToArray());
+                    Hub.UnregisterAll(token);
+                    Hub.Register(token, categories.ToArray());
+                    Hub.RegisterTemplate(token, PushNotificationsConstants.NOTIFICATION_TEMPLATE_NAME, template, categories.ToArray());
                     
                     Android.Util.Log.Debug("FCM Push Notification", "Android Token registered");
 
