@@ -259,11 +259,11 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
 
                     if (deviceMetadata.BluetoothDevice != null)
                     {
-                        IBluetoothTaskResult<CancellationTokenSource> task = await deviceMetadata.BluetoothDevice.ConnectAsync();
+                        IBluetoothTaskResult<CancellationTokenSource> connectResult = await deviceMetadata.BluetoothDevice.ConnectAsync();
 
-                        if (task.HasError)
+                        if (connectResult.HasError)
                         {
-                            return task;
+                            return connectResult;
                         }
 
                         if (deviceMetadata.ConnectionCancellationTokenSource != null)
@@ -271,16 +271,16 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
                             this._cancellationTokenSourcesToDispose.Add(deviceMetadata.ConnectionCancellationTokenSource);
                         }
 
-                        deviceMetadata.ConnectionCancellationTokenSource = task.Result;
+                        deviceMetadata.ConnectionCancellationTokenSource = connectResult.Result;
                     }
                     else if (deviceMetadata.DeviceType == typeof(VALRT))
                     {
-                        IBluetoothTaskResult<CancellationTokenSource> task =
+                        IBluetoothTaskResult<CancellationTokenSource> connectResult =
                             await VALRT.ConnectToKnownDeviceAsync(this._adapter, deviceMetadata);
 
-                        if (task.HasError)
+                        if (connectResult.HasError)
                         {
-                            return task;
+                            return connectResult;
                         }
 
                         if (deviceMetadata.ConnectionCancellationTokenSource != null)
@@ -288,7 +288,7 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
                             this._cancellationTokenSourcesToDispose.Add(deviceMetadata.ConnectionCancellationTokenSource);
                         }
 
-                        deviceMetadata.ConnectionCancellationTokenSource = task.Result;
+                        deviceMetadata.ConnectionCancellationTokenSource = connectResult.Result;
                     }
                     else
                     {
@@ -367,9 +367,9 @@ namespace Garviro.Essentials.PlatformSpecificAndroid
             {
                 if (this._adapter.IsScanning == false)
                 {
-                    CancellationTokenSource cancellationToken = new CancellationTokenSource();
+                    CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
                     this._adapter.ScanMode = ScanMode.LowLatency;
-                    await this._adapter.StartScanningForDevicesAsync(deviceFilter: VALRT.IsVALRT, allowDuplicatesKey: false, cancellationToken: cancellationToken.Token);
+                    await this._adapter.StartScanningForDevicesAsync(deviceFilter: VALRT.IsVALRT, allowDuplicatesKey: false, cancellationToken: cancellationTokenSource.Token);
                 }
 
                 return new BluetoothTaskResult();
