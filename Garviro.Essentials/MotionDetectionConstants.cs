@@ -12,7 +12,7 @@ namespace Garviro.Essentials
 		public const String APPTITLE = "SafetLine";
         public const String DESCRIPTION = "Motion Features are running.";
         /// <summary>
-        /// Standard gravity in m/s², used to scale the gravity thresholds below.
+        /// Standard gravity in m/s².
         /// </summary>
         public const double GRAVITY = 9.80665;
 
