@@ -16,8 +16,8 @@ namespace Garviro.Essentials.Manager
     class FallDetection : IMotionAlgorithm
     {
         double _acceleration;
-        readonly double _accelerationTreshold;
-        readonly double _angleTreshold;
+        readonly double _accelerationThreshold;
+        readonly double _angleThreshold;
         readonly double _manDownTimeThreshold;
         readonly Queue<Coordinate> _storedCoordinates;
         readonly ManDown _manDown;
@@ -28,18 +28,18 @@ namespace Garviro.Essentials.Manager
         event EventHandler<MotionEventArgs> MotionEventDetected;
         event EventHandler<MotionEventArgs> InnerMotionEventDetected;
 
-        public FallDetection(double accelerationTreshold, double angleTreshold, double manDownTimeThreshold, double manDownSensitivity, EventHandler<MotionEventArgs> motionEventDetected)
+        public FallDetection(double accelerationThreshold, double angleThreshold, double manDownTimeThreshold, double manDownSensitivity, EventHandler<MotionEventArgs> motionEventDetected)
         {
-            _accelerationTreshold = accelerationTreshold;
+            _accelerationThreshold = accelerationThreshold;
             MotionEventDetected = motionEventDetected;
-            _angleTreshold = angleTreshold;
+            _angleThreshold = angleThreshold;
             _manDownTimeThreshold = manDownTimeThreshold;
             _storedCoordinates = new Queue<Coordinate>();
 
 
             // The inner handler is attached before ManDown is built because ManDown keeps the
             // delegate value it receives, not the event.
-            InnerMotionEventDetected += FallImpactDetection_innerMotionEventDetected;
+            InnerMotionEventDetected += FallDetection_InnerMotionEventDetected;
 
             _manDown = new ManDown(TimeSpan.FromMilliseconds(manDownTimeThreshold), manDownSensitivity, InnerMotionEventDetected);
 
@@ -51,11 +51,11 @@ namespace Garviro.Essentials.Manager
         /// Runs when ManDown reports stillness; compares the averaged pre-fall orientation with the
         /// latest reading.
         /// </summary>
-        void FallImpactDetection_innerMotionEventDetected(object sender, MotionEventArgs e)
+        void FallDetection_InnerMotionEventDetected(object sender, MotionEventArgs e)
         {
             var angle = AngleHelper.CalculateAngle(_firstCoordinate, _currentCoordinate);
 
-            if (NormalizeAngle(angle) > _angleTreshold)
+            if (NormalizeAngle(angle) > _angleThreshold)
             {
                 Trace.WriteLine($"Man Down: angle={angle}");
                 MotionEventDetected?.Invoke(this, new MotionEventArgs(MotionType.FallAndImpact));
@@ -73,7 +73,7 @@ namespace Garviro.Essentials.Manager
 
             // A free-fall reading (below the threshold) opens the window from its timestamp;
             // later readings keep it open until it runs out.
-            if (_acceleration < _accelerationTreshold)
+            if (_acceleration < _accelerationThreshold)
             {
                 _accelerationCoordinate = coordinate;
                 _manDown.Reset();
@@ -108,17 +108,16 @@ namespace Garviro.Essentials.Manager
 
         Coordinate MovingAverage(Queue<Coordinate> collection)
         {
-            var queue = collection;
             var sumX = 0.0;
             var sumY = 0.0;
             var sumZ = 0.0;
-            foreach (var item in queue)
+            foreach (var item in collection)
             {
                 sumX += item.X;
                 sumY += item.Y;
                 sumZ += item.Z;
             }
-            var count = queue.Count;
+            var count = collection.Count;
             // count is at least 1 when called from StoreCoordinate; an empty queue would make
             // First throw.
             return new Coordinate((sumX / count), (sumY / count), (sumZ / count), collection.First().Timestamp);
