@@ -20,9 +20,6 @@ namespace Garviro.Essentials.Enums
         /// <summary>
         /// This reports a Bluetooth state change, not a finger gesture like the members above.
         /// </summary>
-        BluetoothState,
-        // The names the app's callers use: a click checks in, a long press raises an emergency.
-        Checkin = Click,
-        Emergency = LongPress
+        BluetoothState
     }
 }

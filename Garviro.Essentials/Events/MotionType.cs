@@ -16,10 +16,6 @@ namespace Garviro.Essentials.Events
         /// </summary>
         NoMotion,
         ShakeToEmergency,
-        FallAndImpact,
-        // The names the app's callers use for the same motions.
-        ManDown = NoMotion,
-        ShakeForEmergency = ShakeToEmergency,
-        FallDetection = FallAndImpact
+        FallAndImpact
     }
 }

@@ -185,17 +185,17 @@ namespace SafetyApp.Core.Services
                 {
                     return;
                 }
-                // Action types other than Checkin and Emergency make no server call but still send
+                // Action types other than Click and LongPress make no server call but still send
                 // the update message below.
                 switch (e.ActionName)
                 {
-                    case ActionType.Checkin:
+                    case ActionType.Click:
                         // The user info returned by the server replaces the stored copy so the UI
                         // shows the new status.
                         _storage.CurrentUserInfo = await _storage.Worker.Checkin();
                         DependencyService.Get<ILocalNotifications>(DependencyFetchTarget.GlobalInstance).Push(e.DeviceName, AppResources.BluetoothCheckin);
                         break;
-                    case ActionType.Emergency:
+                    case ActionType.LongPress:
                         _storage.CurrentUserInfo = await _storage.Worker.Emergency();
                         DependencyService.Get<ILocalNotifications>(DependencyFetchTarget.GlobalInstance).Push(e.DeviceName, AppResources.BluetoothEmergency);
                         break;

@@ -285,13 +285,13 @@ namespace SafetyApp.Core.Services
       string motionName;
       switch (motionType)
       {
-        case MotionType.ManDown:
+        case MotionType.NoMotion:
           motionName = AppResources.ManDown;
           break;
-        case MotionType.ShakeForEmergency:
+        case MotionType.ShakeToEmergency:
           motionName = AppResources.ShakeForEmergency;
           break;
-        case MotionType.FallDetection:
+        case MotionType.FallAndImpact:
           motionName = AppResources.FallDetection;
           break;
         default:

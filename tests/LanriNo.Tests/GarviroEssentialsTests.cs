@@ -38,7 +38,7 @@ namespace LanriNo.Tests
 
             Feed(10, 60, 0, 0, G);
 
-            Assert.Equal(MotionType.ManDown, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.Equal(MotionType.NoMotion, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
             MotionDetection.StopManDown();
             DeviceFeed.WaitForIdle();
         }
@@ -65,7 +65,7 @@ namespace LanriNo.Tests
 
             Feed(5, 400, 4 * G, 0, 0);
 
-            Assert.Equal(MotionType.ShakeForEmergency, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.Equal(MotionType.ShakeToEmergency, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
             MotionDetection.StopShakeForEmergency();
             DeviceFeed.WaitForIdle();
         }
@@ -261,7 +261,7 @@ namespace LanriNo.Tests
             button.SetValue(VALRTConstants.ButtonService, VALRTConstants.ButtonCharacteristic, VALRTConstants.LongPress);
 
             Assert.Equal(80, found.BatteryLevel);
-            Assert.Equal(new[] { ActionType.Checkin, ActionType.Emergency }, actions);
+            Assert.Equal(new[] { ActionType.Click, ActionType.LongPress }, actions);
         }
 
         /// <summary>
@@ -284,7 +284,7 @@ namespace LanriNo.Tests
             Feed(1, 50, 0, -4 * G, 2 * G);
             Feed(40, 100, xLying * G, yLying * G, zLying * G);
 
-            Assert.Equal(MotionType.FallDetection, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
+            Assert.Equal(MotionType.FallAndImpact, await detected.WaitAsync(TimeSpan.FromSeconds(5)));
             MotionDetection.StopFallDetection();
             DeviceFeed.WaitForIdle();
         }
