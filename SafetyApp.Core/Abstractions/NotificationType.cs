@@ -3,9 +3,6 @@ namespace SafetyApp.Core.Abstractions
     public enum NotificationType
     {
         Normal,
-        Alert,
-
-        NormalNotification = Normal,
-        AlertNotification = Alert
+        Alert
     }
 }

@@ -42,13 +42,13 @@ namespace SafetyApp.Core.Services
             {
                 // Alert-type notifications are used when the user setting asks for them; otherwise
                 // normal ones.
-                _localNotifications.Push(AppResources.Alert, AppResources.NextReportExpiresNotification, _storage.AlertLocalNotifications ? NotificationType.AlertNotification : NotificationType.NormalNotification, _storage.NextReport - TIME_BEFORE_FIRST_REMINDER_NOTIFICATION);
+                _localNotifications.Push(AppResources.Alert, AppResources.NextReportExpiresNotification, _storage.AlertLocalNotifications ? NotificationType.Alert : NotificationType.Normal, _storage.NextReport - TIME_BEFORE_FIRST_REMINDER_NOTIFICATION);
             }
 
             if (!isPushNotificationServiceEnabled &&
                 (_storage.NextReport - TIME_BEFORE_SECOND_REMINDER_NOTIFICATION) > TimeSpan.Zero)
             {
-                _localNotifications.Push(AppResources.Alert, AppResources.NextReportExpiresNotification, _storage.AlertLocalNotifications ? NotificationType.AlertNotification : NotificationType.NormalNotification, _storage.NextReport - TIME_BEFORE_SECOND_REMINDER_NOTIFICATION);
+                _localNotifications.Push(AppResources.Alert, AppResources.NextReportExpiresNotification, _storage.AlertLocalNotifications ? NotificationType.Alert : NotificationType.Normal, _storage.NextReport - TIME_BEFORE_SECOND_REMINDER_NOTIFICATION);
             }
         }
 

@@ -248,7 +248,7 @@ namespace SafetyApp.Core.Services
           {
             // With the app closed, the user is notified and the 30-second timer starts; the
             // emergency is sent only if the app stays closed.
-            var notificationType = _storage.AlertLocalNotifications ? NotificationType.AlertNotification : NotificationType.NormalNotification;
+            var notificationType = _storage.AlertLocalNotifications ? NotificationType.Alert : NotificationType.Normal;
 
             Xamarin.Forms.DependencyService.Get<ILocalNotifications>().Push(
               AppResources.Alert,

@@ -97,19 +97,19 @@ namespace SafetyApp.Core.Services
       {
         _localNotifications.Push(AppResources.Alert,
                         AppResources.AlertUnconfirmedEmergency,
-                        NotificationType.NormalNotification);
+                        NotificationType.Normal);
       }
       else if (IsUserInCheckInDueNow(statusCode))
       {
         _localNotifications.Push(AppResources.Alert,
                                  AppResources.CheckInDueNowNotification,
-                                 NotificationType.NormalNotification);
+                                 NotificationType.Normal);
       }
     }
 
     private void ProcessReportDueNotification()
     {
-      _localNotifications.Push(AppResources.Alert, AppResources.NextReportExpiresNotification, NotificationType.NormalNotification);
+      _localNotifications.Push(AppResources.Alert, AppResources.NextReportExpiresNotification, NotificationType.Normal);
     }
 
     private bool IsUserInCheckInDueNow(string userStatusNotification)
