@@ -51,9 +51,9 @@ namespace SafetyApp.Core.ViewModels
             // Login is enabled only when company, user and password are non-blank and the terms
             // are accepted; Settings changes do not raise CanExecuteChanged here, only TermsOfUse
             // does.
-            LoginCommand = new RelayCommand(async () => await UpdateAsync(), () => !string.IsNullOrWhiteSpace(Settings.CompanyID)
-                                                                               && !string.IsNullOrWhiteSpace(Settings.UserID)
-                                                                               && !string.IsNullOrWhiteSpace(Settings.Password)
+            LoginCommand = new RelayCommand(async () => await UpdateAsync(), () => !string.IsNullOrWhiteSpace(Storage.CompanyID)
+                                                                               && !string.IsNullOrWhiteSpace(Storage.UserID)
+                                                                               && !string.IsNullOrWhiteSpace(Storage.Password)
                                                                                && _termsOfUse);
         }
         private bool _buttonBlocked;
@@ -80,7 +80,7 @@ namespace SafetyApp.Core.ViewModels
                 // Terms must be accepted again on every visit to the login screen.
                 TermsOfUse = false;
                 _motionDetectionService.StopAllServices();
-                await _pushNotificationsService.UnregisterPushNotificationsAsync(Settings.UniqueUserID);
+                await _pushNotificationsService.UnregisterPushNotificationsAsync(Storage.UniqueUserID);
                 // The disclosure must come before the location request so Android users see why
                 // location is needed first.
                 await ShowAndroidProminentDisclosureAsync();
@@ -171,7 +171,7 @@ namespace SafetyApp.Core.ViewModels
 
         private async Task RegisterUserToPushNotificationAsync()
         {
-            var registerNotificationsResult = await _pushNotificationsService.RegisterPushNotificationsAsync(Settings.UniqueUserID);
+            var registerNotificationsResult = await _pushNotificationsService.RegisterPushNotificationsAsync(Storage.UniqueUserID);
             if (registerNotificationsResult.HasError)
             {
                 AnalyticsHelper.LogException(registerNotificationsResult.Error);
@@ -222,11 +222,11 @@ namespace SafetyApp.Core.ViewModels
         private async Task ShowAndroidProminentDisclosureAsync()
         {
             if (DeviceInfo.Platform == DevicePlatform.Android
-                    && !Settings.LocationProminentDisclosureDisplayed)
+                    && !Storage.LocationProminentDisclosureDisplayed)
             {
                 // Set before the alert is shown, so the disclosure appears at most once even if
                 // the alert is dismissed or throws.
-                Settings.LocationProminentDisclosureDisplayed = true;
+                Storage.LocationProminentDisclosureDisplayed = true;
                 await _navigationService.DisplayAlert(
                                     AppResources.UsingYourLocation
                                     , AppResources.AndroidProminentDisclosure

@@ -41,8 +41,6 @@ namespace SafetyApp.Core.ViewModels
         }
 
         public Models.Storage Storage => Models.Storage.Instance;
-        public Models.Storage Settings => Models.Storage.Instance;
-        public Models.Storage Status => Models.Storage.Instance;
 
         public string Title
         {

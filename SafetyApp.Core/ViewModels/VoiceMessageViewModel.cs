@@ -147,7 +147,7 @@ namespace SafetyApp.Core.ViewModels
                 ProgressBarVisibility = true;
 
                 // Recording starts before the call listener is set up, so a call already in
-                // progress is caught by the Status.IncomingCall check in ReportVoiceStartAsync.
+                // progress is caught by the Storage.IncomingCall check in ReportVoiceStartAsync.
                 await StartRecordingAsync();
 
                 DependencyService.Get<IDetectCall>().Init();
@@ -310,7 +310,7 @@ namespace SafetyApp.Core.ViewModels
                 bool open = false;
                 // A granted permission is not enough on its own. No recording starts while a call
                 // is in progress.
-                if (_microphonePermissionStatus == PermissionStatus.Granted && !Status.IncomingCall)
+                if (_microphonePermissionStatus == PermissionStatus.Granted && !Storage.IncomingCall)
                 {
                     open = await DependencyService.Get<IRecordAudio>().Start();
                 }
