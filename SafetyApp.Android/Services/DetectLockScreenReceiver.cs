@@ -3,7 +3,7 @@ namespace SafetyApp.Android.Services
     /// <summary>
     /// Empty type with no members.
     /// </summary>
-    internal class DetectLockSreenReceiver
+    internal class DetectLockScreenReceiver
     {
     }
 }
