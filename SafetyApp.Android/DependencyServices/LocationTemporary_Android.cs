@@ -18,7 +18,7 @@ namespace SafetyApp.Android.DependencyServices
             var locationManager = (LocationManager)Platform.AppContext.GetSystemService(Context.LocationService);
             // The answer is computed synchronously on the calling thread; Task.FromResult only
             // wraps it to fit the asynchronous interface.
-            return Task.FromResult(locationManager.IsProviderEnabled("gps"));
+            return Task.FromResult(locationManager.IsProviderEnabled(LocationManager.GpsProvider));
         }
     }
 }

@@ -25,7 +25,7 @@ namespace SafetyApp.Android.Services
         {
             try
             {
-                string state = intent.GetStringExtra("state");
+                string state = intent.GetStringExtra(TelephonyManager.ExtraState);
                 // A null "state" extra throws here and is swallowed by the catch, leaving
                 // IncomingCall unchanged.
                 if (state.Equals(TelephonyManager.ExtraStateRinging) || state.Equals(TelephonyManager.ExtraStateOffhook))
@@ -35,7 +35,7 @@ namespace SafetyApp.Android.Services
                     _storage.IncomingCall = true;
                     // Sent on each ringing or off-hook broadcast, so subscribers may receive it
                     // more than once per call.
-                    MessagingCenter.Send(AppConstants.INCOMING_CALL_MEESAGE_OBJECT, "IncomingCallMessage");
+                    MessagingCenter.Send(AppConstants.INCOMING_CALL_MEESAGE_OBJECT, AppConstants.INCOMING_CALL_MESSAGE);
                 }
                 else
                 {

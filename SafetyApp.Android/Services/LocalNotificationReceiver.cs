@@ -11,7 +11,7 @@ namespace SafetyApp.Android.Services
         {
             // The context handed in is there also when no activity is (the app closed).
             var notificationManager = context
-                                        .ApplicationContext.GetSystemService("notification") as NotificationManager;
+                                        .ApplicationContext.GetSystemService(Context.NotificationService) as NotificationManager;
 
             var notification = (Notification)intent.GetParcelableExtra("LocalNotification");
             // A missing ID defaults to 0, so such notifications replace each other.

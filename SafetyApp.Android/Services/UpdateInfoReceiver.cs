@@ -18,7 +18,7 @@ namespace SafetyApp.Android.Services
         {
             // Each alarm tick only forwards a message; subscribers on the shared side do the
             // actual refresh.
-            MessagingCenter.Send(AppConstants.UPDATE_INFO_MEESAGE_OBJECT, "UpdateInfoMessage");
+            MessagingCenter.Send(AppConstants.UPDATE_INFO_MEESAGE_OBJECT, AppConstants.UPDATE_INFO_MESSAGE);
         }
     }
 }
