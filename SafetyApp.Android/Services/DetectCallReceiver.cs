@@ -48,16 +48,16 @@ namespace SafetyApp.Android.Services
             }
         }
 
-        public bool IsAppInForeground(Context mContext)
+        public bool IsAppInForeground(Context context)
         {
             try
             {
-                ActivityManager activityManager = (ActivityManager)mContext.GetSystemService(Context.ActivityService);
-                System.Collections.Generic.IList<ActivityManager.RunningAppProcessInfo> services = activityManager.RunningAppProcesses;
+                ActivityManager activityManager = (ActivityManager)context.GetSystemService(Context.ActivityService);
+                System.Collections.Generic.IList<ActivityManager.RunningAppProcessInfo> processes = activityManager.RunningAppProcesses;
                 // Only the first running process is checked; an empty list throws and falls
                 // through to return true.
-                ActivityManager.RunningAppProcessInfo runningAppProcessInfo = System.Linq.Enumerable.First(services);
-                if (runningAppProcessInfo.Importance == Importance.Foreground && runningAppProcessInfo.ProcessName.Equals(mContext.PackageName))
+                ActivityManager.RunningAppProcessInfo runningAppProcessInfo = System.Linq.Enumerable.First(processes);
+                if (runningAppProcessInfo.Importance == Importance.Foreground && runningAppProcessInfo.ProcessName.Equals(context.PackageName))
                     return true;
                 else
                     return false;
