@@ -104,7 +104,7 @@ namespace SafetyApp.Library.Helpers
         /// </summary>
         public void Reset()
         {
-            _timer.Change(-1, -1);
+            _timer.Change(Timeout.Infinite, Timeout.Infinite);
 
             TimerIsRunning = false;
             TimerIsPaused = false;
@@ -117,7 +117,7 @@ namespace SafetyApp.Library.Helpers
         /// </summary>
         public void Pause()
         {
-            _timer.Change(-1, -1);
+            _timer.Change(Timeout.Infinite, Timeout.Infinite);
 
             TimerIsRunning = false;
             TimerIsPaused = true;
