@@ -9,7 +9,7 @@ namespace SafetyApp.Library.Extensions
         /// <summary>
         /// Convert DateTime? to long time stamp 
         /// </summary>
-        public static long? ConvertDateTimeToUnixTimestamp(this DateTime? dateTime, bool isDatarequiredInMilliSeconds = false,
+        public static long? ConvertDateTimeToUnixTimestamp(this DateTime? dateTime, bool isDataRequiredInMilliseconds = false,
             DateTimeKind dateTimeKind = DateTimeKind.Local)
         {
             if (dateTime != null)
@@ -17,7 +17,7 @@ namespace SafetyApp.Library.Extensions
                 // Scaled before rounding, so the milliseconds result keeps them. For example, 1.6 s
                 // becomes 1600.
                 return Convert.ToInt64((DateTime.SpecifyKind(dateTime.Value, dateTimeKind).ToUniversalTime() - s_epochDateTime).TotalSeconds *
-                       (isDatarequiredInMilliSeconds ? 1000 : 1));
+                       (isDataRequiredInMilliseconds ? 1000 : 1));
             }
 
             return null;
