@@ -59,7 +59,7 @@ namespace Garviro.LanriNo.API.Client.V1.Services
         /// Gives an encoded copy, so the caller's credentials keep their values for the next
         /// request.
         /// </summary>
-        private UserCredentials HtmlEncodecredentials(UserCredentials credentials)
+        private UserCredentials HtmlEncodeCredentials(UserCredentials credentials)
         {
             return new UserCredentials(WebUtility.HtmlEncode(credentials.CompanyId),
                 WebUtility.HtmlEncode(credentials.UserId),
@@ -89,18 +89,18 @@ namespace Garviro.LanriNo.API.Client.V1.Services
                 catch
                 {
                     CurrentUserInfo.UserStatus = UserStatus.UNKNOWN;
-                    ClearCurrentUserNameandNextReport();
+                    ClearCurrentUserNameAndNextReport();
                 }
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
                 CurrentUserInfo.UserStatus = UserStatus.INVALID_LOGIN;
-                ClearCurrentUserNameandNextReport();
+                ClearCurrentUserNameAndNextReport();
             }
             else
             {
                 CurrentUserInfo.UserStatus = UserStatus.UNKNOWN;
-                ClearCurrentUserNameandNextReport();
+                ClearCurrentUserNameAndNextReport();
             }
             return CurrentUserInfo;
         }
@@ -148,7 +148,7 @@ namespace Garviro.LanriNo.API.Client.V1.Services
                     else
                     {
                         CurrentUserInfo.UserStatus = UserStatus.UNKNOWN;
-                        ClearCurrentUserNameandNextReport();
+                        ClearCurrentUserNameAndNextReport();
                     }
                 }
             }
@@ -156,7 +156,7 @@ namespace Garviro.LanriNo.API.Client.V1.Services
 
         private StringContent GetPostStringContent(UserCredentials credentials, params CommandBase[] commands)
         {
-            string xmlRequestString = XmlGenerator.GenerateRequestXml(HtmlEncodecredentials(credentials), commands);
+            string xmlRequestString = XmlGenerator.GenerateRequestXml(HtmlEncodeCredentials(credentials), commands);
             // The payload is ASCII: every other character goes as an XML character reference,
             // which the server's parser reads back whatever encoding it reads the bytes in. For
             // example, "abc" becomes "YWJj".
@@ -166,7 +166,7 @@ namespace Garviro.LanriNo.API.Client.V1.Services
             return new StringContent(@"data=" + WebUtility.UrlEncode(xmlRequestStringBase64)) { Headers = { ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse(PostContentType) } };
         }
 
-        private void ClearCurrentUserNameandNextReport()
+        private void ClearCurrentUserNameAndNextReport()
         {
             CurrentUserInfo.UserName = String.Empty;
             CurrentUserInfo.NextReport = TimeSpan.Zero;
