@@ -79,11 +79,11 @@ namespace Garviro.LanriNo.API.Client.V1.Services
             {
                 try
                 {
-                    string jsonResult = await response.Content.ReadAsStringAsync();
+                    string xmlResult = await response.Content.ReadAsStringAsync();
                     // The body is HTML-decoded before it is parsed as XML.
-                    jsonResult = WebUtility.HtmlDecode(jsonResult);
+                    xmlResult = WebUtility.HtmlDecode(xmlResult);
                     XmlParser parser = new XmlParser();
-                    XmlResponse xmlResponse = parser.ParseXmlResponse(jsonResult);
+                    XmlResponse xmlResponse = parser.ParseXmlResponse(xmlResult);
                     ProcessResponseCommandResults(xmlResponse);
                 }
                 catch
