@@ -337,7 +337,7 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
         //Set Next
         public const string SET_NEXT_TIME_NODE = "time";
         public const string SET_NEXT_TIME_HOUR_NODE = "hours";
-        public const string SET_NEXT_TIME_MINUTES_NODEX = "minutes";
+        public const string SET_NEXT_TIME_MINUTES_NODE = "minutes";
 
         public const string MEDIA_FORMAT_TYPE_NODE = "type";
         public const string MEDIA_DATA_NODE = "data";
