@@ -24,7 +24,7 @@ namespace Garviro.LanriNo.WebApi.Library.Models
             new PowerInfo(BatteryPowerSource.Unknown, 1d);
 
         /// <summary>
-        /// These limits are not used by the constructor, which checks against literal 0 and 1.
+        /// Limits of the battery level, checked by the constructor.
         /// </summary>
         private const double Max_Battery_Level = 1d;
         private const double Min_Battery_Level = 0d;
@@ -38,8 +38,8 @@ namespace Garviro.LanriNo.WebApi.Library.Models
             PowerSource = powerSource;
             // The negated comparisons send NaN to the exception, because every comparison with NaN
             // is false. Example: 0.5 is accepted, 1.2 throws.
-            BatteryLevel = !(batteryLevel < 0) && !(batteryLevel > 1) ? batteryLevel :
-                throw new ArgumentOutOfRangeException("batteryLevel",
+            BatteryLevel = !(batteryLevel < Min_Battery_Level) && !(batteryLevel > Max_Battery_Level) ? batteryLevel :
+                throw new ArgumentOutOfRangeException(nameof(batteryLevel),
                     "The value must be between 0 and 1.");
         }
 
