@@ -33,9 +33,7 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             xml.Append("</lanrino_user>");
 
-            var xmlString = xml.ToString();
-
-            return xmlString;
+            return xml.ToString();
         }
 
         /// <summary>
@@ -115,19 +113,19 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             if (command is EmergencyCommand)
             {
-                result = GenerateCommandWithMediaXml((EmergencyCommand)command);
+                result = GenerateCommandWithMediaXml(command);
             }
             else if (command is EndCommand)
             {
-                result = GenerateCommandWithMediaXml((EndCommand)command);
+                result = GenerateCommandWithMediaXml(command);
             }
             else if (command is GetUserInfoCommand)
             {
-                result = GenerateCommandWithNoFieldsXml((GetUserInfoCommand)command);
+                result = GenerateCommandWithNoFieldsXml(command);
             }
             else if (command is GetUserNameCommand)
             {
-                result = GenerateCommandWithNoFieldsXml((GetUserNameCommand)command);
+                result = GenerateCommandWithNoFieldsXml(command);
             }
             else if (command is GPSCommand)
             {
@@ -135,11 +133,11 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
             }
             else if (command is MotionEmergencyCommand)
             {
-                result = GenerateCommandWithMediaXml((MotionEmergencyCommand)command);
+                result = GenerateCommandWithMediaXml(command);
             }
             else if (command is OkCommand)
             {
-                result = GenerateCommandWithMediaXml((OkCommand)command);
+                result = GenerateCommandWithMediaXml(command);
             }
             else if (command is ReportDataCommand)
             {
@@ -161,14 +159,12 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
         {
             // Produces a self-closing element named after the command, for example an inner
             // element such as <name/>.
-            var commandResult = $"<{XmlNodeIds.SL_CMD_NODE}>" + $"<{command.Name}/>" + $"</{XmlNodeIds.SL_CMD_NODE}>";
-            return commandResult;
+            return $"<{XmlNodeIds.SL_CMD_NODE}>" + $"<{command.Name}/>" + $"</{XmlNodeIds.SL_CMD_NODE}>";
         }
 
         private static string GenerateReportDataCommandXml(ReportDataCommand command)
         {
-            var commandResult = $"<{XmlNodeIds.SL_CMD_NODE}>" + $"<{command.Name}>" + EscapeText(command.Data) + $"</{command.Name}>" + $"</{XmlNodeIds.SL_CMD_NODE}>";
-            return commandResult;
+            return $"<{XmlNodeIds.SL_CMD_NODE}>" + $"<{command.Name}>" + EscapeText(command.Data) + $"</{command.Name}>" + $"</{XmlNodeIds.SL_CMD_NODE}>";
         }
 
         private static string GenerateCommandWithMediaXml(CommandBase command)

@@ -150,50 +150,50 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
                     XmlNode commandNode = node.ChildNodes[0];
 
                     if (0 == commandNode.Name.CompareTo("ok"))
-                        commandResults.Enqueue((CommandBase)ParseOkCmdNode(commandNode));
+                        commandResults.Enqueue(ParseOkCmdNode(commandNode));
 
                     else if (0 == commandNode.Name.CompareTo("emergency"))
-                        commandResults.Enqueue((CommandBase)ParseEmergencyCmdNode(commandNode));
+                        commandResults.Enqueue(ParseEmergencyCmdNode(commandNode));
 
                     else if (0 == commandNode.Name.CompareTo("motion_emergency"))
                         commandResults.Enqueue(
-                            (CommandBase)ParseMotionEmergencyCmdNode(commandNode));
+                            ParseMotionEmergencyCmdNode(commandNode));
 
                     else if (0 == commandNode.Name.CompareTo("gps"))
-                        commandResults.Enqueue((CommandBase)ParseGPSCmdNode(commandNode));
+                        commandResults.Enqueue(ParseGPSCmdNode(commandNode));
 
                     else if (0 == commandNode.Name.CompareTo("set_next"))
-                        commandResults.Enqueue((CommandBase)ParseSetNextCmdNode(commandNode));
+                        commandResults.Enqueue(ParseSetNextCmdNode(commandNode));
 
                     else if (0 == commandNode.Name.CompareTo("report_data"))
                         commandResults.Enqueue(
-                            (CommandBase)ParseReportDataCmdNode(commandNode));
+                            ParseReportDataCmdNode(commandNode));
 
                     else if (0 == commandNode.Name.CompareTo("report_audio"))
                         commandResults.Enqueue(
-                            (CommandBase)ParseReportAudioCmdNode(commandNode));
+                            ParseReportAudioCmdNode(commandNode));
 
                     else if (0 == commandNode.Name.CompareTo("report_video"))
                         commandResults.Enqueue(
-                            (CommandBase)ParseReportVideoCmdNode(commandNode));
+                            ParseReportVideoCmdNode(commandNode));
 
                     else if (0 == commandNode.Name.CompareTo("end_monitoring"))
-                        commandResults.Enqueue((CommandBase)ParseEndCmdNode(commandNode));
+                        commandResults.Enqueue(ParseEndCmdNode(commandNode));
 
                     else if (0 == commandNode.Name.CompareTo("get_status"))
-                        commandResults.Enqueue((CommandBase)new GetStatusCommand());
+                        commandResults.Enqueue(new GetStatusCommand());
 
                     else if (0 == commandNode.Name.CompareTo("get_next"))
-                        commandResults.Enqueue((CommandBase)new GetNextCommand());
+                        commandResults.Enqueue(new GetNextCommand());
 
                     else if (0 == commandNode.Name.CompareTo("get_last"))
-                        commandResults.Enqueue((CommandBase)new GetLastCommand());
+                        commandResults.Enqueue(new GetLastCommand());
 
                     else if (0 == commandNode.Name.CompareTo("get_user_name"))
-                        commandResults.Enqueue((CommandBase)new GetUserNameCommand());
+                        commandResults.Enqueue(new GetUserNameCommand());
 
                     else if (0 == commandNode.Name.CompareTo("get_user_info"))
-                        commandResults.Enqueue((CommandBase)new GetUserInfoCommand());
+                        commandResults.Enqueue(new GetUserInfoCommand());
                 }
             }
 
