@@ -23,7 +23,7 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
             // Built by string concatenation, so every text value must go through EscapeText;
             // command and element names are inserted unescaped.
             xml.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-            xml.Append("<lanrino_user>");
+            xml.Append($"<{XmlNodeIds.ROOT_NODE}>");
             xml.Append(GenerateUserCredentialsXml(credentials));
 
             while (commandsRemainingQueue.Count != 0)
@@ -31,7 +31,7 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
                 xml.Append(GenerateCommandXml(commandsRemainingQueue.Dequeue()));
             }
 
-            xml.Append("</lanrino_user>");
+            xml.Append($"</{XmlNodeIds.ROOT_NODE}>");
 
             return xml.ToString();
         }
@@ -149,7 +149,7 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
             }
             else
             {
-                throw new ArgumentException("command is not supported", "command");
+                throw new ArgumentException("command is not supported", nameof(command));
             }
 
             return result;

@@ -140,59 +140,59 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
                 // CompareTo is culture-sensitive; element names are plain ASCII, so it acts as an
                 // exact match here.
-                if (nodeName.CompareTo("login") == 0)
+                if (nodeName.CompareTo(XmlNodeIds.LOGIN_NODE) == 0)
                     lanriNoUserData.Credentials = ParseUserLoginNode(node);
 
-                else if (0 == nodeName.CompareTo("lanrino_command"))
+                else if (0 == nodeName.CompareTo(XmlNodeIds.SL_CMD_NODE))
                 {
                     // Only the first child is read, so whitespace or a comment before the command
                     // element would be taken as the command and dropped as unknown.
                     XmlNode commandNode = node.ChildNodes[0];
 
-                    if (0 == commandNode.Name.CompareTo("ok"))
+                    if (0 == commandNode.Name.CompareTo(OkCommand.NAME))
                         commandResults.Enqueue(ParseOkCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("emergency"))
+                    else if (0 == commandNode.Name.CompareTo(EmergencyCommand.NAME))
                         commandResults.Enqueue(ParseEmergencyCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("motion_emergency"))
+                    else if (0 == commandNode.Name.CompareTo(MotionEmergencyCommand.NAME))
                         commandResults.Enqueue(
                             ParseMotionEmergencyCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("gps"))
+                    else if (0 == commandNode.Name.CompareTo(GPSCommand.NAME))
                         commandResults.Enqueue(ParseGPSCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("set_next"))
+                    else if (0 == commandNode.Name.CompareTo(SetNextCommand.NAME))
                         commandResults.Enqueue(ParseSetNextCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("report_data"))
+                    else if (0 == commandNode.Name.CompareTo(ReportDataCommand.NAME))
                         commandResults.Enqueue(
                             ParseReportDataCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("report_audio"))
+                    else if (0 == commandNode.Name.CompareTo(ReportAudioCommand.NAME))
                         commandResults.Enqueue(
                             ParseReportAudioCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("report_video"))
+                    else if (0 == commandNode.Name.CompareTo(ReportVideoCommand.NAME))
                         commandResults.Enqueue(
                             ParseReportVideoCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("end_monitoring"))
+                    else if (0 == commandNode.Name.CompareTo(EndCommand.NAME))
                         commandResults.Enqueue(ParseEndCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("get_status"))
+                    else if (0 == commandNode.Name.CompareTo(GetStatusCommand.NAME))
                         commandResults.Enqueue(new GetStatusCommand());
 
-                    else if (0 == commandNode.Name.CompareTo("get_next"))
+                    else if (0 == commandNode.Name.CompareTo(GetNextCommand.NAME))
                         commandResults.Enqueue(new GetNextCommand());
 
-                    else if (0 == commandNode.Name.CompareTo("get_last"))
+                    else if (0 == commandNode.Name.CompareTo(GetLastCommand.NAME))
                         commandResults.Enqueue(new GetLastCommand());
 
-                    else if (0 == commandNode.Name.CompareTo("get_user_name"))
+                    else if (0 == commandNode.Name.CompareTo(GetUserNameCommand.NAME))
                         commandResults.Enqueue(new GetUserNameCommand());
 
-                    else if (0 == commandNode.Name.CompareTo("get_user_info"))
+                    else if (0 == commandNode.Name.CompareTo(GetUserInfoCommand.NAME))
                         commandResults.Enqueue(new GetUserInfoCommand());
                 }
             }
@@ -218,15 +218,15 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             foreach (XmlNode childNode in node)
             {
-                if (childNode.Name.CompareTo("company_id") == 0)
+                if (childNode.Name.CompareTo(XmlNodeIds.LOGIN_COMPANY_ID_NODE) == 0)
                     // Remove leading and trailing whitespaces
                     userCredentials.CompanyId = childNode.InnerText.Trim();
 
-                else if (childNode.Name.CompareTo("user_id") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.LOGIN_USER_ID_NODE) == 0)
                     // Remove leading and trailing whitespaces
                     userCredentials.UserId = childNode.InnerText.Trim();
 
-                else if (childNode.Name.CompareTo("password") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.LOGIN_PASSWORD_NODE) == 0)
                     // Remove leading and trailing whitespaces
                     userCredentials.Password = childNode.InnerText.Trim();
             }
@@ -244,13 +244,13 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             foreach (XmlNode childNode in node)
             {
-                if (childNode.Name.CompareTo("report_audio") == 0)
+                if (childNode.Name.CompareTo(XmlNodeIds.REPORT_AUDIO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
                     okCmd.AudioType = children[0].InnerText;
                     okCmd.AudioData = children[1].InnerText;
                 }
-                else if (childNode.Name.CompareTo("report_video") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_VIDEO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
                     okCmd.VideoType = children[0].InnerText;
@@ -267,13 +267,13 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             foreach (XmlNode childNode in node)
             {
-                if (childNode.Name.CompareTo("report_audio") == 0)
+                if (childNode.Name.CompareTo(XmlNodeIds.REPORT_AUDIO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
                     emergencyCmd.AudioType = children[0].InnerText;
                     emergencyCmd.AudioData = children[1].InnerText;
                 }
-                else if (childNode.Name.CompareTo("report_video") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_VIDEO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
                     emergencyCmd.VideoType = children[0].InnerText;
@@ -290,13 +290,13 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             foreach (XmlNode childNode in node)
             {
-                if (childNode.Name.CompareTo("report_audio") == 0)
+                if (childNode.Name.CompareTo(XmlNodeIds.REPORT_AUDIO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
                     motEmergencyCmd.AudioType = children[0].InnerText;
                     motEmergencyCmd.AudioData = children[1].InnerText;
                 }
-                else if (childNode.Name.CompareTo("report_video") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_VIDEO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
                     motEmergencyCmd.VideoType = children[0].InnerText;
@@ -316,13 +316,13 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             foreach (XmlNode childNode in node)
             {
-                if (childNode.Name.CompareTo("latitude") == 0)
+                if (childNode.Name.CompareTo(XmlNodeIds.GPS_LATITUDE_NODE) == 0)
                     gpsCommand.Latitude = childNode.InnerText;
 
-                else if (childNode.Name.CompareTo("longitude") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.GPS_LONGITUDE_NODE) == 0)
                     gpsCommand.Longitude = childNode.InnerText;
 
-                else if (childNode.Name.CompareTo("gps_details") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.GPS_DETAILS_NODE) == 0)
                     gpsCommand.GPSDetails = childNode.InnerText;
             }
 
@@ -335,16 +335,16 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             foreach (XmlNode childNode in node)
             {
-                if (childNode.Name.CompareTo("time") == 0)
+                if (childNode.Name.CompareTo(XmlNodeIds.SET_NEXT_TIME_NODE) == 0)
                     setNextCmd.Time = childNode.InnerText;
 
-                else if (childNode.Name.CompareTo("report_audio") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_AUDIO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
                     setNextCmd.AudioType = children[0].InnerText;
                     setNextCmd.AudioData = children[1].InnerText;
                 }
-                else if (childNode.Name.CompareTo("report_video") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_VIDEO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
                     setNextCmd.VideoType = children[0].InnerText;
@@ -361,13 +361,13 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             foreach (XmlNode childNode in node)
             {
-                if (childNode.Name.CompareTo("report_audio") == 0)
+                if (childNode.Name.CompareTo(XmlNodeIds.REPORT_AUDIO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
                     endCommand.AudioType = children[0].InnerText;
                     endCommand.AudioData = children[1].InnerText;
                 }
-                else if (childNode.Name.CompareTo("report_video") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_VIDEO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
                     endCommand.VideoType = children[0].InnerText;
@@ -441,14 +441,14 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
                     {
                         string nodeName = node.Name;
 
-                        if (nodeName.CompareTo("lanrino_command") == 0)
+                        if (nodeName.CompareTo(XmlNodeIds.RESPONSE_SL_CMD_NODE) == 0)
                         {
                             CommandBase command = ParseCommand(node);
 
                             if (command != null)
                                 commandResults.Add(command);
                         }
-                        else if (nodeName.CompareTo("error") == 0)
+                        else if (nodeName.CompareTo(XmlNodeIds.RESPONSE_ERROR_NODE) == 0)
                         {
                             parseResult.ErrorMsg = node.InnerText;
                         }
@@ -484,70 +484,70 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
             {
                 string nodeName = childNode.Name;
 
-                if (nodeName.CompareTo("ok") == 0)
+                if (nodeName.CompareTo(OkCommand.NAME) == 0)
                     return ParseOkCmdNode(childNode);
 
-                else if (nodeName.CompareTo("emergency") == 0)
+                else if (nodeName.CompareTo(EmergencyCommand.NAME) == 0)
                     return ParseEmergencyCmdNode(childNode);
 
-                else if (nodeName.CompareTo("motion_emergency") == 0)
+                else if (nodeName.CompareTo(MotionEmergencyCommand.NAME) == 0)
                     return ParseMotionEmergencyCmdNode(childNode);
 
-                else if (nodeName.CompareTo("gps") == 0)
+                else if (nodeName.CompareTo(GPSCommand.NAME) == 0)
                     return new GPSCommand
                     {
                         CommandResult = childNode.InnerText
                     };
 
-                else if (nodeName.CompareTo("set_next") == 0)
+                else if (nodeName.CompareTo(SetNextCommand.NAME) == 0)
                     return ParseSetNextCmdNode(childNode);
 
-                else if (nodeName.CompareTo("report_data") == 0)
+                else if (nodeName.CompareTo(ReportDataCommand.NAME) == 0)
                     return new ReportDataCommand
                     {
                         CommandResult = childNode.InnerText
                     };
 
-                else if (nodeName.CompareTo("report_audio") == 0)
+                else if (nodeName.CompareTo(ReportAudioCommand.NAME) == 0)
                     return new ReportAudioCommand
                     {
                         CommandResult = childNode.InnerText
                     };
 
-                else if (nodeName.CompareTo("report_video") == 0)
+                else if (nodeName.CompareTo(ReportVideoCommand.NAME) == 0)
                     return new ReportVideoCommand
                     {
                         CommandResult = childNode.InnerText
                     };
 
-                else if (nodeName.CompareTo("end_monitoring") == 0)
+                else if (nodeName.CompareTo(EndCommand.NAME) == 0)
                     return ParseEndCmdNode(childNode);
 
-                else if (nodeName.CompareTo("get_status") == 0)
+                else if (nodeName.CompareTo(GetStatusCommand.NAME) == 0)
                     return new GetStatusCommand
                     {
                         CommandResult = childNode.InnerText
                     };
 
-                else if (nodeName.CompareTo("get_next") == 0)
+                else if (nodeName.CompareTo(GetNextCommand.NAME) == 0)
                     return new GetNextCommand
                     {
                         CommandResult = childNode.InnerText
                     };
 
-                else if (nodeName.CompareTo("get_last") == 0)
+                else if (nodeName.CompareTo(GetLastCommand.NAME) == 0)
                     return new GetLastCommand
                     {
                         CommandResult = childNode.InnerText
                     };
 
-                else if (nodeName.CompareTo("get_user_name") == 0)
+                else if (nodeName.CompareTo(GetUserNameCommand.NAME) == 0)
                     return new GetUserNameCommand
                     {
                         CommandResult = childNode.InnerText
                     };
 
-                else if (nodeName.CompareTo("get_user_info") == 0)
+                else if (nodeName.CompareTo(GetUserInfoCommand.NAME) == 0)
                     return new GetUserInfoCommand
                     {
                         CommandResult = childNode.InnerText
