@@ -247,14 +247,14 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
                 if (childNode.Name.CompareTo(XmlNodeIds.REPORT_AUDIO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    okCmd.AudioType = children[0].InnerText;
-                    okCmd.AudioData = children[1].InnerText;
+                    okCmd.AudioType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    okCmd.AudioData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
                 else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_VIDEO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    okCmd.VideoType = children[0].InnerText;
-                    okCmd.VideoData = children[1].InnerText;
+                    okCmd.VideoType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    okCmd.VideoData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
             }
 
@@ -270,14 +270,14 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
                 if (childNode.Name.CompareTo(XmlNodeIds.REPORT_AUDIO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    emergencyCmd.AudioType = children[0].InnerText;
-                    emergencyCmd.AudioData = children[1].InnerText;
+                    emergencyCmd.AudioType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    emergencyCmd.AudioData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
                 else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_VIDEO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    emergencyCmd.VideoType = children[0].InnerText;
-                    emergencyCmd.VideoData = children[1].InnerText;
+                    emergencyCmd.VideoType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    emergencyCmd.VideoData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
             }
 
@@ -293,14 +293,14 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
                 if (childNode.Name.CompareTo(XmlNodeIds.REPORT_AUDIO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    motEmergencyCmd.AudioType = children[0].InnerText;
-                    motEmergencyCmd.AudioData = children[1].InnerText;
+                    motEmergencyCmd.AudioType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    motEmergencyCmd.AudioData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
                 else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_VIDEO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    motEmergencyCmd.VideoType = children[0].InnerText;
-                    motEmergencyCmd.VideoData = children[1].InnerText;
+                    motEmergencyCmd.VideoType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    motEmergencyCmd.VideoData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
             }
 
@@ -341,14 +341,14 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
                 else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_AUDIO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    setNextCmd.AudioType = children[0].InnerText;
-                    setNextCmd.AudioData = children[1].InnerText;
+                    setNextCmd.AudioType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    setNextCmd.AudioData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
                 else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_VIDEO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    setNextCmd.VideoType = children[0].InnerText;
-                    setNextCmd.VideoData = children[1].InnerText;
+                    setNextCmd.VideoType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    setNextCmd.VideoData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
             }
 
@@ -364,14 +364,14 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
                 if (childNode.Name.CompareTo(XmlNodeIds.REPORT_AUDIO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    endCommand.AudioType = children[0].InnerText;
-                    endCommand.AudioData = children[1].InnerText;
+                    endCommand.AudioType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    endCommand.AudioData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
                 else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_VIDEO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    endCommand.VideoType = children[0].InnerText;
-                    endCommand.VideoData = children[1].InnerText;
+                    endCommand.VideoType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    endCommand.VideoData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
             }
 
@@ -394,8 +394,8 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
             ReportAudioCommand command = new ReportAudioCommand();
 
             XmlNodeList children = node.ChildNodes;
-            command.AudioType = children[0].InnerText;
-            command.AudioData = children[1].InnerText;
+            command.AudioType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+            command.AudioData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
 
             return command;
         }
@@ -405,8 +405,8 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
             ReportVideoCommand command = new ReportVideoCommand();
 
             XmlNodeList children = node.ChildNodes;
-            command.VideoType = children[0].InnerText;
-            command.VideoData = children[1].InnerText;
+            command.VideoType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+            command.VideoData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
 
             return command;
         }
