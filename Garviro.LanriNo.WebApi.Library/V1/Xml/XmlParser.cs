@@ -89,10 +89,10 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
                 // The bytes are read as ISO-8859-1, where each byte maps to one character, so any
                 // byte sequence converts without failing; UTF-8 multibyte input becomes two or
                 // more separate characters.
-                byte[] converteddata = Encoding.Convert(Encoding.GetEncoding("iso-8859-1"),
+                byte[] convertedData = Encoding.Convert(Encoding.GetEncoding("iso-8859-1"),
                     Encoding.UTF8,
                     xmlData);
-                string finalXml = Encoding.UTF8.GetString(converteddata);
+                string finalXml = Encoding.UTF8.GetString(convertedData);
 
 
                 XmlDocument xmlDocument = new XmlDocument
