@@ -25,7 +25,7 @@ namespace SafetyApp.Android.Services
         {
             try
             {
-                string state = intent.GetStringExtra("state");
+                string state = intent.GetStringExtra(TelephonyManager.ExtraState);
                 // A null "state" extra throws here and is swallowed by the catch, leaving
                 // IncomingCall unchanged.
                 if (state.Equals(TelephonyManager.ExtraStateRinging) || state.Equals(TelephonyManager.ExtraStateOffhook))
@@ -35,7 +35,7 @@ namespace SafetyApp.Android.Services
                     _storage.IncomingCall = true;
                     // Sent on each ringing or off-hook broadcast, so subscribers may receive it
                     // more than once per call.
-                    MessagingCenter.Send(AppConstants.INCOMING_CALL_MESSAGE_OBJECT, "IncomingCallMessage");
+                    MessagingCenter.Send(AppConstants.INCOMING_CALL_MESSAGE_OBJECT, AppConstants.INCOMING_CALL_MESSAGE);
                 }
                 else
                 {
@@ -48,16 +48,16 @@ namespace SafetyApp.Android.Services
             }
         }
 
-        public bool IsAppInForeground(Context mContext)
+        public bool IsAppInForeground(Context context)
         {
             try
             {
-                ActivityManager activityManager = (ActivityManager)mContext.GetSystemService(Context.ActivityService);
-                System.Collections.Generic.IList<ActivityManager.RunningAppProcessInfo> services = activityManager.RunningAppProcesses;
+                ActivityManager activityManager = (ActivityManager)context.GetSystemService(Context.ActivityService);
+                System.Collections.Generic.IList<ActivityManager.RunningAppProcessInfo> processes = activityManager.RunningAppProcesses;
                 // Only the first running process is checked; an empty list throws and falls
                 // through to return true.
-                ActivityManager.RunningAppProcessInfo runningAppProcessInfo = System.Linq.Enumerable.First(services);
-                if (runningAppProcessInfo.Importance == Importance.Foreground && runningAppProcessInfo.ProcessName.Equals(mContext.PackageName))
+                ActivityManager.RunningAppProcessInfo runningAppProcessInfo = System.Linq.Enumerable.First(processes);
+                if (runningAppProcessInfo.Importance == Importance.Foreground && runningAppProcessInfo.ProcessName.Equals(context.PackageName))
                     return true;
                 else
                     return false;

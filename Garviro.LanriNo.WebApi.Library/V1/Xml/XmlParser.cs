@@ -89,10 +89,10 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
                 // The bytes are read as ISO-8859-1, where each byte maps to one character, so any
                 // byte sequence converts without failing; UTF-8 multibyte input becomes two or
                 // more separate characters.
-                byte[] converteddata = Encoding.Convert(Encoding.GetEncoding("iso-8859-1"),
+                byte[] convertedData = Encoding.Convert(Encoding.GetEncoding("iso-8859-1"),
                     Encoding.UTF8,
                     xmlData);
-                string finalXml = Encoding.UTF8.GetString(converteddata);
+                string finalXml = Encoding.UTF8.GetString(convertedData);
 
 
                 XmlDocument xmlDocument = new XmlDocument
@@ -140,60 +140,60 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
                 // CompareTo is culture-sensitive; element names are plain ASCII, so it acts as an
                 // exact match here.
-                if (nodeName.CompareTo("login") == 0)
+                if (nodeName.CompareTo(XmlNodeIds.LOGIN_NODE) == 0)
                     lanriNoUserData.Credentials = ParseUserLoginNode(node);
 
-                else if (0 == nodeName.CompareTo("lanrino_command"))
+                else if (0 == nodeName.CompareTo(XmlNodeIds.SL_CMD_NODE))
                 {
                     // Only the first child is read, so whitespace or a comment before the command
                     // element would be taken as the command and dropped as unknown.
                     XmlNode commandNode = node.ChildNodes[0];
 
-                    if (0 == commandNode.Name.CompareTo("ok"))
-                        commandResults.Enqueue((CommandBase)ParseOkCmdNode(commandNode));
+                    if (0 == commandNode.Name.CompareTo(OkCommand.NAME))
+                        commandResults.Enqueue(ParseOkCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("emergency"))
-                        commandResults.Enqueue((CommandBase)ParseEmergencyCmdNode(commandNode));
+                    else if (0 == commandNode.Name.CompareTo(EmergencyCommand.NAME))
+                        commandResults.Enqueue(ParseEmergencyCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("motion_emergency"))
+                    else if (0 == commandNode.Name.CompareTo(MotionEmergencyCommand.NAME))
                         commandResults.Enqueue(
-                            (CommandBase)ParseMotionEmergencyCmdNode(commandNode));
+                            ParseMotionEmergencyCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("gps"))
-                        commandResults.Enqueue((CommandBase)ParseGPSCmdNode(commandNode));
+                    else if (0 == commandNode.Name.CompareTo(GPSCommand.NAME))
+                        commandResults.Enqueue(ParseGPSCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("set_next"))
-                        commandResults.Enqueue((CommandBase)ParseSetNextCmdNode(commandNode));
+                    else if (0 == commandNode.Name.CompareTo(SetNextCommand.NAME))
+                        commandResults.Enqueue(ParseSetNextCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("report_data"))
+                    else if (0 == commandNode.Name.CompareTo(ReportDataCommand.NAME))
                         commandResults.Enqueue(
-                            (CommandBase)ParseReportDataCmdNode(commandNode));
+                            ParseReportDataCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("report_audio"))
+                    else if (0 == commandNode.Name.CompareTo(ReportAudioCommand.NAME))
                         commandResults.Enqueue(
-                            (CommandBase)ParseReportAudioCmdNode(commandNode));
+                            ParseReportAudioCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("report_video"))
+                    else if (0 == commandNode.Name.CompareTo(ReportVideoCommand.NAME))
                         commandResults.Enqueue(
-                            (CommandBase)ParseReportVideoCmdNode(commandNode));
+                            ParseReportVideoCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("end_monitoring"))
-                        commandResults.Enqueue((CommandBase)ParseEndCmdNode(commandNode));
+                    else if (0 == commandNode.Name.CompareTo(EndCommand.NAME))
+                        commandResults.Enqueue(ParseEndCmdNode(commandNode));
 
-                    else if (0 == commandNode.Name.CompareTo("get_status"))
-                        commandResults.Enqueue((CommandBase)new GetStatusCommand());
+                    else if (0 == commandNode.Name.CompareTo(GetStatusCommand.NAME))
+                        commandResults.Enqueue(new GetStatusCommand());
 
-                    else if (0 == commandNode.Name.CompareTo("get_next"))
-                        commandResults.Enqueue((CommandBase)new GetNextCommand());
+                    else if (0 == commandNode.Name.CompareTo(GetNextCommand.NAME))
+                        commandResults.Enqueue(new GetNextCommand());
 
-                    else if (0 == commandNode.Name.CompareTo("get_last"))
-                        commandResults.Enqueue((CommandBase)new GetLastCommand());
+                    else if (0 == commandNode.Name.CompareTo(GetLastCommand.NAME))
+                        commandResults.Enqueue(new GetLastCommand());
 
-                    else if (0 == commandNode.Name.CompareTo("get_user_name"))
-                        commandResults.Enqueue((CommandBase)new GetUserNameCommand());
+                    else if (0 == commandNode.Name.CompareTo(GetUserNameCommand.NAME))
+                        commandResults.Enqueue(new GetUserNameCommand());
 
-                    else if (0 == commandNode.Name.CompareTo("get_user_info"))
-                        commandResults.Enqueue((CommandBase)new GetUserInfoCommand());
+                    else if (0 == commandNode.Name.CompareTo(GetUserInfoCommand.NAME))
+                        commandResults.Enqueue(new GetUserInfoCommand());
                 }
             }
 
@@ -218,15 +218,15 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             foreach (XmlNode childNode in node)
             {
-                if (childNode.Name.CompareTo("company_id") == 0)
+                if (childNode.Name.CompareTo(XmlNodeIds.LOGIN_COMPANY_ID_NODE) == 0)
                     // Remove leading and trailing whitespaces
                     userCredentials.CompanyId = childNode.InnerText.Trim();
 
-                else if (childNode.Name.CompareTo("user_id") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.LOGIN_USER_ID_NODE) == 0)
                     // Remove leading and trailing whitespaces
                     userCredentials.UserId = childNode.InnerText.Trim();
 
-                else if (childNode.Name.CompareTo("password") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.LOGIN_PASSWORD_NODE) == 0)
                     // Remove leading and trailing whitespaces
                     userCredentials.Password = childNode.InnerText.Trim();
             }
@@ -244,17 +244,17 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             foreach (XmlNode childNode in node)
             {
-                if (childNode.Name.CompareTo("report_audio") == 0)
+                if (childNode.Name.CompareTo(XmlNodeIds.REPORT_AUDIO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    okCmd.AudioType = children[0].InnerText;
-                    okCmd.AudioData = children[1].InnerText;
+                    okCmd.AudioType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    okCmd.AudioData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
-                else if (childNode.Name.CompareTo("report_video") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_VIDEO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    okCmd.VideoType = children[0].InnerText;
-                    okCmd.VideoData = children[1].InnerText;
+                    okCmd.VideoType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    okCmd.VideoData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
             }
 
@@ -267,17 +267,17 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             foreach (XmlNode childNode in node)
             {
-                if (childNode.Name.CompareTo("report_audio") == 0)
+                if (childNode.Name.CompareTo(XmlNodeIds.REPORT_AUDIO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    emergencyCmd.AudioType = children[0].InnerText;
-                    emergencyCmd.AudioData = children[1].InnerText;
+                    emergencyCmd.AudioType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    emergencyCmd.AudioData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
-                else if (childNode.Name.CompareTo("report_video") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_VIDEO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    emergencyCmd.VideoType = children[0].InnerText;
-                    emergencyCmd.VideoData = children[1].InnerText;
+                    emergencyCmd.VideoType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    emergencyCmd.VideoData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
             }
 
@@ -290,17 +290,17 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             foreach (XmlNode childNode in node)
             {
-                if (childNode.Name.CompareTo("report_audio") == 0)
+                if (childNode.Name.CompareTo(XmlNodeIds.REPORT_AUDIO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    motEmergencyCmd.AudioType = children[0].InnerText;
-                    motEmergencyCmd.AudioData = children[1].InnerText;
+                    motEmergencyCmd.AudioType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    motEmergencyCmd.AudioData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
-                else if (childNode.Name.CompareTo("report_video") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_VIDEO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    motEmergencyCmd.VideoType = children[0].InnerText;
-                    motEmergencyCmd.VideoData = children[1].InnerText;
+                    motEmergencyCmd.VideoType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    motEmergencyCmd.VideoData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
             }
 
@@ -316,13 +316,13 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             foreach (XmlNode childNode in node)
             {
-                if (childNode.Name.CompareTo("latitude") == 0)
+                if (childNode.Name.CompareTo(XmlNodeIds.GPS_LATITUDE_NODE) == 0)
                     gpsCommand.Latitude = childNode.InnerText;
 
-                else if (childNode.Name.CompareTo("longitude") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.GPS_LONGITUDE_NODE) == 0)
                     gpsCommand.Longitude = childNode.InnerText;
 
-                else if (childNode.Name.CompareTo("gps_details") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.GPS_DETAILS_NODE) == 0)
                     gpsCommand.GPSDetails = childNode.InnerText;
             }
 
@@ -335,20 +335,20 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             foreach (XmlNode childNode in node)
             {
-                if (childNode.Name.CompareTo("time") == 0)
+                if (childNode.Name.CompareTo(XmlNodeIds.SET_NEXT_TIME_NODE) == 0)
                     setNextCmd.Time = childNode.InnerText;
 
-                else if (childNode.Name.CompareTo("report_audio") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_AUDIO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    setNextCmd.AudioType = children[0].InnerText;
-                    setNextCmd.AudioData = children[1].InnerText;
+                    setNextCmd.AudioType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    setNextCmd.AudioData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
-                else if (childNode.Name.CompareTo("report_video") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_VIDEO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    setNextCmd.VideoType = children[0].InnerText;
-                    setNextCmd.VideoData = children[1].InnerText;
+                    setNextCmd.VideoType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    setNextCmd.VideoData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
             }
 
@@ -361,17 +361,17 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             foreach (XmlNode childNode in node)
             {
-                if (childNode.Name.CompareTo("report_audio") == 0)
+                if (childNode.Name.CompareTo(XmlNodeIds.REPORT_AUDIO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    endCommand.AudioType = children[0].InnerText;
-                    endCommand.AudioData = children[1].InnerText;
+                    endCommand.AudioType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    endCommand.AudioData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
-                else if (childNode.Name.CompareTo("report_video") == 0)
+                else if (childNode.Name.CompareTo(XmlNodeIds.REPORT_VIDEO_CMD_NODE) == 0)
                 {
                     XmlNodeList children = childNode.ChildNodes;
-                    endCommand.VideoType = children[0].InnerText;
-                    endCommand.VideoData = children[1].InnerText;
+                    endCommand.VideoType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+                    endCommand.VideoData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
                 }
             }
 
@@ -394,8 +394,8 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
             ReportAudioCommand command = new ReportAudioCommand();
 
             XmlNodeList children = node.ChildNodes;
-            command.AudioType = children[0].InnerText;
-            command.AudioData = children[1].InnerText;
+            command.AudioType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+            command.AudioData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
 
             return command;
         }
@@ -405,8 +405,8 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
             ReportVideoCommand command = new ReportVideoCommand();
 
             XmlNodeList children = node.ChildNodes;
-            command.VideoType = children[0].InnerText;
-            command.VideoData = children[1].InnerText;
+            command.VideoType = children[XmlNodeIds.MEDIA_FORMAT_TYPE_INDEX].InnerText;
+            command.VideoData = children[XmlNodeIds.MEDIA_DATA_INDEX].InnerText;
 
             return command;
         }
@@ -441,14 +441,14 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
                     {
                         string nodeName = node.Name;
 
-                        if (nodeName.CompareTo("lanrino_command") == 0)
+                        if (nodeName.CompareTo(XmlNodeIds.RESPONSE_SL_CMD_NODE) == 0)
                         {
                             CommandBase command = ParseCommand(node);
 
                             if (command != null)
                                 commandResults.Add(command);
                         }
-                        else if (nodeName.CompareTo("error") == 0)
+                        else if (nodeName.CompareTo(XmlNodeIds.RESPONSE_ERROR_NODE) == 0)
                         {
                             parseResult.ErrorMsg = node.InnerText;
                         }
@@ -484,70 +484,70 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
             {
                 string nodeName = childNode.Name;
 
-                if (nodeName.CompareTo("ok") == 0)
+                if (nodeName.CompareTo(OkCommand.NAME) == 0)
                     return ParseOkCmdNode(childNode);
 
-                else if (nodeName.CompareTo("emergency") == 0)
+                else if (nodeName.CompareTo(EmergencyCommand.NAME) == 0)
                     return ParseEmergencyCmdNode(childNode);
 
-                else if (nodeName.CompareTo("motion_emergency") == 0)
+                else if (nodeName.CompareTo(MotionEmergencyCommand.NAME) == 0)
                     return ParseMotionEmergencyCmdNode(childNode);
 
-                else if (nodeName.CompareTo("gps") == 0)
+                else if (nodeName.CompareTo(GPSCommand.NAME) == 0)
                     return new GPSCommand
                     {
                         CommandResult = childNode.InnerText
                     };
 
-                else if (nodeName.CompareTo("set_next") == 0)
+                else if (nodeName.CompareTo(SetNextCommand.NAME) == 0)
                     return ParseSetNextCmdNode(childNode);
 
-                else if (nodeName.CompareTo("report_data") == 0)
+                else if (nodeName.CompareTo(ReportDataCommand.NAME) == 0)
                     return new ReportDataCommand
                     {
                         CommandResult = childNode.InnerText
                     };
 
-                else if (nodeName.CompareTo("report_audio") == 0)
+                else if (nodeName.CompareTo(ReportAudioCommand.NAME) == 0)
                     return new ReportAudioCommand
                     {
                         CommandResult = childNode.InnerText
                     };
 
-                else if (nodeName.CompareTo("report_video") == 0)
+                else if (nodeName.CompareTo(ReportVideoCommand.NAME) == 0)
                     return new ReportVideoCommand
                     {
                         CommandResult = childNode.InnerText
                     };
 
-                else if (nodeName.CompareTo("end_monitoring") == 0)
+                else if (nodeName.CompareTo(EndCommand.NAME) == 0)
                     return ParseEndCmdNode(childNode);
 
-                else if (nodeName.CompareTo("get_status") == 0)
+                else if (nodeName.CompareTo(GetStatusCommand.NAME) == 0)
                     return new GetStatusCommand
                     {
                         CommandResult = childNode.InnerText
                     };
 
-                else if (nodeName.CompareTo("get_next") == 0)
+                else if (nodeName.CompareTo(GetNextCommand.NAME) == 0)
                     return new GetNextCommand
                     {
                         CommandResult = childNode.InnerText
                     };
 
-                else if (nodeName.CompareTo("get_last") == 0)
+                else if (nodeName.CompareTo(GetLastCommand.NAME) == 0)
                     return new GetLastCommand
                     {
                         CommandResult = childNode.InnerText
                     };
 
-                else if (nodeName.CompareTo("get_user_name") == 0)
+                else if (nodeName.CompareTo(GetUserNameCommand.NAME) == 0)
                     return new GetUserNameCommand
                     {
                         CommandResult = childNode.InnerText
                     };
 
-                else if (nodeName.CompareTo("get_user_info") == 0)
+                else if (nodeName.CompareTo(GetUserInfoCommand.NAME) == 0)
                     return new GetUserInfoCommand
                     {
                         CommandResult = childNode.InnerText

@@ -23,7 +23,7 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
             // Built by string concatenation, so every text value must go through EscapeText;
             // command and element names are inserted unescaped.
             xml.Append("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
-            xml.Append("<lanrino_user>");
+            xml.Append($"<{XmlNodeIds.ROOT_NODE}>");
             xml.Append(GenerateUserCredentialsXml(credentials));
 
             while (commandsRemainingQueue.Count != 0)
@@ -31,11 +31,9 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
                 xml.Append(GenerateCommandXml(commandsRemainingQueue.Dequeue()));
             }
 
-            xml.Append("</lanrino_user>");
+            xml.Append($"</{XmlNodeIds.ROOT_NODE}>");
 
-            var xmlString = xml.ToString();
-
-            return xmlString;
+            return xml.ToString();
         }
 
         /// <summary>
@@ -115,19 +113,19 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
 
             if (command is EmergencyCommand)
             {
-                result = GenerateCommandWithMediaXml((EmergencyCommand)command);
+                result = GenerateCommandWithMediaXml(command);
             }
             else if (command is EndCommand)
             {
-                result = GenerateCommandWithMediaXml((EndCommand)command);
+                result = GenerateCommandWithMediaXml(command);
             }
             else if (command is GetUserInfoCommand)
             {
-                result = GenerateCommandWithNoFieldsXml((GetUserInfoCommand)command);
+                result = GenerateCommandWithNoFieldsXml(command);
             }
             else if (command is GetUserNameCommand)
             {
-                result = GenerateCommandWithNoFieldsXml((GetUserNameCommand)command);
+                result = GenerateCommandWithNoFieldsXml(command);
             }
             else if (command is GPSCommand)
             {
@@ -135,11 +133,11 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
             }
             else if (command is MotionEmergencyCommand)
             {
-                result = GenerateCommandWithMediaXml((MotionEmergencyCommand)command);
+                result = GenerateCommandWithMediaXml(command);
             }
             else if (command is OkCommand)
             {
-                result = GenerateCommandWithMediaXml((OkCommand)command);
+                result = GenerateCommandWithMediaXml(command);
             }
             else if (command is ReportDataCommand)
             {
@@ -151,7 +149,7 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
             }
             else
             {
-                throw new ArgumentException("command is not supported", "command");
+                throw new ArgumentException("command is not supported", nameof(command));
             }
 
             return result;
@@ -161,14 +159,12 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
         {
             // Produces a self-closing element named after the command, for example an inner
             // element such as <name/>.
-            var commandResult = $"<{XmlNodeIds.SL_CMD_NODE}>" + $"<{command.Name}/>" + $"</{XmlNodeIds.SL_CMD_NODE}>";
-            return commandResult;
+            return $"<{XmlNodeIds.SL_CMD_NODE}>" + $"<{command.Name}/>" + $"</{XmlNodeIds.SL_CMD_NODE}>";
         }
 
         private static string GenerateReportDataCommandXml(ReportDataCommand command)
         {
-            var commandResult = $"<{XmlNodeIds.SL_CMD_NODE}>" + $"<{command.Name}>" + EscapeText(command.Data) + $"</{command.Name}>" + $"</{XmlNodeIds.SL_CMD_NODE}>";
-            return commandResult;
+            return $"<{XmlNodeIds.SL_CMD_NODE}>" + $"<{command.Name}>" + EscapeText(command.Data) + $"</{command.Name}>" + $"</{XmlNodeIds.SL_CMD_NODE}>";
         }
 
         private static string GenerateCommandWithMediaXml(CommandBase command)
@@ -337,7 +333,7 @@ namespace Garviro.LanriNo.WebApi.Library.V1.Xml
         //Set Next
         public const string SET_NEXT_TIME_NODE = "time";
         public const string SET_NEXT_TIME_HOUR_NODE = "hours";
-        public const string SET_NEXT_TIME_MINUTES_NODEX = "minutes";
+        public const string SET_NEXT_TIME_MINUTES_NODE = "minutes";
 
         public const string MEDIA_FORMAT_TYPE_NODE = "type";
         public const string MEDIA_DATA_NODE = "data";
