@@ -1,6 +1,6 @@
 // Stands in for the LanriNo servers: the LanriNo web API (POST /api/lanrino, form field data =
-// base64 of the request XML), read with 008's XmlParser and answered with its XmlGenerator; the
-// subscribed-features API and the App Configuration endpoint are in FeatureEndpoints.cs.
+// base64 of the request XML), read with Garviro.LanriNo.WebApi.Library's XmlParser and answered
+// with its XmlGenerator; the subscribed-features API and the App Configuration endpoint are in FeatureEndpoints.cs.
 using System;
 using System.IO;
 using System.Linq;
